@@ -1,0 +1,12 @@
+namespace Lorvaren.SoftVis.Diagramming.ColaLayout
+{
+    /// <summary>
+    /// Kind of layout constraint to apply; None adds no constraint.
+    /// </summary>
+    public enum ConstraintType
+    {
+        None,
+        Hierarchy,
+        DownwardPointing
+    }
+}

@@ -1,0 +1,15 @@
+namespace Lorvaren.SoftVis.UI.Diagramming.Shapes
+{
+    /// <summary>
+    /// Lists the different types of lines.
+    /// </summary>
+    public enum LineType
+    {
+        /// <summary>
+        /// Solid is zero, so it is the default line type.
+        /// </summary>
+        Solid,
+        LargeDashed,
+        SmallDashed
+    }
+}
