@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Lorvaren.Util.Logging;
+using Lorvaren.Util.Threading;
 using Serilog.Events;
 
 namespace Lorvaren.Util.TaskMonitoring
@@ -138,7 +139,7 @@ namespace Lorvaren.Util.TaskMonitoring
 
             // The threshold applies only when the old count is known and the total is unchanged; a
             // first count, a new total or an unknown total always counts as significant.
-            if (oldCompletedItemCount.HasValue && totalItemCount.HasValue && oldTotalItemCount == newTotalItemCount)
+            if (oldCompletedItemCount.HasValue && totalItemCount.HasValue && oldTotalItemCount == totalItemCount)
             {
                 var progressPercentageIncrement = newCompletedItemCount - oldCompletedItemCount;
                 // Integer division: a total of 250 gives a threshold of 2, so moving from 10 to 11
@@ -222,6 +223,8 @@ namespace Lorvaren.Util.TaskMonitoring
                 }
             }
         }
+
+        public void CancelAll() => CancelAllTasksAsync().FireAndForget();
 
         private IReadOnlyCollection<MonitoredTask> GetCancellableTasks()
         {

@@ -1,0 +1,8 @@
+namespace Lorvaren.Util.TaskMonitoring
+{
+    public enum TaskExecutionStatus
+    {
+        Executing,
+        Waiting
+    }
+}

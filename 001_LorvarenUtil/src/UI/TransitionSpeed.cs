@@ -1,0 +1,12 @@
+namespace Lorvaren.Util.UI
+{
+    public enum TransitionSpeed
+    {
+        None,
+        Instant,
+        ToMove,
+        Fast,
+        Medium,
+        Slow
+    }
+}

@@ -1,0 +1,8 @@
+namespace Lorvaren.Util.UI
+{
+    public enum ZoomDirection
+    {
+        ZoomIn,
+        ZoomOut
+    }
+}
