@@ -1,4 +1,4 @@
-namespace Lorvaren.SoftVis.Modeling
+namespace Lorvaren.SoftVis
 {
     /// <summary>
     /// Enumerates the different types of association relationships

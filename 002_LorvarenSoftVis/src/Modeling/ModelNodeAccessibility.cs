@@ -1,4 +1,4 @@
-namespace Lorvaren.SoftVis.Modeling
+namespace Lorvaren.SoftVis
 {
     /// <summary>
     /// Enumerates the possible accessibilities of model nodes.

@@ -1,4 +1,4 @@
-namespace Lorvaren.SoftVis.Modeling
+namespace Lorvaren.SoftVis
 {
     /// <summary>
     /// Defines the origin of a symbol/relationship.

@@ -1,0 +1,4 @@
+namespace Lorvaren.SoftVis.Modeling.Definition
+{
+    public sealed record ModelNodeUpdatedEvent(IModelNode OldNode, IModelNode NewNode) : ModelEventBase;
+}

@@ -1,0 +1,10 @@
+namespace Lorvaren.SoftVis.Modeling.Definition
+{
+    public interface IModelStateFactory
+    {
+        /// <summary>
+        /// A new, empty model state.
+        /// </summary>
+        IModelState Create();
+    }
+}

@@ -1,0 +1,6 @@
+using Lorvaren.SoftVis.Modeling.Definition;
+
+namespace Lorvaren.SoftVis.Modeling.Implementation
+{
+    public sealed record ModelNode(ModelNodeId Id, string Name, string Stereotype, object Payload = null) : IModelNode;
+}
