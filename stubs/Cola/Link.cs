@@ -1,0 +1,18 @@
+// A small stand-in for the Cola constraint-layout library, written from its callers (DiagramColaAdapter, ColaAdapter).
+namespace Cola
+{
+    /// <summary>A spring between two nodes: ideal length (unless the layout has a linkDistance callback) and weight.</summary>
+    public class Link<T>
+    {
+        public T source, target;
+        public double length = 20;
+        public double weight = 1;
+        public bool isVirtual;
+
+        public Link(T source, T target)
+        {
+            this.source = source;
+            this.target = target;
+        }
+    }
+}
