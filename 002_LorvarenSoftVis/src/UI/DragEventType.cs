@@ -8,6 +8,7 @@ namespace Lorvaren.SoftVis.UI
         Prepared,
         Cancelled,
         Moving,
+        Paused,
         Finished
     }
 }

@@ -24,9 +24,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI
         /// hollow head on a dotted line for implementation, and a simple head on a solid line for
         /// association.
         /// </summary>
-        public static readonly ConnectorAppearance Generalization = new ConnectorAppearance(Hollow, Solid);
+        public static readonly ConnectorAppearance Generalization = new ConnectorAppearance(Hollow, LineType.Solid);
         public static readonly ConnectorAppearance Implementation = new ConnectorAppearance(Hollow, Dotted);
-        public static readonly ConnectorAppearance Association = new ConnectorAppearance(Simple, Solid);
+        public static readonly ConnectorAppearance Association = new ConnectorAppearance(Simple, LineType.Solid);
         public static readonly ConnectorAppearance GenericConstruction = Dependency.With(caption: "<<typeDefinition>>");
         public static readonly ConnectorAppearance GenericTypeArgument = Dependency.With(caption: "<<typeArgument>>");
         public static readonly ConnectorAppearance AssemblyReference = Dependency.With(caption: "<<references>>");

@@ -1,4 +1,4 @@
-namespace Lorvaren.SoftVis.UI.Diagramming.Shapes
+namespace Lorvaren.SoftVis.UI
 {
     /// <summary>
     /// Lists the different types of lines.
@@ -10,6 +10,7 @@ namespace Lorvaren.SoftVis.UI.Diagramming.Shapes
         /// </summary>
         Solid,
         LargeDashed,
-        SmallDashed
+        SmallDashed,
+        Dotted
     }
 }

@@ -1,7 +1,4 @@
-using Lorvaren.SoftVis.UI.Diagramming.Shapes;
-using Lorvaren.SoftVis.Geometry;
-
-namespace Lorvaren.SoftVis.UI.Diagramming.Shapes
+namespace Lorvaren.SoftVis.UI
 {
     /// <summary>
     /// Lists the different types of arrow heads.
