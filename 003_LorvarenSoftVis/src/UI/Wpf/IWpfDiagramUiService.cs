@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Media.Imaging;
+using Lorvaren.SoftVis.Diagramming.Definition;
+using Lorvaren.SoftVis.Geometry;
+using Lorvaren.SoftVis.UI.Wpf.ViewModels.Updaters;
+using Lorvaren.Util.Progress;
+
+namespace Lorvaren.SoftVis.UI.Wpf
+{
+    /// <summary>
+    /// The WPF UI of one diagram. The diagram's UI updater feeds it the diagram's changes on the UI thread.
+    /// </summary>
+    public interface IWpfDiagramUiService : IDiagramUiUpdater
+    {
+        /// <summary>
+        /// The part of the diagram that the viewport shows, in diagram coordinates.
+        /// </summary>
+        Rect2D ViewportRect { get; }
+
+        /// <summary>
+        /// Selects the given nodes; the first one also gets the focus (its mini buttons show) unless told otherwise.
+        /// </summary>
+        void SelectNodes(IEnumerable<DiagramNodeId> nodeIds, bool focusFirstNode = true);
+
+        /// <summary>
+        /// Moves the viewport so that the given nodes are in view.
+        /// </summary>
+        void FollowDiagramNodes(IReadOnlyCollection<DiagramNodeId> nodeIds, IDiagramState diagramState);
+
+        /// <summary>
+        /// Removes every node and connector from the UI (the diagram itself is not changed).
+        /// </summary>
+        void ClearDiagramUi();
+
+        Task<BitmapSource> CreateDiagramImageAsync(double dpi, double margin, IProgress<StepProgress> progress, CancellationToken cancellationToken);
+    }
+}
