@@ -261,7 +261,7 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
                     break;
 
                 case DragEventType.Moving:
-                    _dragVector += dragVector.Value;
+                    _dragVector = new Vector2D(_dragVector.Dx + dragVector.Value.Dx, _dragVector.Dy + dragVector.Value.Dy);
                     DiagramNodeDragged?.Invoke(diagramNodeViewModel.Id, dragVector.Value, false);
                     break;
 
@@ -334,7 +334,7 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
 
                 case DragEventType.Moving:
                     {
-                        _resizeVector += resizeVector;
+                        _resizeVector = new Vector2D(_resizeVector.Dx + resizeVector.Dx, _resizeVector.Dy + resizeVector.Dy);
                         var childNodes = _diagramState.GetChildNodes(_resizedDiagramNode.Id).ToList();
                         _lastResizeArrangement = diagramNodeViewModel.IsGroupNode
                             ? _groupDiagramNodeArranger.CalculateResizedArrangement(_resizedDiagramNode, _resizeVector)
