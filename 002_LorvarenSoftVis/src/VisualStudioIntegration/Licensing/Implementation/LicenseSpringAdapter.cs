@@ -3,6 +3,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Licensing.Implementation
     using System;
     using System.Text;
     using System.Threading.Tasks;
+    using Lorvaren.SoftVis.Diagramming;
     using Lorvaren.Util.TaskMonitoring;
     using LicenseSpring;
     using Serilog;
@@ -65,6 +66,8 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Licensing.Implementation
                 LicensingInfoChanged?.Invoke(value);
             }
         }
+
+        public FeatureLevel GetFeatureLevel() => LicensingInfo.IsLicensed ? FeatureLevel.Full : FeatureLevel.Limited;
 
         public async Task ValidateLicensingStateAsync()
         {
