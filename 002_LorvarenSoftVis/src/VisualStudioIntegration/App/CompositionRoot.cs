@@ -11,6 +11,7 @@ using Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation.Panels.Abou
 using Lorvaren.Util.TaskMonitoring;
 using Lorvaren.Util.Threading;
 using Lorvaren.Util.UI.Wpf.Commands;
+using IHostUiService = Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation.IHostUiService;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.App
 {

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.Hosting;
 using Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow;
+using Microsoft;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -36,6 +37,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
             var commandSpecifications = await _compositionRoot.StartAsync();
 
             var menuCommandService = (OleMenuCommandService)await GetServiceAsync(typeof(IMenuCommandService));
+            Assumes.Present(menuCommandService);
             await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
             foreach (var commandSpecification in commandSpecifications)
                 menuCommandService.AddCommand(CreateMenuCommand(commandSpecification));
@@ -60,6 +62,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
 
         public override IVsAsyncToolWindowFactory GetAsyncToolWindowFactory(Guid toolWindowType)
         {
+            ThreadHelper.ThrowIfNotOnUIThread();
             return toolWindowType == typeof(StatusMonitorToolWindow).GUID ? this : base.GetAsyncToolWindowFactory(toolWindowType);
         }
 

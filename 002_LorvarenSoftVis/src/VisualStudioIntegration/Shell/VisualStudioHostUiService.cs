@@ -4,11 +4,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI;
-using Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation;
 using Lorvaren.Util.Threading;
+using Microsoft;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
+using IHostUiService = Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation.IHostUiService;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
 {
@@ -55,6 +56,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
         {
             await _package.JoinableTaskFactory.SwitchToMainThreadAsync();
             var solution = (IVsSolution)await _package.GetServiceAsync(typeof(SVsSolution));
+            Assumes.Present(solution);
             ErrorHandler.ThrowOnFailure(solution.GetProperty((int)__VSPROPID.VSPROPID_IsSolutionOpen, out var isOpen));
             ErrorHandler.ThrowOnFailure(solution.GetProperty((int)__VSPROPID4.VSPROPID_IsSolutionFullyLoaded, out var isFullyLoaded));
             return (bool)isOpen && (bool)isFullyLoaded;
@@ -64,6 +66,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
         {
             await _package.JoinableTaskFactory.SwitchToMainThreadAsync();
             var uiShell = (IVsUIShell)await _package.GetServiceAsync(typeof(SVsUIShell));
+            Assumes.Present(uiShell);
             uiShell.UpdateCommandUI(0);
         }
 
@@ -72,6 +75,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
         {
             await _package.JoinableTaskFactory.SwitchToMainThreadAsync();
             var dialogFactory = (IVsThreadedWaitDialogFactory)await _package.GetServiceAsync(typeof(SVsThreadedWaitDialogFactory));
+            Assumes.Present(dialogFactory);
 
             // Without a delay the dialog shows at once.
             using var session = dialogFactory.StartWaitDialog("CalroFen",

@@ -1,4 +1,3 @@
-using System;
 using System.Runtime.InteropServices;
 using Lorvaren.SoftVis.UI.Wpf.Views;
 using Lorvaren.Util.TaskMonitoring;
@@ -20,7 +19,11 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow
             Content = statusControl;
 
             // The monitor raises its events on any thread; the list is replaced on the UI thread.
-            void ShowTasks() => statusControl.Dispatcher.BeginInvoke(new Action(() => statusControl.DataContext = taskMonitor.Tasks));
+            void ShowTasks() => ThreadHelper.JoinableTaskFactory.RunAsync(async () =>
+            {
+                await ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
+                statusControl.DataContext = taskMonitor.Tasks;
+            }).FileAndForget($"{nameof(StatusMonitorToolWindow)}/{nameof(ShowTasks)}");
             taskMonitor.TaskAdded += _ => ShowTasks();
             taskMonitor.TaskUpdated += _ => ShowTasks();
             taskMonitor.TaskFinished += _ => ShowTasks();
