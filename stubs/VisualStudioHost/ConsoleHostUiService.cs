@@ -16,7 +16,7 @@ namespace Lorvaren.SoftVis.VisualStudioHost
 {
     internal sealed class ConsoleHostUiService : IHostUiService
     {
-        private string _diagramWindowTitle = "CalroFen";
+        private string _diagramWindowTitle = "Lorvaren SoftVis";
 
         public ITaskMonitor TaskMonitor { get; set; }
 
@@ -50,7 +50,7 @@ namespace Lorvaren.SoftVis.VisualStudioHost
         public Task ShowStatusMonitorWindowAsync()
         {
             var tasks = TaskMonitor.Tasks;
-            Console.WriteLine($"[window shown] CalroFen Status Monitor: {tasks.Count} background tasks");
+            Console.WriteLine($"[window shown] Lorvaren SoftVis Status Monitor: {tasks.Count} background tasks");
             foreach (var task in tasks)
                 Console.WriteLine($"  {task.TaskName}  {task.ExecutionStatus}  {task.CompletedItemCount} / {task.TotalItemCount}");
             return Task.CompletedTask;

@@ -78,7 +78,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
             Assumes.Present(dialogFactory);
 
             // Without a delay the dialog shows at once.
-            using var session = dialogFactory.StartWaitDialog("CalroFen",
+            using var session = dialogFactory.StartWaitDialog("Lorvaren SoftVis",
                 new ThreadedWaitDialogProgressData(waitMessage, null, null, isCancelable: true), delayToShowDialog ?? TimeSpan.Zero);
             var progress = new Progress<ProgressData>(i => session.Progress.Report(new ThreadedWaitDialogProgressData(
                 waitMessage, i.ProgressText, null, i.IsCancelable, i.CurrentStep ?? 0, i.TotalSteps ?? 0)));

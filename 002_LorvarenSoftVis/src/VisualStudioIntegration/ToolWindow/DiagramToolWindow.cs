@@ -11,7 +11,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow
     {
         public DiagramToolWindow()
         {
-            Caption = "CalroFen";
+            Caption = "Lorvaren SoftVis";
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow
     {
         public StatusMonitorToolWindow(ITaskMonitor taskMonitor)
         {
-            Caption = "CalroFen Status Monitor";
+            Caption = "Lorvaren SoftVis Status Monitor";
 
             var statusControl = new StatusControl { DataContext = taskMonitor.Tasks };
             Content = statusControl;
