@@ -11,7 +11,7 @@ using Lorvaren.Util.Progress;
 namespace Lorvaren.SoftVis.UI.Wpf
 {
     /// <summary>
-    /// The WPF UI of one diagram. The diagram's UI updater feeds it the diagram's changes on the UI thread.
+    /// The WPF UI of one diagram. As its updater it gets the diagram's changes on the UI thread.
     /// </summary>
     public interface IWpfDiagramUiService : IDiagramUiUpdater
     {

@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using Lorvaren.SoftVis.UI.Wpf.ViewModels;
 
 namespace Lorvaren.SoftVis.UI.Diagramming.MiniButtons
 {
@@ -83,5 +85,11 @@ namespace Lorvaren.SoftVis.UI.Diagramming.MiniButtons
         {
             InitializeComponent();
         }
+
+        private void OnContextMenuOpening(object sender, ContextMenuEventArgs e) => (DataContext as MiniButtonPanelViewModel)?.OnContextMenuOpening();
+
+        private void OnContextMenuClosing(object sender, ContextMenuEventArgs e) => (DataContext as MiniButtonPanelViewModel)?.OnContextMenuClosing();
+
+        private void OnResizeGripDoubleClick(object sender, MouseButtonEventArgs e) => ((sender as FrameworkElement)?.DataContext as ResizeGripViewModel)?.DoubleClickCommand.Execute();
     }
 }

@@ -1,4 +1,3 @@
-using Lorvaren.SoftVis.UI.Common;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;

@@ -1,5 +1,4 @@
 using System.Diagnostics.CodeAnalysis;
-using Lorvaren.SoftVis.UI.Wpf.Common;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling;
 using Lorvaren.Util;
 
