@@ -1,6 +1,7 @@
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Diagramming.Definition.ModelBased;
 using Lorvaren.SoftVis.UI;
+using Lorvaren.SoftVis.UI.Diagramming.Viewport;
 using Lorvaren.SoftVis.UI.Wpf.ContextMenus;
 using Lorvaren.SoftVis.UI.Wpf.ViewModels;
 using Lorvaren.Util;
