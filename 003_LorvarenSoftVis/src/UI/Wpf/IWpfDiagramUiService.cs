@@ -1,17 +1,13 @@
-using System;
 using System.Collections.Generic;
-using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Media.Imaging;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.UI.Wpf.ViewModels.Updaters;
-using Lorvaren.Util.Progress;
 
 namespace Lorvaren.SoftVis.UI.Wpf
 {
     /// <summary>
-    /// The WPF UI of one diagram. As its updater it gets the diagram's changes on the UI thread.
+    /// The WPF UI of one diagram. As its updater it gets the diagram's changes on the UI thread. An implementation
+    /// that can render the diagram is also an <see cref="IDiagramImageCreator"/>.
     /// </summary>
     public interface IWpfDiagramUiService : IDiagramUiUpdater
     {
@@ -34,7 +30,5 @@ namespace Lorvaren.SoftVis.UI.Wpf
         /// Removes every node and connector from the UI (the diagram itself is not changed).
         /// </summary>
         void ClearDiagramUi();
-
-        Task<BitmapSource> CreateDiagramImageAsync(double dpi, double margin, IProgress<StepProgress> progress, CancellationToken cancellationToken);
     }
 }

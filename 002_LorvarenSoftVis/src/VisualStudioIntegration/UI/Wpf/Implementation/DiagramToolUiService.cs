@@ -34,7 +34,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
     /// the diagram (as its updater) and applies what the user does on the nodes to the diagram entity.
     /// Must be created on the UI thread.
     /// </summary>
-    public sealed class DiagramToolUiService : IDiagramToolUiService
+    public sealed class DiagramToolUiService : IDiagramToolUiService, IDiagramImageCreator
     {
         private const double MinZoom = 0.1;
         private const double MaxZoom = 4;
