@@ -6,6 +6,7 @@ using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.Graphs.TypeConstrained;
 using Lorvaren.Util;
+using Lorvaren.Util.Collections;
 
 namespace Lorvaren.SoftVis.Diagramming.Implementation
 {

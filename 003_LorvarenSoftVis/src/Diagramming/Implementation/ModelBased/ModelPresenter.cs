@@ -5,7 +5,6 @@ using Lorvaren.SoftVis.Diagramming.Definition.ModelBased;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.Modeling.Definition;
 using Lorvaren.Util;
-using static Lorvaren.Util.TypeHelper;
 
 namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
 {

@@ -4,13 +4,13 @@ using System.Globalization;
 using System.Linq;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Geometry;
+using Lorvaren.Util;
 
 namespace Lorvaren.SoftVis.Diagramming.Implementation.Persistence
 {
     /// <summary>
-    /// Maps diagram states to DTOs and back. Ids are written as numbers, geometry as
-    /// comma-separated numbers, dates in the round-trip format, all culture-invariant; payloads
-    /// and properties go through their own mappers.
+    /// Maps diagram states to DTOs and back. Ids and geometry are written in their text forms,
+    /// dates in the round-trip format; payloads and properties go through their own mappers.
     /// </summary>
     public sealed class DiagramStateDtoMapper<TNodePayloadDto, TConnectorPayloadDto> : IDiagramStateDtoMapper<TNodePayloadDto, TConnectorPayloadDto>
     {
@@ -47,13 +47,13 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Persistence
                 node.Name,
                 node.Stereotype,
                 node.CreatedAtUtc.ToString("o", CultureInfo.InvariantCulture),
-                ToDto(node.AbsoluteTopLeft.X, node.AbsoluteTopLeft.Y),
-                ToDto(node.HeaderSize.Width, node.HeaderSize.Height),
-                ToDto(node.PreferredHeaderSize.Width, node.PreferredHeaderSize.Height),
+                node.AbsoluteTopLeft.ToString(),
+                node.HeaderSize.ToString(),
+                node.PreferredHeaderSize.ToString(),
                 node.Tooltip,
-                ToDto(node.NodeTotalSize.Width, node.NodeTotalSize.Height),
-                ToDto(node.ChildrenAreaTopLeft.Dx, node.ChildrenAreaTopLeft.Dy),
-                ToDto(node.ChildrenAreaSize.Width, node.ChildrenAreaSize.Height),
+                node.NodeTotalSize.ToString(),
+                node.ChildrenAreaTopLeft.ToString(),
+                node.ChildrenAreaSize.ToString(),
                 SerializationHelper.SerializeBool(node.IsPinned),
                 _nodePayloadDtoMapper.ToDto(node.Payload));
         }
@@ -66,12 +66,9 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Persistence
                 connector.TargetId.ToString(),
                 connector.Stereotype,
                 connector.Tooltip,
-                connector.Route.IsDefined ? connector.Route.Select(i => ToDto(i.X, i.Y)).ToList() : null,
+                connector.Route.IsDefined ? connector.Route.Select(i => i.ToString()).ToList() : null,
                 _connectorPayloadDtoMapper.ToDto(connector.Payload));
         }
-
-        private static string ToDto(double a, double b)
-            => string.Join(",", a.ToString("R", CultureInfo.InvariantCulture), b.ToString("R", CultureInfo.InvariantCulture));
 
         /// <summary>
         /// Nodes are added first, then placed under their parents, then connected.
@@ -105,12 +102,12 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Persistence
                 nodeDto.Tooltip,
                 _nodePayloadDtoMapper.FromDto(nodeDto.Payload),
                 DateTime.Parse(nodeDto.CreatedAtUtc, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind),
-                PointFromDto(nodeDto.AbsoluteTopLeft),
-                SizeFromDto(nodeDto.NodeTotalSize),
-                SizeFromDto(nodeDto.HeaderContentSize),
-                SizeFromDto(nodeDto.PreferredHeaderSize),
-                VectorFromDto(nodeDto.ChildrenAreaTopLeft),
-                SizeFromDto(nodeDto.ChildrenAreaSize),
+                Point2D.Parse(nodeDto.AbsoluteTopLeft),
+                Size2D.Parse(nodeDto.NodeTotalSize),
+                Size2D.Parse(nodeDto.HeaderContentSize),
+                Size2D.Parse(nodeDto.PreferredHeaderSize),
+                Vector2D.Parse(nodeDto.ChildrenAreaTopLeft),
+                Size2D.Parse(nodeDto.ChildrenAreaSize),
                 nodeDto.IsPinned == true ? DiagramShapeLayoutMode.Pinned : DiagramShapeLayoutMode.Automatic);
         }
 
@@ -122,18 +119,8 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Persistence
                 DiagramNodeId.Parse(connectorDto.TargetNodeId),
                 connectorDto.Stereotype,
                 connectorDto.Tooltip,
-                connectorDto.Route == null ? Route.Empty : new Route(connectorDto.Route.Select(PointFromDto)),
+                connectorDto.Route == null ? default : new Route(connectorDto.Route.Select(Point2D.Parse)),
                 _connectorPayloadDtoMapper.FromDto(connectorDto.Payload));
-        }
-
-        private static Point2D PointFromDto(string dto) => FromDto(dto, (a, b) => new Point2D(a, b));
-        private static Size2D SizeFromDto(string dto) => FromDto(dto, (a, b) => new Size2D(a, b));
-        private static Vector2D VectorFromDto(string dto) => FromDto(dto, (a, b) => new Vector2D(a, b));
-
-        private static T FromDto<T>(string dto, Func<double, double, T> create)
-        {
-            var parts = dto.Split(',');
-            return create(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture));
         }
     }
 }
