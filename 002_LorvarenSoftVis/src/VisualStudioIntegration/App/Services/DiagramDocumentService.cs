@@ -224,7 +224,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Services
         private void OnDiagramStateChanged(DiagramId diagramId, DiagramEventBatch diagramEventBatch) =>
             TryGetById(diagramId).Match(diagramDocument =>
             {
-                // Events with a reason other than User never set the flag, but they can still
+                // Events with a reason other than UserInput never set the flag, but they can still
                 // clear it by reaching the initial state.
                 var isUserInducedDiagramChange = diagramEventBatch.Events.Any(IsUserInducedDiagramChangeEvent);
 
@@ -243,7 +243,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Services
 
         /// <summary>
         /// Clears, adds and removals always count. Node changes count only when their reason is
-        /// User.
+        /// UserInput.
         /// </summary>
         private static bool IsUserInducedDiagramChangeEvent(DiagramEventBase @event)
         {
@@ -251,7 +251,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Services
                    (@event is DiagramNodeAddedEvent) ||
                    (@event is DiagramNodeRemovedEvent) ||
                    (@event is DiagramNodeChangedEventBase diagramNodeChangedEvent &&
-                    diagramNodeChangedEvent.ChangeReason == DiagramNodeChangeReason.User);
+                    diagramNodeChangedEvent.ChangeReason == DiagramNodeChangeReason.UserInput);
         }
 
         private void OnNodeDescriptionVisibilityChanged(DiagramId diagramId)

@@ -153,7 +153,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
 
         private void UpdateNodeAbsoluteTopLeftCore(DiagramNodeId nodeId, Point2D newAbsoluteTopLeft, DiagramNodeChangeReason changeReason)
         {
-            var oldAbsoluteTopLeft = _diagramStateBuilder.GetNode(nodeId).AbsoluteTopLeft;
+            var oldAbsoluteTopLeft = _diagramStateBuilder.TryGetNode(nodeId).Select(i => i.AbsoluteTopLeft).ToValueOrDefault();
             var isUpdated = _diagramStateBuilder.ForcedUpdateNodeAbsoluteTopLeft(nodeId, newAbsoluteTopLeft, out var concurrencyToken);
             if (OnUpdated(isUpdated, () => new DiagramNodeAbsoluteTopLeftChangedEvent(nodeId, changeReason, newAbsoluteTopLeft, concurrencyToken)))
                 MoveDependentChildNodes(nodeId, newAbsoluteTopLeft - oldAbsoluteTopLeft);
@@ -186,7 +186,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
 
         private void UpdateLayoutModeFlag(DiagramNodeId nodeId, DiagramShapeLayoutMode flag, bool isSet)
         {
-            var oldLayoutMode = _diagramStateBuilder.GetNode(nodeId).LayoutMode;
+            var oldLayoutMode = _diagramStateBuilder.TryGetNode(nodeId).Select(i => i.LayoutMode).ToValueOrDefault();
             var newLayoutMode = isSet ? oldLayoutMode | flag : oldLayoutMode & ~flag;
             OnUpdated(_diagramStateBuilder.UpdateNodeLayoutMode(nodeId, newLayoutMode),
                 () => new DiagramNodeLayoutModeChangedEvent(nodeId, DiagramNodeChangeReason.UserInput, oldLayoutMode, newLayoutMode));
@@ -218,7 +218,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
         /// </summary>
         public void DragResizeNodesTo(IReadOnlyCollection<DiagramNodeArrangement> nodeArrangements, bool isFinished = true) => Mutate(() =>
         {
-            foreach (var nodeArrangement in nodeArrangements)
+            foreach (var nodeArrangement in nodeArrangements.Where(i => _diagramStateBuilder.ContainsNode(i.DiagramNodeId)))
             {
                 var nodeId = nodeArrangement.DiagramNodeId;
                 UpdateLayoutModeFlag(nodeId, DiagramShapeLayoutMode.Dragged, !isFinished);
@@ -234,7 +234,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
 
         public void DragNodesTo(IReadOnlyCollection<DiagramNodeDragDescriptor> dragDescriptors, bool isFinished = true) => Mutate(() =>
         {
-            foreach (var (nodeId, newCenter) in dragDescriptors)
+            foreach (var (nodeId, newCenter) in dragDescriptors.Where(i => _diagramStateBuilder.ContainsNode(i.DiagramNodeId)))
             {
                 var node = _diagramStateBuilder.GetNode(nodeId);
                 UpdateLayoutModeFlag(nodeId, DiagramShapeLayoutMode.Dragged, !isFinished);
@@ -252,6 +252,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
         public void DragNodesBy(IEnumerable<DiagramNodeId> nodeIds, Vector2D dragVector, bool isFinished = true) => Mutate(() =>
         {
             var dragDescriptors = nodeIds
+                .Where(_diagramStateBuilder.ContainsNode)
                 .Select(i => new DiagramNodeDragDescriptor(i, _diagramStateBuilder.GetNode(i).AbsoluteRect.Center + dragVector))
                 .ToList();
             DragNodesTo(dragDescriptors, isFinished);
