@@ -3,8 +3,10 @@ using Lorvaren.SoftVis.Geometry;
 namespace Lorvaren.SoftVis.Diagramming.Definition
 {
     /// <summary>
-    /// The rectangle a layout calculated for a node, with the position concurrency token the
-    /// layout knew; the position is applied only if the node's token still matches.
+    /// The new absolute rect of a node, computed from the node position with the given concurrency token.
     /// </summary>
-    public record NodeLayoutInfo(DiagramNodeId DiagramNodeId, Rect2D NewRect, int PositionConcurrencyToken);
+    public record NodeLayoutInfo(
+        DiagramNodeId DiagramNodeId,
+        Rect2D NewRect,
+        int PositionConcurrencyToken);
 }

@@ -5,12 +5,18 @@ using Lorvaren.SoftVis.Diagramming.Definition;
 namespace Lorvaren.SoftVis.UI.Wpf.ViewModels.Updaters
 {
     /// <summary>
-    /// Brings the diagram UI in step with the diagram: first from a whole state, then by the
-    /// batches of changes that follow it.
+    /// Keeps the diagram UI in step with the diagram: called on the UI thread.
     /// </summary>
     public interface IDiagramUiUpdater
     {
+        /// <summary>
+        /// Builds the UI from scratch for the given state.
+        /// </summary>
         Task InitializeAsync(IDiagramState diagramState, CancellationToken cancellationToken);
+
+        /// <summary>
+        /// Applies the changes of the batch to the UI.
+        /// </summary>
         void Update(DiagramEventBatch diagramEventBatch, CancellationToken cancellationToken);
     }
 }
