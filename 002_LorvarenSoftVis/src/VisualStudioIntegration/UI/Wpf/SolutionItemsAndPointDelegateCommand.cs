@@ -6,16 +6,15 @@ using Lorvaren.Util.UI.Wpf.Commands;
 namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf
 {
     /// <summary>
-    /// A command whose parameter is a set of solution items and a point of the diagram, e.g. items dropped from
-    /// Solution Explorer and the drop position.
+    /// A command whose parameter is a set of solution items with a point of the diagram, e.g. the
+    /// items dropped on the diagram and where they were dropped.
     /// </summary>
-    public sealed class SolutionItemsAndPointDelegateCommand : DelegateCommand<(IReadOnlyCollection<SolutionItemSpecification>, Point2D)>
+    public sealed class SolutionItemsAndPointDelegateCommand
+        : DelegateCommand<(IReadOnlyCollection<SolutionItemSpecification> SolutionItemSpecifications, Point2D Point)>
     {
         public SolutionItemsAndPointDelegateCommand(Action<IReadOnlyCollection<SolutionItemSpecification>, Point2D> execute)
-            : base(i => execute(i.Item1, i.Item2))
+            : base(i => execute(i.SolutionItemSpecifications, i.Point))
         {
         }
-
-        public void Execute(IReadOnlyCollection<SolutionItemSpecification> solutionItems, Point2D point) => Execute((solutionItems, point));
     }
 }

@@ -72,7 +72,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
 
             SubscribeToViewportEvents();
             _diagramToolViewModel.ClearModelRequested += () => ClearModel?.Execute();
-            _diagramToolViewModel.SolutionItemsDropped += (solutionItems, point) => AddSolutionExplorerItemsToDiagram?.Execute(solutionItems, point);
+            _diagramToolViewModel.SolutionItemsDropped += (solutionItems, point) => AddSolutionExplorerItemsToDiagram?.Execute((solutionItems, point));
             _diagramToolViewModel.LoadDiagramCommand = new DelegateCommand(() => LoadDiagramCommand?.Execute());
         }
 
