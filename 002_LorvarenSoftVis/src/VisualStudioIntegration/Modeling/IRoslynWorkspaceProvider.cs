@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.CodeAnalysis;
-using Lorvaren.SoftVis.Modeling.Roslyn;
+using Lorvaren.Util;
 
-namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling
+namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
 {
     /// <summary>
     /// Provides access to Roslyn's workspace.
@@ -18,10 +18,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling
         Task<Workspace> GetWorkspaceAsync();
 
         /// <summary>
-        /// Returns the active document's active element wrapped in a roslyn symbol.
+        /// Returns the active document's active element wrapped in a roslyn symbol, if there is one.
         /// </summary>
         /// <returns></returns>
-        Task<RoslynSymbol> GetCurrentRoslynSymbolAsync();
+        Task<Maybe<RoslynSymbol>> TryGetCurrentRoslynSymbolAsync();
 
         /// <summary>
         /// Determines whether the given element has source associated with it.

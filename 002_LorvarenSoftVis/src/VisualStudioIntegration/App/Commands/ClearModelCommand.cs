@@ -63,7 +63,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
                 if (_roslynRelationshipFinder is RoslynRelationshipFinder roslynRelationshipFinder)
                     roslynRelationshipFinder.ClearCache();
 
-                if (_referenceLocationFinder is CachingAndThrottlingReferenceLocationFinder referenceLocationFinder)
+                if (_referenceLocationFinder is ReferencingSymbolFinder referenceLocationFinder)
                     referenceLocationFinder.ClearCache();
             }
             finally

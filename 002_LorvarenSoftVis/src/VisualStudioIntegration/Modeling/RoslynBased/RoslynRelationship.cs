@@ -16,16 +16,32 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
         public string Stereotype { get; }
         public RoslynSymbol RelationshipSymbol { get; }
 
+        /// <summary>
+        /// The end that the relationship was discovered from; the source unless given.
+        /// </summary>
+        public RoslynSymbol BaseSymbol { get; }
+
+        public RoslynSymbol RelatedSymbol => GetRelatedSymbol(BaseSymbol.Id);
+
+        /// <summary>
+        /// The id without the relationship symbol: relationships that differ only in it (e.g. two properties of the
+        /// same type) share it.
+        /// </summary>
+        public NormalizedRoslynRelationshipId NormalizedId
+            => new NormalizedRoslynRelationshipId(RoslynRelationshipIdFactory.Create(SourceSymbol, TargetSymbol, Stereotype).ToString());
+
         public RoslynRelationship(
             RoslynSymbol sourceSymbol,
             RoslynSymbol targetSymbol,
             string stereotype,
-            RoslynSymbol relationshipSymbol = null)
+            RoslynSymbol relationshipSymbol = null,
+            RoslynSymbol baseSymbol = null)
         {
             SourceSymbol = sourceSymbol;
             TargetSymbol = targetSymbol;
             Stereotype = stereotype;
             RelationshipSymbol = relationshipSymbol;
+            BaseSymbol = baseSymbol ?? sourceSymbol;
 
             // The Id is built once from the same four values that Equals compares. For example,
             // source "S", stereotype "Uses" and target "T" give "S|Uses|T".
@@ -38,12 +54,12 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
             DirectedRelationshipType directedRelationshipType,
             RoslynSymbol relationshipSymbol = null)
         {
-            // With In, the base symbol is the source. With Out, the related symbol is the source
+            // With Out, the base symbol is the source. With In, the related symbol is the source
             // and the base symbol is the target.
-            var sourceSymbol = directedRelationshipType.Direction == EdgeDirection.In ? baseSymbol : relatedSymbol;
-            var targetSymbol = directedRelationshipType.Direction == EdgeDirection.Out ? baseSymbol : relatedSymbol;
+            var sourceSymbol = directedRelationshipType.Direction == EdgeDirection.Out ? baseSymbol : relatedSymbol;
+            var targetSymbol = directedRelationshipType.Direction == EdgeDirection.In ? baseSymbol : relatedSymbol;
             return new RoslynRelationship(sourceSymbol, targetSymbol, directedRelationshipType.Stereotype,
-                relationshipSymbol);
+                relationshipSymbol, baseSymbol);
         }
 
         public RoslynSymbol GetRelatedSymbol(RoslynSymbolId baseSymbolId)

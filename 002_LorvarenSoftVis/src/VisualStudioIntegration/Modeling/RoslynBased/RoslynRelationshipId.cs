@@ -1,4 +1,5 @@
 using System;
+using Lorvaren.Util;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
 {
@@ -17,6 +18,26 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
         }
 
         public override string ToString() => _id;
+
+        /// <summary>
+        /// A connector stands for the relationships between the same two symbols with the same stereotype, so its id
+        /// leaves out the relationship symbol part.
+        /// </summary>
+        public RoslynConnectorId ToRoslynConnectorId()
+            => TrySplit().Match(
+                i => new RoslynConnectorId($"{i.SourceSymbolId}|{i.Stereotype}|{i.TargetSymbolId}"),
+                () => new RoslynConnectorId(_id));
+
+        /// <summary>
+        /// The source symbol id, the stereotype and the target symbol id that RoslynRelationshipIdFactory joined.
+        /// </summary>
+        public Maybe<(RoslynSymbolId SourceSymbolId, string Stereotype, RoslynSymbolId TargetSymbolId)> TrySplit()
+        {
+            var parts = _id.Split('|');
+            return parts.Length == 3 || parts.Length == 4
+                ? (new RoslynSymbolId(parts[0]), parts[1], new RoslynSymbolId(parts[2])).ToMaybe()
+                : Maybe<(RoslynSymbolId, string, RoslynSymbolId)>.Nothing;
+        }
 
         #region Equality
 

@@ -1,5 +1,3 @@
-using Autofac.Features.Indexed;
-
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation
 {
     public interface IIdBasedSymbolEqualityComparerProvider

@@ -17,8 +17,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
 {
     /// <summary>
     /// Finds symbols referencing a symbol from a roslyn solution.
+    /// Caches the found reference locations per symbol and solution until ClearCache.
     /// </summary>
-    public sealed class ReferencingSymbolFinder : IReferencingSymbolFinder
+    public sealed class ReferencingSymbolFinder : IReferenceLocationFinder
     {
         private readonly IHierarchicalProgress _progress;
         private readonly ConcurrentAsyncEnumerableCache<ReferenceLocation> _resultCache;
@@ -28,6 +29,11 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             _progress = progress;
             _resultCache = new ConcurrentAsyncEnumerableCache<ReferenceLocation>(maxCachedItemCount);
         }
+
+        public IAsyncEnumerable<ReferenceLocation> FindReferenceLocationsAsync(Solution solution, ISymbol symbol, CancellationToken cancellationToken = default)
+            => FindReferenceLocationsAsync(solution, symbol, null, cancellationToken);
+
+        public void ClearCache() => _resultCache.Clear();
 
         public async IAsyncEnumerable<ReferenceLocation> FindReferenceLocationsAsync(Solution solution, ISymbol symbol, ProgressHandle? parentProgressHandle = null,
             [EnumeratorCancellation] CancellationToken cancellationToken = default)

@@ -10,16 +10,153 @@ using Lorvaren.SoftVis.Modeling.Definition;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.FindRelatedSymbolVisitors;
 using Lorvaren.Util;
 using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.FindSymbols;
 using MoreLinq;
+using static Lorvaren.SoftVis.Modeling.Definition.CommonDirectedRelationshipTypes;
+using static Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation.DirectedRelationshipTypes;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation
 {
     /// <summary>
     /// Finds various types of related symbols (i.e. associated and generic).
+    /// Given a roslyn symbol, it can find an other symbol that is in a really close relationship with the given symbol.
     /// </summary>
-    public sealed partial class RelatedRoslynSymbolFinder : IRelatedRoslynSymbolFinder
+    public sealed class RelatedRoslynSymbolFinder : IRelatedRoslynSymbolFinder
     {
-        public async IAsyncEnumerable<RoslynRelationship> GetAssociatedAsync(RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default(CancellationToken))
+        private const int HasReferenceToCacheCapacity = 1000;
+
+        private readonly IRoslynSymbolFactory _roslynSymbolFactory;
+        private readonly IRoslynSymbolToModelTranslator _roslynSymbolToModelTranslator;
+        private readonly IdBasedSymbolEqualityComparer _idBasedSymbolEqualityComparer;
+        private readonly IReferenceLocationFinder _referenceLocationFinder;
+        private readonly ConcurrentLru<(IAssemblySymbol, IAssemblySymbol), bool> _hasReferenceToCache;
+
+        public RelatedRoslynSymbolFinder(IRoslynSymbolFactory roslynSymbolFactory,
+            IRoslynSymbolToModelTranslator roslynSymbolToModelTranslator,
+            IIdBasedSymbolEqualityComparerProvider idBasedSymbolEqualityComparerProvider,
+            IReferenceLocationFinder referenceLocationFinder)
+        {
+            _roslynSymbolFactory = roslynSymbolFactory;
+            _roslynSymbolToModelTranslator = roslynSymbolToModelTranslator;
+            _idBasedSymbolEqualityComparer = idBasedSymbolEqualityComparerProvider.Get();
+            _referenceLocationFinder = referenceLocationFinder;
+            _hasReferenceToCache = new ConcurrentLru<(IAssemblySymbol, IAssemblySymbol), bool>(HasReferenceToCacheCapacity);
+        }
+
+        public async IAsyncEnumerable<RoslynRelationship> GetBaseClassAsync(RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var baseSymbolMaybe = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+            if (!baseSymbolMaybe.HasValue)
+                yield break;
+
+            var baseClassSymbol = baseSymbolMaybe.Value.NativeSymbol.CastTo<INamedTypeSymbol>().BaseType?.Normalize();
+            if (baseClassSymbol == null || !_roslynSymbolToModelTranslator.IsModeledSymbol(baseClassSymbol))
+                yield break;
+
+            yield return CreateRoslynRelationship(baseSymbolMaybe.Value, _roslynSymbolFactory.Create(baseClassSymbol, solution), BaseType);
+        }
+
+        public IAsyncEnumerable<RoslynRelationship> GetBaseInterfacesAsync(RoslynSymbol baseSymbol, Solution solution, CancellationToken cancellationToken = default)
+            => GetRelatedTypesAsync(baseSymbol, solution, i => i.Interfaces, BaseType, cancellationToken);
+
+        public IAsyncEnumerable<RoslynRelationship> GetImplementedInterfacesAsync(RoslynSymbol baseSymbol, Solution solution, CancellationToken cancellationToken = default)
+            => GetRelatedTypesAsync(baseSymbol, solution, i => i.Interfaces, ImplementedInterface, cancellationToken);
+
+        public IAsyncEnumerable<RoslynRelationship> GetDerivedClassesAsync(RoslynSymbol baseSymbol, Solution solution, CancellationToken cancellationToken = default)
+            => GetRelatedTypesAsync(baseSymbol, solution,
+                i => SymbolFinder.FindDerivedClassesAsync(i, solution, transitive: false, cancellationToken: cancellationToken), Subtype, cancellationToken);
+
+        public IAsyncEnumerable<RoslynRelationship> GetDerivedInterfacesAsync(RoslynSymbol baseSymbol, Solution solution, CancellationToken cancellationToken = default)
+            => GetRelatedTypesAsync(baseSymbol, solution,
+                i => SymbolFinder.FindDerivedInterfacesAsync(i, solution, transitive: false, cancellationToken: cancellationToken), Subtype, cancellationToken);
+
+        public IAsyncEnumerable<RoslynRelationship> GetImplementingTypesAsync(RoslynSymbol baseSymbol, Solution solution, CancellationToken cancellationToken = default)
+            => GetRelatedTypesAsync(baseSymbol, solution,
+                i => SymbolFinder.FindImplementationsAsync(i, solution, transitive: false, cancellationToken: cancellationToken), ImplementerType, cancellationToken);
+
+        private IAsyncEnumerable<RoslynRelationship> GetRelatedTypesAsync(RoslynSymbol baseSymbol, Solution solution,
+            Func<INamedTypeSymbol, IEnumerable<INamedTypeSymbol>> relatedTypesFunc, DirectedRelationshipType directedRelationshipType,
+            CancellationToken cancellationToken)
+            => GetRelatedTypesAsync(baseSymbol, solution, i => Task.FromResult(relatedTypesFunc(i)), directedRelationshipType, cancellationToken);
+
+        /// <summary>
+        /// One relationship for each modeled type that the function gives for the resolved base symbol.
+        /// </summary>
+        private async IAsyncEnumerable<RoslynRelationship> GetRelatedTypesAsync(RoslynSymbol baseSymbol, Solution solution,
+            Func<INamedTypeSymbol, Task<IEnumerable<INamedTypeSymbol>>> relatedTypesAsyncFunc, DirectedRelationshipType directedRelationshipType,
+            [EnumeratorCancellation] CancellationToken cancellationToken)
+        {
+            var baseSymbolMaybe = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+            if (!baseSymbolMaybe.HasValue)
+                yield break;
+
+            var relatedTypeSymbols = await relatedTypesAsyncFunc(baseSymbolMaybe.Value.NativeSymbol.CastTo<INamedTypeSymbol>()).ConfigureAwait(false);
+
+            foreach (var relatedTypeSymbol in relatedTypeSymbols.Select(i => i.Normalize()).Where(_roslynSymbolToModelTranslator.IsModeledSymbol))
+                yield return CreateRoslynRelationship(baseSymbolMaybe.Value, _roslynSymbolFactory.Create(relatedTypeSymbol, solution), directedRelationshipType);
+        }
+
+        private IEnumerable<(ITypeSymbol, ISymbol)> GetAssociatedTypesCore(ITypeSymbol baseSymbol)
+        {
+            foreach (var memberSymbol in baseSymbol.GetMembers().Where(IsAssociationSymbol))
+            {
+                if (memberSymbol.GetAssociationDetails().ModeledRelatedTypeSymbol is INamedTypeSymbol relatedTypeSymbol
+                    && _roslynSymbolToModelTranslator.IsModeledSymbol(relatedTypeSymbol.Normalize()))
+                    yield return (relatedTypeSymbol.Normalize(), memberSymbol);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the modeled fields and properties that are not constants.
+        /// </summary>
+        private IAsyncEnumerable<ISymbol> FilterReferencingSymbolsAsync(IAsyncEnumerable<ISymbol> referencingSymbols, INamedTypeSymbol baseSymbol)
+            => referencingSymbols.Where(IsAssociationSymbol);
+
+        private bool IsAssociationSymbol(ISymbol symbol)
+            => (symbol is IFieldSymbol { IsConst: false } || symbol is IPropertySymbol) && _roslynSymbolToModelTranslator.IsModeledSymbol(symbol);
+
+        public async IAsyncEnumerable<RoslynRelationship> GetAssociatingTypesWithVisitorAsync(RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var baseSymbolMaybe = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+            if (!baseSymbolMaybe.HasValue)
+                yield break;
+
+            await foreach (var associatingSymbol in solution
+                .ExecuteRelatedSymbolFinderVisitorAsync(baseSymbolMaybe.Value.NativeSymbol.CastTo<INamedTypeSymbol>(), i => new AssociatingTypesFinderVisitor(i, _roslynSymbolToModelTranslator), cancellationToken)
+                .Distinct(_idBasedSymbolEqualityComparer)
+                .WithCancellation(cancellationToken)
+                .ConfigureAwait(false))
+            {
+                var associatingTypeDeclaration = _roslynSymbolFactory.Create(associatingSymbol.ContainingType, solution);
+                var associatingTypeUsage = _roslynSymbolFactory.Create(associatingSymbol, solution);
+                yield return CreateRoslynRelationship(baseSymbolMaybe.Value, associatingTypeDeclaration, AssociatingType, associatingTypeUsage);
+            }
+        }
+
+        private IAsyncEnumerable<ISymbol> GetDerivedInterfacesWithVisitorCoreAsync(INamedTypeSymbol baseSymbol, Solution solution, CancellationToken cancellationToken)
+            => solution.ExecuteRelatedSymbolFinderVisitorAsync(baseSymbol, i => new DerivedInterfacesFinderVisitor(i, _roslynSymbolToModelTranslator), cancellationToken);
+
+        private Maybe<INamedTypeSymbol> TryGetGenericTypeDefinitionCore(INamedTypeSymbol baseSymbol)
+            => baseSymbol.IsConstructedGenericType() && _roslynSymbolToModelTranslator.IsModeledSymbol(baseSymbol.OriginalDefinition)
+                ? baseSymbol.OriginalDefinition.ToMaybe()
+                : Maybe<INamedTypeSymbol>.Nothing;
+
+        private IEnumerable<ISymbol> GetContainersCore(ISymbol symbol)
+        {
+            for (var containerSymbol = symbol.ContainingSymbol; containerSymbol != null; containerSymbol = containerSymbol.ContainingSymbol)
+            {
+                if (_roslynSymbolToModelTranslator.IsModeledSymbol(containerSymbol))
+                    yield return containerSymbol;
+            }
+        }
+
+        private IEnumerable<ISymbol> GetMembersCore(ISymbol symbol)
+        {
+            var containerSymbol = symbol is IAssemblySymbol assemblySymbol ? assemblySymbol.GlobalNamespace : symbol as INamespaceOrTypeSymbol;
+            return containerSymbol?.GetMembers().Where(_roslynSymbolToModelTranslator.IsModeledSymbol) ?? Enumerable.Empty<ISymbol>();
+        }
+
+        public async IAsyncEnumerable<RoslynRelationship> GetAssociatedTypesAsync(RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default(CancellationToken))
         {
             // The resolved symbol is taken as a type symbol, so the base must be a type.
             var baseSymbolMaybe = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
@@ -55,18 +192,22 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 .ToAsyncEnumerable();
         }
 
-        public async IAsyncEnumerable<RoslynRelationship> GetConstructedGenericTypesWithVisitorAsync(RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellationAttribute] CancellationToken cancellationToken = default(CancellationToken))
+        public async IAsyncEnumerable<RoslynRelationship> GetConstructedGenericTypesWithVisitorAsync(RoslynSymbol baseSymbol,
+            Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
-            var baseSymbolMaybe = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
-            if (!baseSymbolMaybe.HasValue)
+            var maybeGenericParentRoslynSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+            if (!maybeGenericParentRoslynSymbol.HasValue)
                 yield break;
 
-            // Visitor-based variant: matches come from walking the solution rather than from
-            // derived-type lookup.
-            await foreach (var symbol in GetConstructedGenericTypesWithVisitorCoreAsync(baseSymbolMaybe.Value.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken))
+            var genericParentRoslynSymbol = maybeGenericParentRoslynSymbol.Value;
+            // Same de-duplication and cast rule as the non-visitor search, so both methods yield
+            // comparable results.
+            await foreach (var iSymbol in GetConstructedGenericTypesWithVisitorCoreAsync(
+                    genericParentRoslynSymbol.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken).Distinct(_idBasedSymbolEqualityComparer).WithCancellation(cancellationToken).ConfigureAwait(false))
             {
-                var relatedSymbol = _roslynSymbolFactory.Create(symbol, solution);
-                yield return CreateRoslynRelationship(baseSymbolMaybe.Value, relatedSymbol, DirectedRelationshipTypes.ConstructedType);
+                var newRoslynSymbol = _roslynSymbolFactory.Create(iSymbol, solution);
+                yield return CreateRoslynRelationship(genericParentRoslynSymbol, newRoslynSymbol,
+                    DirectedRelationshipTypes.ConstructedGenericType);
             }
         }
 
@@ -118,7 +259,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             {
                 // A usage that cannot be resolved in the current solution is skipped rather than
                 // ending the enumeration.
-                var maybeRelatedSymbol = await usage.TryFindInSolutionAsync(_roslynSymbolFactory, cancellationToken).ConfigureAwait(false);
+                var maybeRelatedSymbol = await usage.TryFindInSolutionAsync(solution, _roslynSymbolFactory, cancellationToken).ConfigureAwait(false);
                 if (!maybeRelatedSymbol.HasValue)
                     continue;
 
@@ -186,23 +327,6 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 .ExecuteRelatedSymbolFinderVisitorAsync(baseSymbol, i => new UsagesAsTypeArgumentFinderVisitor(i, _roslynSymbolToModelTranslator), cancellationToken);
         }
 
-        public async IAsyncEnumerable<RoslynRelationship> GetReferencedAssembliesAsync(RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellationAttribute] CancellationToken cancellationToken = default(CancellationToken))
-        {
-            var baseSymbolMaybe = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
-            if (!baseSymbolMaybe.HasValue)
-                yield break;
-
-            // The resolved symbol is taken as an assembly, so these finders expect an
-            // assembly-level base.
-            var baseAssemblySymbol = baseSymbolMaybe.Value.NativeSymbol.CastTo<IAssemblySymbol>();
-
-            foreach (var assemblySymbol in GetReferencedAssembliesCore(baseAssemblySymbol))
-            {
-                var relatedSymbol = _roslynSymbolFactory.Create(assemblySymbol, solution);
-                yield return CreateRoslynRelationship(baseSymbolMaybe.Value, relatedSymbol, DirectedRelationshipTypes.ReferencedAssembly);
-            }
-        }
-
         private IEnumerable<IAssemblySymbol> GetReferencedAssembliesCore(IAssemblySymbol baseSymbol)
         {
             // Using distinct here eliminates the several referenced modules of the same (the Roslyn API's perspective) assembly.
@@ -213,21 +337,6 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 .Distinct(SymbolEqualityComparer.Default)
                 .OfType<IAssemblySymbol>()
                 .Where(_roslynSymbolToModelTranslator.IsModeledSymbol);
-        }
-
-        public async IAsyncEnumerable<RoslynRelationship> GetReferencingAssembliesAsync(RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellationAttribute] CancellationToken cancellationToken = default(CancellationToken))
-        {
-            var baseSymbolMaybe = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
-            if (!baseSymbolMaybe.HasValue)
-                yield break;
-
-            var baseAssemblySymbol = baseSymbolMaybe.Value.NativeSymbol.CastTo<IAssemblySymbol>();
-
-            await foreach (var assemblySymbol in GetReferencingAssembliesCoreAsync(baseAssemblySymbol, solution, cancellationToken))
-            {
-                var relatedSymbol = _roslynSymbolFactory.Create(assemblySymbol, solution);
-                yield return CreateRoslynRelationship(baseSymbolMaybe.Value, relatedSymbol, DirectedRelationshipTypes.ReferencingAssembly);
-            }
         }
 
         private async IAsyncEnumerable<IAssemblySymbol> GetReferencingAssembliesCoreAsync(IAssemblySymbol baseSymbol, Solution solution, [EnumeratorCancellationAttribute] CancellationToken cancellationToken)
@@ -272,6 +381,214 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             yield return compilation.Assembly;
             foreach (var i in compilation.Assembly.GetReferencedAssemblySymbols())
                 yield return i;
+        }
+
+        public async IAsyncEnumerable<RoslynRelationship> GetAssociatingTypesAsync(RoslynSymbol baseSymbol,
+            Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var typeDeclarationSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+
+            // A type not found in the solution yields an empty sequence rather than an error.
+            if (!typeDeclarationSymbol.HasValue)
+                yield break;
+
+            var typeDeclaration = typeDeclarationSymbol.Value;
+
+            // A member that mentions the type several times yields several references, so
+            // duplicates are dropped by symbol identity to report one relationship per member.
+            var associatingTypeNatives = GetAssociatingTypesCoreAsync(typeDeclaration.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken)
+                .Distinct(_idBasedSymbolEqualityComparer)
+                .ConfigureAwait(false);
+
+            await foreach (var associatingType in associatingTypeNatives)
+            {
+                // The referencing type is the member's containing type; the member itself is kept
+                // as the usage.
+                var associatingTypeDeclaration = _roslynSymbolFactory.Create(associatingType.ContainingType, solution);
+                var associatingTypeUsage = _roslynSymbolFactory.Create(associatingType, solution);
+                yield return CreateRoslynRelationship(typeDeclaration, associatingTypeDeclaration, AssociatingType, associatingTypeUsage);
+            }
+        }
+
+        private async IAsyncEnumerable<ISymbol> GetAssociatingTypesCoreAsync(INamedTypeSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken)
+        {
+            // OriginalDefinition makes the search also match references to constructed forms of a
+            // generic type, such as Foo<int> for Foo<T>.
+            var referenceLocations = _referenceLocationFinder.FindReferenceLocationsAsync(solution, baseSymbol.OriginalDefinition, cancellationToken)
+                .WithCancellation(cancellationToken).ConfigureAwait(false);
+
+            await foreach (var referenceLocation in referenceLocations)
+            {
+                // Declared symbols at each location are filtered before being streamed on.
+                var referencingSymbols = FilterReferencingSymbolsAsync(AsyncEnumerable.ToAsyncEnumerable(await referenceLocation.FindDeclaredSymbolsAsync(baseSymbol, _idBasedSymbolEqualityComparer)), baseSymbol)
+                    .WithCancellation(cancellationToken).ConfigureAwait(false);
+
+                await foreach (var referencingSymbol in referencingSymbols)
+                    yield return referencingSymbol;
+            }
+        }
+
+        /// <summary>
+        /// Yields the chain of enclosing containers as Container relationships, starting from the
+        /// resolved base symbol.
+        /// </summary>
+        public async IAsyncEnumerable<RoslynRelationship> GetContainersAsync(RoslynSymbol baseSymbol,
+            Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var maybeContainerRoslynSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+            // A symbol not found in the solution yields an empty sequence, not an error.
+            if (!maybeContainerRoslynSymbol.HasValue)
+                yield break;
+
+            var containerRoslynSymbol = maybeContainerRoslynSymbol.Value;
+
+            foreach (var iSymbol in GetContainersCore(containerRoslynSymbol.NativeSymbol))
+            {
+                var newContainer = _roslynSymbolFactory.Create(iSymbol, solution);
+                yield return CreateRoslynRelationship(containerRoslynSymbol, newContainer, Container);
+                // Advance the source so each relationship links one container to the next. For
+                // example, containers C1 and C2 give (base→C1) then (C1→C2), not both from the
+                // base.
+                containerRoslynSymbol = newContainer;
+            }
+        }
+
+        public async IAsyncEnumerable<RoslynRelationship> GetConstructedGenericTypesAsync(RoslynSymbol baseSymbol,
+            Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var maybeGenericParentRoslynSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+            if (!maybeGenericParentRoslynSymbol.HasValue)
+                yield break;
+
+            var genericParentRoslynSymbol = maybeGenericParentRoslynSymbol.Value;
+            // Distinct uses the id-based comparer, so a constructed type found more than once is
+            // reported once. The resolved symbol must be a named type for the cast.
+            await foreach (var iSymbol in GetConstructedGenericTypeSymbolsAsync(
+                    genericParentRoslynSymbol.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken).Distinct(_idBasedSymbolEqualityComparer).WithCancellation(cancellationToken).ConfigureAwait(false))
+            {
+                var newRoslynSymbol = _roslynSymbolFactory.Create(iSymbol, solution);
+                yield return CreateRoslynRelationship(genericParentRoslynSymbol, newRoslynSymbol, DirectedRelationshipTypes.ConstructedGenericType);
+            }
+        }
+
+        /// <summary>
+        /// Yields one Subtype relationship per interface derived from the given symbol. Yields
+        /// nothing if the symbol is not found in the solution.
+        /// </summary>
+        public async IAsyncEnumerable<RoslynRelationship> GetDerivedInterfacesWithVisitorAsync(
+            RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken)
+        {
+            // Relationships start from the found symbol, not from baseSymbol, so their source is
+            // the symbol as it exists in the current solution.
+            var optionalNamedTypeSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+            if (!optionalNamedTypeSymbol.HasValue)
+                yield break;
+
+            var foundSymbol = optionalNamedTypeSymbol.Value;
+
+            // The id-based comparer drops repeats, so an interface that the visitor reaches more
+            // than once still yields only one relationship.
+            await foreach (var namedTypeSymbol in GetDerivedInterfacesWithVisitorCoreAsync(foundSymbol.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken)
+                .Distinct(_idBasedSymbolEqualityComparer)
+                .WithCancellation(cancellationToken)
+                .ConfigureAwait(false))
+            {
+                var roslynSymbol = _roslynSymbolFactory.Create(namedTypeSymbol, solution);
+                var relationship = CreateRoslynRelationship(foundSymbol, roslynSymbol, DirectedRelationshipTypes.Subtype);
+                yield return relationship;
+            }
+        }
+
+        /// <summary>
+        /// Yields at most one relationship. Yields nothing if the symbol is not found or has no
+        /// generic type definition.
+        /// </summary>
+        public async IAsyncEnumerable<RoslynRelationship> GetGenericTypeDefinitionAsync(RoslynSymbol baseSymbol, Solution solution,
+            [EnumeratorCancellation] CancellationToken cancellationToken)
+        {
+            var optionalNamedTypeSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken).ConfigureAwait(false);
+            if (!optionalNamedTypeSymbol.HasValue)
+                yield break;
+
+            var foundSymbol = optionalNamedTypeSymbol.Value;
+
+            var optionalGenericTypeDefinitionSymbol = TryGetGenericTypeDefinitionCore(foundSymbol.NativeSymbol.CastTo<INamedTypeSymbol>());
+            if (!optionalGenericTypeDefinitionSymbol.HasValue)
+                yield break;
+
+            var roslynSymbol = _roslynSymbolFactory.Create(optionalGenericTypeDefinitionSymbol.Value, solution);
+            var relationship = CreateRoslynRelationship(foundSymbol, roslynSymbol, DirectedRelationshipTypes.GenericTypeDefinition);
+            yield return relationship;
+        }
+
+        /// <summary>
+        /// Each method resolves the base symbol in the given solution first and yields an empty
+        /// sequence when it cannot be found there, rather than failing.
+        /// </summary>
+        public async IAsyncEnumerable<RoslynRelationship> GetMembersAsync(
+            RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var maybeSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken)
+                .ConfigureAwait(false);
+
+            if (!maybeSymbol.HasValue)
+                yield break;
+
+            var actualSymbol = maybeSymbol.Value;
+
+            foreach (var memberSymbol in GetMembersCore(actualSymbol.NativeSymbol))
+            {
+                var memberRoslynSymbol = _roslynSymbolFactory.Create(memberSymbol, solution);
+                // The relationship starts from the resolved symbol, not the caller's baseSymbol,
+                // so both ends are created against the same solution.
+                yield return CreateRoslynRelationship(actualSymbol, memberRoslynSymbol, CommonDirectedRelationshipTypes.Contained);
+            }
+        }
+
+        public async IAsyncEnumerable<RoslynRelationship> GetReferencedAssembliesAsync(
+            RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var maybeSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken)
+                .ConfigureAwait(false);
+
+            if (!maybeSymbol.HasValue)
+                yield break;
+
+            var actualSymbol = maybeSymbol.Value;
+
+            // The base symbol must resolve to an assembly here, since its native symbol is cast to
+            // IAssemblySymbol.
+            foreach (var assemblySymbol in GetReferencedAssembliesCore(actualSymbol.NativeSymbol.CastTo<IAssemblySymbol>()))
+            {
+                var assemblyRoslynSymbol = _roslynSymbolFactory.Create(assemblySymbol, solution);
+                yield return CreateRoslynRelationship(actualSymbol, assemblyRoslynSymbol, DirectedRelationshipTypes.ReferencedAssembly);
+            }
+        }
+
+        public async IAsyncEnumerable<RoslynRelationship> GetReferencingAssembliesAsync(
+            RoslynSymbol baseSymbol, Solution solution, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var maybeSymbol = await TryFindInSolutionAsync(baseSymbol, solution, cancellationToken)
+                .ConfigureAwait(false);
+
+            if (!maybeSymbol.HasValue)
+                yield break;
+
+            var actualSymbol = maybeSymbol.Value;
+
+            // Duplicates are dropped by symbol id rather than by instance, so each referencing
+            // assembly is reported once. The token is also passed to the stream's enumerator
+            // through WithCancellation.
+            var referencingAssemblies = GetReferencingAssembliesCoreAsync(actualSymbol.NativeSymbol.CastTo<IAssemblySymbol>(), solution, cancellationToken)
+                .Distinct(_idBasedSymbolEqualityComparer)
+                .WithCancellation(cancellationToken)
+                .ConfigureAwait(false);
+
+            await foreach (var assemblySymbol in referencingAssemblies)
+            {
+                var assemblyRoslynSymbol = _roslynSymbolFactory.Create(assemblySymbol, solution);
+                yield return CreateRoslynRelationship(actualSymbol, assemblyRoslynSymbol, DirectedRelationshipTypes.ReferencingAssembly);
+            }
         }
 
         /// <summary>

@@ -178,9 +178,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         private Maybe<ModelRelationshipId> AddRoslynRelationshipToModel(RoslynRelationship roslynRelationship,
             EdgeDirection discoveryDirection)
         {
-            // The symbol to add is the one at the far end from the discovery direction. For an
-            // outgoing search, that is the relationship's other end, not the starting symbol.
-            var extremitySymbolMaybe = roslynRelationship.GetRelatedSymbol(discoveryDirection.Opposite());
+            // The symbol to add is the one in the discovery direction. For an outgoing search, that
+            // is the relationship's target, the other end from the starting symbol.
+            var extremitySymbolMaybe = roslynRelationship.GetRelatedSymbol(discoveryDirection);
             var symbolId = _roslynModelEntity.TryAddOrUpdateRoslynSymbol(extremitySymbolMaybe);
             if (!symbolId.HasValue)
                 return Maybe<ModelRelationshipId>.Nothing;

@@ -213,9 +213,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             var toBeRemovedRelationships = roslynRelationshipsBeforeUpdate.Except(roslynRelationshipsAfterUpdate, IdBasedRoslynRelationshipEqualityComparer.Instance);
             foreach (var roslynRelationship in toBeRemovedRelationships)
             {
-                // Direction is taken relative to the updated symbol. A relationship that yields no
-                // direction for it is left in the model.
-                var directionOptional = roslynRelationship.GetEdgeDirection(newRoslynSymbol);
+                // Direction is taken relative to the updated symbol: Out when it is the source. A
+                // relationship that yields no direction for it is left in the model.
+                var directionOptional = roslynRelationship.GetEdgeDirection(newRoslynSymbol)?.Opposite();
                 if (directionOptional.HasValue)
                     _roslynModelEntity.TryRemoveRoslynRelationship(roslynRelationship.Id, directionOptional.Value);
             }
@@ -239,7 +239,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 if (!sourceWasUpdated && !targetWasUpdated) continue;
 
                 // If the relationship still exists then we must update its direction.
-                var directionOptional = roslynRelationship.GetEdgeDirection(newRoslynSymbol);
+                var directionOptional = roslynRelationship.GetEdgeDirection(newRoslynSymbol)?.Opposite();
                 if (directionOptional.HasValue)
                     _roslynModelEntity.TryAddOrUpdateRoslynRelationship(roslynRelationship, directionOptional.Value);
             }

@@ -77,6 +77,41 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             }
         }
 
+        /// <summary>
+        /// Returns the types in the solution that derive from or implement the given type, directly or not.
+        /// </summary>
+        public static IEnumerable<INamedTypeSymbol> FindReferencesAndGetDerivedTypesAsync(this Solution solution,
+            INamedTypeSymbol typeSymbol, CancellationToken cancellationToken = default)
+        {
+            var derivedTypesTask = typeSymbol.TypeKind == TypeKind.Interface
+                ? FindDerivedInterfacesAndImplementationsAsync(solution, typeSymbol, cancellationToken)
+                : SymbolFinder.FindDerivedClassesAsync(typeSymbol, solution, transitive: true, cancellationToken: cancellationToken);
+
+            return derivedTypesTask.GetAwaiter().GetResult();
+        }
+
+        private static async Task<IEnumerable<INamedTypeSymbol>> FindDerivedInterfacesAndImplementationsAsync(Solution solution,
+            INamedTypeSymbol interfaceSymbol, CancellationToken cancellationToken)
+        {
+            var derivedInterfaces = await SymbolFinder.FindDerivedInterfacesAsync(interfaceSymbol, solution, transitive: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            var implementations = await SymbolFinder.FindImplementationsAsync(interfaceSymbol, solution, transitive: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            return derivedInterfaces.Concat(implementations);
+        }
+
+        /// <summary>
+        /// Returns the types declared in the solution's source that the filter accepts.
+        /// </summary>
+        public static IEnumerable<INamedTypeSymbol> FindAllDerivedTypesInSolutionAsync(this Solution solution,
+            Func<INamedTypeSymbol, bool> filter, CancellationToken cancellationToken = default)
+        {
+            var compilations = solution.GetCompilationsAsync(cancellationToken).ToListAsync(cancellationToken).AsTask().GetAwaiter().GetResult();
+            return compilations.SelectMany(i => GetAllTypes(i.Assembly.GlobalNamespace)).Where(filter);
+        }
+
+        private static IEnumerable<INamedTypeSymbol> GetAllTypes(INamespaceOrTypeSymbol namespaceOrTypeSymbol)
+            => namespaceOrTypeSymbol.GetMembers().OfType<INamespaceOrTypeSymbol>()
+                .SelectMany(i => i is INamedTypeSymbol namedTypeSymbol ? GetAllTypes(i).Prepend(namedTypeSymbol) : GetAllTypes(i));
+
         private static IEnumerable<ISymbol> ExecuteVisitor<TSymbol>(TSymbol baseSymbol, Compilation compilation,
             Func<TSymbol, RelatedSymbolFinderVisitorBase> symbolVisitorCreatorFunc) where TSymbol : ISymbol
         {

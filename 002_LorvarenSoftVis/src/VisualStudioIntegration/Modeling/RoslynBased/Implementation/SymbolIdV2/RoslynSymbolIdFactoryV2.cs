@@ -190,6 +190,6 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 MethodSignature: GetMethodSignature(method),
                 Container: ConvertToSymbolIdParts(method.ContainingSymbol));
 
-        public override string ToString() => $"RoslynSymbolIdFactoryV2 {{ ItemCount={_cache.Count}, HitRatio={_cache.HitRatio} }}";
+        public override string ToString() => $"RoslynSymbolIdFactoryV2 {{ ItemCount={_cache.Count}, HitRatio={_cache.Metrics.Value.HitRatio} }}";
     }
 }

@@ -18,7 +18,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
     /// - two-way mappings between Roslyn symbols and model node ids,
     /// - two-way mappings between Roslyn relationships and model relationship ids.
     /// </summary>
-    public sealed class RoslynBasedModelState : IRoslynBasedModelState
+    public sealed class RoslynModelState : IRoslynModelState
     {
         private readonly IModelState _modelState;
 
@@ -51,7 +51,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
 
         public long Version { get; }
 
-        private RoslynBasedModelState(long version,
+        private RoslynModelState(long version,
             IModelState modelState,
             IImmutableDictionary<RoslynSymbolId, RoslynSymbol> roslynSymbolIdToRoslynSymbolMap,
             IImmutableDictionary<RoslynSymbolId, ModelNodeId> roslynSymbolIdToModelNodeIdMap,
@@ -76,10 +76,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             _roslynSymbolNeighborhoodToSearchStateMap = roslynSymbolNeighborhoodToSearchStateMap;
         }
 
-        public static IRoslynBasedModelState Empty(IGraphConstraintProvider graphConstraintProvider = null)
+        public static IRoslynModelState Empty(IGraphConstraintProvider graphConstraintProvider = null)
         {
             // The starting version is 0 and every map starts empty.
-            return new RoslynBasedModelState(
+            return new RoslynModelState(
                 0,
                 ModelState.Empty(graphConstraintProvider),
                 ImmutableDictionary<RoslynSymbolId, RoslynSymbol>.Empty,
@@ -98,7 +98,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         /// changes; null means keep the current map, so a map can never be set to null through
         /// here.
         /// </summary>
-        private RoslynBasedModelState With(IModelState modelState = null,
+        private RoslynModelState With(IModelState modelState = null,
             IImmutableDictionary<RoslynSymbolId, RoslynSymbol> symbolIdToSymbolMap = null,
             IImmutableDictionary<RoslynSymbolId, ModelNodeId> symbolIdToModelNodeIdMap = null,
             IImmutableDictionary<ModelNodeId, RoslynSymbolId> modelNodeIdToSymbolIdMap = null,
@@ -109,7 +109,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             IImmutableDictionary<RoslynSymbolId, SearchState> roslynSymbolIdToSearchStateMap = null,
             IImmutableDictionary<RoslynSymbolNeighborhood, SearchState> roslynSymbolNeighborhoodToSearchStateMap = null)
         {
-            return new RoslynBasedModelState(
+            return new RoslynModelState(
                 Version + 1,
                 modelState ?? _modelState,
                 symbolIdToSymbolMap ?? _roslynSymbolIdToRoslynSymbolMap,
@@ -127,9 +127,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         public override string ToString()
             => $"Model(v{Version}, n={NodeCount}, r={RelationshipCount})";
 
-        #region IRoslynBasedModelState
+        #region IRoslynModelState
 
-        public IRoslynBasedModelState SetRoslynSymbol(ModelNodeId modelNodeId, RoslynSymbol roslynSymbol)
+        public IRoslynModelState SetRoslynSymbol(ModelNodeId modelNodeId, RoslynSymbol roslynSymbol)
         {
             // A named type is refused unless IsNormalized holds, so the symbol maps only hold the
             // form that is looked up later.
@@ -151,7 +151,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         /// SetItem overwrites, so remapping a node to a different symbol id leaves the old symbol
         /// id in the symbol maps, still pointing to this node.
         /// </summary>
-        private static RoslynBasedModelState AddOrUpdateRoslynSymbol(RoslynBasedModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, ModelNodeId modelNodeId, RoslynSymbol roslynSymbol)
+        private static RoslynModelState AddOrUpdateRoslynSymbol(RoslynModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, ModelNodeId modelNodeId, RoslynSymbol roslynSymbol)
         {
             var symbolId = roslynSymbol.Id;
             var newModelState = roslynBasedModelState.With(
@@ -166,7 +166,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             return newModelState;
         }
 
-        private static RoslynBasedModelState RemoveSymbol(RoslynBasedModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, ModelNodeId modelNodeId, RoslynSymbolId roslynSymbolId)
+        private static RoslynModelState RemoveSymbol(RoslynModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, ModelNodeId modelNodeId, RoslynSymbolId roslynSymbolId)
         {
             var newModelState = roslynBasedModelState.With(
                 symbolIdToSymbolMap: roslynBasedModelState._roslynSymbolIdToRoslynSymbolMap.Remove(roslynSymbolId),
@@ -180,14 +180,14 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         /// <summary>
         /// Unlike the other setters this raises no ModelChanged event.
         /// </summary>
-        public IRoslynBasedModelState AddOrUpdateRoslynRelationship(ModelRelationshipId relationshipId, RoslynRelationship roslynRelationship)
+        public IRoslynModelState AddOrUpdateRoslynRelationship(ModelRelationshipId relationshipId, RoslynRelationship roslynRelationship)
             => AddOrUpdateRoslynRelationship(this, relationshipId, roslynRelationship);
 
         /// <summary>
         /// A model relationship can collect several Roslyn relationship ids, while each normalized
         /// id maps to exactly one model relationship; the last call for a normalized id wins.
         /// </summary>
-        private static RoslynBasedModelState AddOrUpdateRoslynRelationship(RoslynBasedModelState roslynBasedModelState, ModelRelationshipId relationshipId, RoslynRelationship roslynRelationship)
+        private static RoslynModelState AddOrUpdateRoslynRelationship(RoslynModelState roslynBasedModelState, ModelRelationshipId relationshipId, RoslynRelationship roslynRelationship)
         {
             var roslynRelationshipId = roslynRelationship.Id;
 
@@ -201,7 +201,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             return newModelState;
         }
 
-        public IRoslynBasedModelState RemoveRoslynRelationship(RoslynRelationshipId roslynRelationshipId)
+        public IRoslynModelState RemoveRoslynRelationship(RoslynRelationshipId roslynRelationshipId)
         {
             // Unknown ids return this instance unchanged; the private overload throws for them
             // instead.
@@ -214,7 +214,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         /// Expects the three maps to agree: a relationship id with no normalized entry or no id set
         /// means the maps drifted apart, and it throws instead of returning a half-updated state.
         /// </summary>
-        private static RoslynBasedModelState RemoveRoslynRelationship(RoslynBasedModelState roslynBasedModelState, RoslynRelationshipId roslynRelationshipId)
+        private static RoslynModelState RemoveRoslynRelationship(RoslynModelState roslynBasedModelState, RoslynRelationshipId roslynRelationshipId)
         {
             if (!roslynBasedModelState._roslynRelationshipIdToRoslynRelationshipMap.TryGetValue(
                     roslynRelationshipId, out var roslynRelationship))
@@ -237,14 +237,16 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 roslynRelationshipIdToRoslynRelationshipMap: roslynBasedModelState._roslynRelationshipIdToRoslynRelationshipMap.Remove(roslynRelationshipId),
                 normalizedRoslynRelationshipIdToModelRelationshipIdMap: lastOne ? roslynBasedModelState._normalizedRoslynRelationshipIdToModelRelationshipIdMap.Remove(roslynRelationship.NormalizedId) : null,
                 modelRelationshipIdToRoslynRelationshipIdsMap: roslynBasedModelState._modelRelationshipIdToRoslynRelationshipIdsMap.RemoveFromValueSet(modelRelationshipId, roslynRelationshipId),
-                roslynSymbolIdToRoslynRelationshipIdsMap: roslynBasedModelState._roslynSymbolIdToRoslynRelationshipIdsMap.RemoveFromValueSet(roslynRelationship.BaseSymbol.Id, roslynRelationshipId)
+                roslynSymbolIdToRoslynRelationshipIdsMap: roslynBasedModelState._roslynSymbolIdToRoslynRelationshipIdsMap
+                    .RemoveFromValueSet(roslynRelationship.SourceSymbol.Id, roslynRelationshipId)
+                    .RemoveFromValueSet(roslynRelationship.TargetSymbol.Id, roslynRelationshipId)
             );
         }
 
-        public IRoslynBasedModelState SetRoslynSymbolSearchState(RoslynSymbolId roslynSymbolId, SearchState searchState)
-            => SetRoslynSymbolSearchState(this, ModelChanged, roslynSymbolId, searchState);
+        public IRoslynModelState SetRoslynSymbolSearchState(RoslynSymbolId roslynSymbolId, SearchState searchState, ModelNodeId associatedModelNodeId)
+            => SetRoslynSymbolSearchState(this, ModelChanged, roslynSymbolId, searchState, associatedModelNodeId);
 
-        private static RoslynBasedModelState SetRoslynSymbolSearchState(RoslynBasedModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, RoslynSymbolId roslynSymbolId, SearchState searchState)
+        private static RoslynModelState SetRoslynSymbolSearchState(RoslynModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, RoslynSymbolId roslynSymbolId, SearchState searchState, ModelNodeId associatedModelNodeId)
         {
             // Setting a value equal to the stored one returns the same instance, so the version
             // does not change and no event is raised.
@@ -257,16 +259,16 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             var newState = roslynBasedModelState.With(
                 roslynSymbolIdToSearchStateMap: roslynBasedModelState._roslynSymbolIdToSearchStateMap.SetItem(roslynSymbolId, searchState));
 
-            modelChangedCallback?.Invoke(new RoslynSymbolSearchStateChangedEvent(roslynSymbolId, searchState));
+            modelChangedCallback?.Invoke(new RoslynSymbolSearchStateChangedEvent(roslynSymbolId, searchState, associatedModelNodeId));
             return newState;
         }
 
-        public IRoslynBasedModelState SetRelatedSymbolSearchState(RoslynSymbol roslynSymbol, DirectedRelationshipType directedRelationshipType, SearchState searchState)
-            => SetRelatedSymbolSearchState(this, ModelChanged, roslynSymbol, directedRelationshipType, searchState);
+        public IRoslynModelState SetRelatedSymbolSearchState(RoslynSymbolId roslynSymbolId, DirectedRelationshipType directedRelationshipType, SearchState searchState, ModelNodeId associatedModelNodeId)
+            => SetRelatedSymbolSearchState(this, ModelChanged, roslynSymbolId, directedRelationshipType, searchState, associatedModelNodeId);
 
-        private static RoslynBasedModelState SetRelatedSymbolSearchState(RoslynBasedModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, RoslynSymbol roslynSymbol, DirectedRelationshipType directedRelationshipType, SearchState searchState)
+        private static RoslynModelState SetRelatedSymbolSearchState(RoslynModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, RoslynSymbolId roslynSymbolId, DirectedRelationshipType directedRelationshipType, SearchState searchState, ModelNodeId associatedModelNodeId)
         {
-            var key = new RoslynSymbolNeighborhood(roslynSymbol.Id, directedRelationshipType);
+            var key = new RoslynSymbolNeighborhood(roslynSymbolId, directedRelationshipType);
 
             // Keyed by symbol id plus direction, so each direction of a symbol's neighbourhood
             // search is tracked on its own.
@@ -279,7 +281,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             var newState = roslynBasedModelState.With(
                 roslynSymbolNeighborhoodToSearchStateMap: roslynBasedModelState._roslynSymbolNeighborhoodToSearchStateMap.SetItem(key, searchState));
 
-            modelChangedCallback?.Invoke(new RelatedSymbolSearchStateChangedEvent(roslynSymbol, directedRelationshipType, searchState));
+            modelChangedCallback?.Invoke(new RelatedSymbolSearchStateChangedEvent(roslynSymbolId, directedRelationshipType, searchState, associatedModelNodeId));
             return newState;
         }
 
@@ -311,7 +313,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 ? ResolveRoslynRelationshipsById(roslynRelationshipIds)
                 : Enumerable.Empty<RoslynRelationship>();
 
-        public IEnumerable<RoslynRelationship> TryGetRoslynRelationshipsByModelNodeId(ModelNodeId modelNodeId)
+        public IEnumerable<RoslynRelationship> TryGetRoslynRelationshipsByDiscoveringModelNodeId(ModelNodeId modelNodeId)
             => _modelNodeIdToRoslynSymbolIdMap.TryGetValue(modelNodeId, out var roslynSymbolId) &&
                _roslynSymbolIdToRoslynRelationshipIdsMap.TryGetValue(roslynSymbolId, out var roslynRelationshipIds)
                 ? ResolveRoslynRelationshipsById(roslynRelationshipIds)
@@ -352,10 +354,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         /// Used for mutations that need no Roslyn-side cleanup; removals go through their own Core
         /// methods first.
         /// </summary>
-        private IRoslynBasedModelState DelegateMutator(System.Func<IModelState, IModelState> modelStateMutatorFunc)
+        private IRoslynModelState DelegateMutator(System.Func<IModelState, IModelState> modelStateMutatorFunc)
             => DelegateMutatorCore(this, ModelChanged, modelStateMutatorFunc);
 
-        private static RoslynBasedModelState DelegateMutatorCore(RoslynBasedModelState currentState, Action<ModelItemEventBase> modelChangedCallback, System.Func<IModelState, IModelState> stateMutator)
+        private static RoslynModelState DelegateMutatorCore(RoslynModelState currentState, Action<ModelItemEventBase> modelChangedCallback, System.Func<IModelState, IModelState> stateMutator)
         {
             if (modelChangedCallback != null)
                 ((IModelStateChangeEventsProvider)currentState._modelState).ModelChanged += modelChangedCallback;
@@ -378,7 +380,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         public IModelState RemoveNode(ModelNodeId nodeId)
             => RemoveNodeCore(this, ModelChanged, nodeId);
 
-        private static RoslynBasedModelState RemoveNodeCore(RoslynBasedModelState modelState, Action<ModelItemEventBase> modelChangedCallback, ModelNodeId nodeId)
+        private static RoslynModelState RemoveNodeCore(RoslynModelState modelState, Action<ModelItemEventBase> modelChangedCallback, ModelNodeId nodeId)
         {
             if (!modelState.ContainsNode(nodeId))
                 return modelState;
@@ -406,7 +408,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         public IModelState RemoveRelationship(ModelRelationshipId relationshipId)
             => RemoveRelationshipCore(this, ModelChanged, relationshipId);
 
-        private static RoslynBasedModelState RemoveRelationshipCore(RoslynBasedModelState modelState, Action<ModelItemEventBase> modelChangedCallback, ModelRelationshipId relationshipId)
+        private static RoslynModelState RemoveRelationshipCore(RoslynModelState modelState, Action<ModelItemEventBase> modelChangedCallback, ModelRelationshipId relationshipId)
         {
             if (!modelState.ContainsRelationship(relationshipId))
                 return modelState;

@@ -3,7 +3,7 @@ using Microsoft.CodeAnalysis.FindSymbols;
 using System.Collections.Generic;
 using System.Threading;
 
-namespace Lorvaren.SoftVis.Modeling.Roslyn
+namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
 {
     public interface IReferenceLocationFinder
     {

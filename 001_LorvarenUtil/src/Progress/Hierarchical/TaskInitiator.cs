@@ -1,0 +1,10 @@
+namespace Lorvaren.Util.Progress.Hierarchical
+{
+    /// <summary>
+    /// Who started a task.
+    /// </summary>
+    public enum TaskInitiator
+    {
+        User
+    }
+}
