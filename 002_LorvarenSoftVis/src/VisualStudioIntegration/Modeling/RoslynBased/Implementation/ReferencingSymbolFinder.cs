@@ -6,7 +6,6 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Lorvaren.Util;
 using Lorvaren.Util.Caching;
-using Lorvaren.Util.Channels;
 using Lorvaren.Util.Progress.Hierarchical;
 using Lorvaren.Util.Threading;
 using Microsoft.CodeAnalysis;

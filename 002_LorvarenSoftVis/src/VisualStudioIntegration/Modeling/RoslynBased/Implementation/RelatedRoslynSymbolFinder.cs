@@ -272,7 +272,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             bool IsImplementingRequestedInterface(INamedTypeSymbol i) => i.IsInterfaceOf(baseSymbol, _idBasedSymbolEqualityComparer);
             bool IsExtendingRequestedType(INamedTypeSymbol i) => i.IsImplementerOf(baseSymbol, _idBasedSymbolEqualityComparer);
 
-            var findAndProjectSymbolAsync = findAndProjectSymbolAsyncFunc(solution, cancellationToken);
+            var findAndProjectSymbolAsync = findAndProjectSymbolAsyncFunc(baseSymbol, solution, cancellationToken);
 
             // Interfaces get two passes. Distinct applies within a single pass only, so a type
             // matched by both passes is yielded once per pass.
@@ -286,7 +286,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 yield return i;
         }
 
-        private Func<Func<INamedTypeSymbol, bool>, IAsyncEnumerable<INamedTypeSymbol>> findAndProjectSymbolAsyncFunc(Solution solution, CancellationToken cancellationToken)
+        private Func<Func<INamedTypeSymbol, bool>, IAsyncEnumerable<INamedTypeSymbol>> findAndProjectSymbolAsyncFunc(INamedTypeSymbol baseSymbol, Solution solution, CancellationToken cancellationToken)
         {
             // The same pipeline runs for each filter. Normalizing happens before Distinct, so
             // several derived symbols that normalize to one are deduplicated. The inner Distinct

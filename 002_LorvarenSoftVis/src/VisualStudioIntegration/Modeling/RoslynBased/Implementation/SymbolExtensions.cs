@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Modeling;
 using Lorvaren.Util;
+using Lorvaren.Util.Collections;
 using Microsoft.CodeAnalysis;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation
