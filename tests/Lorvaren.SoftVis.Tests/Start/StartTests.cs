@@ -21,7 +21,7 @@ namespace Lorvaren.SoftVis.Tests.Start
             var (root, commands) = await StartAsync(new HostUi());
 
             Assert.Equal(LicensingState.NotLicensed, root.LicensingService.LicensingInfo.State);
-            Assert.Equal(new[] { 0x0100, 0x0101 }, commands.Select(i => i.CommandId));
+            Assert.Equal(new[] { 0x0100, 0x0101, 0x0107 }, commands.Select(i => i.CommandId));
             Assert.True(await GetCommand(commands, "ShowDiagramWindowCommand").IsEnabledAsync());
             Assert.False(await GetCommand(commands, "ShowStatusMonitorWindowCommand").IsEnabledAsync());
             Assert.Empty(root.TaskMonitor.Tasks);

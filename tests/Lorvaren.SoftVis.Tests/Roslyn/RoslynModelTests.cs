@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Lorvaren.SoftVis.Diagramming;
+using Lorvaren.SoftVis.Modeling.Definition;
+using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
+using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation;
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation.SymbolIdV1;
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation.SymbolIdV2;
+using Lorvaren.Util.TaskMonitoring;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.Text;
+using Xunit;
+using static Lorvaren.SoftVis.Modeling.Definition.CommonDirectedRelationshipTypes;
+using static Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation.DirectedRelationshipTypes;
+
+namespace Lorvaren.SoftVis.Tests.Roslyn
+{
+    public class RoslynModelTests
+    {
+        private const string Source = @"
+namespace N
+{
+    public interface IShape { }
+    public class Base { }
+    public class Base2 { }
+    public class Item { }
+    public class Shape : Base, IShape
+    {
+        public Item Item { get; set; }
+        public System.Collections.Generic.List<Item> Items;
+        public void Draw(int times) { }
+    }
+    public class Circle : Shape { }
+}";
+
+        [Fact]
+        public async Task RelatedSymbols_OfAType_EachKindFoundOnce()
+        {
+            var model = new RoslynModel(Source);
+
+            Assert.Equal(new[] { "Shape -Implementation-> IShape", "Shape -Inheritance-> Base" }, await model.ExtendAsync("Shape", BaseType));
+            Assert.Equal(new[] { "Circle -Inheritance-> Shape" }, await model.ExtendAsync("Shape", Subtype));
+            Assert.Equal(new[] { "Shape -Containment-> Draw", "Shape -Containment-> Item", "Shape -Containment-> Items" },
+                await model.ExtendAsync("Shape", Contained));
+            Assert.Equal(new[] { "Shape -Association-> Item via Item", "Shape -Association-> Item via Items" },
+                await model.ExtendAsync("Shape", AssociatedType));
+            Assert.Equal(new[] { "Shape -Implementation-> IShape" }, await model.ExtendAsync("IShape", Subtype));
+            Assert.Equal(new[] { "Shape -Association-> Item via Item", "Shape -Association-> Item via Items" },
+                await model.ExtendAsync("Item", AssociatingType));
+
+            // The two associations between Shape and Item are one model relationship.
+            var state = model.Entity.CurrentState;
+            Assert.Equal(new[] { "Association", "Containment", "Containment", "Containment", "Implementation", "Inheritance", "Inheritance" },
+                state.Relationships.Select(i => i.Stereotype).OrderBy(i => i));
+            Assert.Equal(8, state.NodeCount);
+        }
+
+        [Fact]
+        public async Task SymbolIds_V1AndV2_ResolveBackToTheSameSymbol()
+        {
+            var model = new RoslynModel(Source);
+            var drawMethod = model.GetType("Shape").GetMembers("Draw").Single();
+            var symbolFinder = new RoslynSymbolFinder(model.SymbolFactory, model.IdFactory, model.Translator);
+
+            foreach (var symbol in new[] { drawMethod, model.GetType("Shape"), drawMethod.ContainingNamespace })
+            {
+                var v1Id = RoslynSymbolHelper.CreateSymbolId(symbol);
+                var v2Id = model.IdFactory.Create(symbol);
+                Assert.Equal(v1Id.ToString(), RoslynSymbolIdParserV1.Parse(v1Id.ToString()).ToString());
+                Assert.Equal((1, 2), (v1Id.GetVersion(), v2Id.GetVersion()));
+
+                var fromV1 = await symbolFinder.TryGetRoslynSymbolByIdAsync(v1Id, model.Solution);
+                var fromV2 = await symbolFinder.TryGetRoslynSymbolByIdAsync(v2Id, model.Solution);
+                Assert.True(SymbolEqualityComparer.Default.Equals(symbol, fromV1.Value.NativeSymbol));
+                Assert.True(SymbolEqualityComparer.Default.Equals(symbol, fromV2.Value.NativeSymbol));
+            }
+        }
+
+        [Fact]
+        public async Task Updater_RemovesADeletedType_AndItsRelationships()
+        {
+            var model = new RoslynModel(Source);
+            await model.ExtendAsync("Shape", BaseType);
+            await model.ExtendAsync("Shape", Subtype);
+
+            var newSolution = model.WithSource(Source.Replace("public class Base { }", "").Replace("Shape : Base,", "Shape :"));
+            await model.Updater.UpdateModelAsync(newSolution, model.Entity.CurrentState);
+
+            Assert.Equal(new[] { "Circle", "IShape", "Shape" }, model.Entity.CurrentState.Nodes.Select(i => i.Name).OrderBy(i => i));
+            Assert.Equal(new[] { "Circle -Inheritance-> Shape", "Shape -Implementation-> IShape" }, model.GetRelationships());
+        }
+
+        [Fact]
+        public async Task Updater_FollowsARebasedType()
+        {
+            var model = new RoslynModel(Source);
+            await model.ExtendAsync("Shape", BaseType);
+            model.Entity.TryAddOrUpdateRoslynSymbol(model.SymbolFactory.Create(model.GetType("Base2"), model.Solution));
+
+            var newSolution = model.WithSource(Source.Replace("Shape : Base,", "Shape : Base2,"));
+            await model.Updater.UpdateModelAsync(newSolution, model.Entity.CurrentState);
+
+            Assert.Equal(new[] { "Shape -Implementation-> IShape", "Shape -Inheritance-> Base2" }, model.GetRelationships());
+        }
+
+        [Fact]
+        public async Task ClearModel_EmptiesTheModel()
+        {
+            var model = new RoslynModel(Source);
+            await model.ExtendAsync("Shape", Contained);
+            var command = new ClearModelCommand(new LicensedService(), model.Entity, model.RelationshipFinder,
+                new ReferencingSymbolFinder(), new TaskMonitor());
+
+            Assert.True(await command.ExecuteAsync());
+
+            Assert.True(model.Entity.CurrentState.IsEmpty);
+            Assert.Empty(model.GetRelationships());
+        }
+
+        /// <summary>
+        /// The Roslyn model's parts as the composition root joins them, over a one-project workspace of C# source.
+        /// </summary>
+        private sealed class RoslynModel
+        {
+            private readonly DocumentId _documentId;
+
+            public Solution Solution { get; }
+            public RoslynSymbolToModelTranslator Translator { get; } = new RoslynSymbolToModelTranslator { ExcludeTrivialTypes = true };
+            public RoslynSymbolIdFactoryV2 IdFactory { get; }
+            public RoslynSymbolFactory SymbolFactory { get; }
+            public RoslynRelationshipFinder RelationshipFinder { get; }
+            public RoslynModelEntity Entity { get; }
+            public RoslynModelExtender Extender { get; }
+            public RoslynModelUpdater Updater { get; }
+
+            public RoslynModel(string source)
+            {
+                var workspace = new AdhocWorkspace();
+                var project = workspace.AddProject("Lib", LanguageNames.CSharp)
+                    .AddMetadataReference(MetadataReference.CreateFromFile(typeof(object).Assembly.Location));
+                var document = project.AddDocument("Source.cs", SourceText.From(source));
+                _documentId = document.Id;
+                Solution = document.Project.Solution;
+
+                IdFactory = new RoslynSymbolIdFactoryV2(Translator);
+                SymbolFactory = new RoslynSymbolFactory(IdFactory);
+                RelationshipFinder = new RoslynRelationshipFinder(new RelatedRoslynSymbolFinder(SymbolFactory, Translator,
+                    new IdBasedSymbolEqualityComparerProvider(IdFactory, Translator), new ReferencingSymbolFinder()));
+                Entity = new RoslynModelEntity(new RoslynModelStateFactory(new RoslynModelConstraintProvider()));
+                Extender = new RoslynModelExtender(Entity, RelationshipFinder);
+                Updater = new RoslynModelUpdater(Entity, RelationshipFinder, SymbolFactory);
+            }
+
+            public Solution WithSource(string source) => Solution.WithDocumentText(_documentId, SourceText.From(source));
+
+            public INamedTypeSymbol GetType(string name)
+                => Solution.Projects.Single().GetCompilationAsync().Result.GetTypeByMetadataName("N." + name);
+
+            public async Task<IReadOnlyList<string>> ExtendAsync(string typeName, DirectedRelationshipType directedRelationshipType)
+            {
+                var nodeId = Entity.TryAddOrUpdateRoslynSymbol(SymbolFactory.Create(GetType(typeName), Solution)).Value;
+                var relationships = new List<RoslynRelationship>();
+                await foreach (var relationship in Extender.ExtendModelNodeWithRelatedNodesAsync(nodeId, Entity.CurrentState, Solution, directedRelationshipType))
+                    relationships.Add(relationship);
+                return relationships.Select(Describe).OrderBy(i => i).ToList();
+            }
+
+            public IReadOnlyList<string> GetRelationships()
+                => Entity.CurrentState.Relationships
+                    .SelectMany(i => Entity.CurrentState.TryGetRoslynRelationshipsByModelRelationshipId(i.Id))
+                    .Select(i => Describe(i).Split(new[] { " via " }, StringSplitOptions.None)[0])
+                    .Distinct().OrderBy(i => i).ToList();
+
+            private static string Describe(RoslynRelationship relationship)
+                => $"{relationship.SourceSymbol.NativeSymbol.Name} -{relationship.Stereotype}-> {relationship.TargetSymbol.NativeSymbol.Name}"
+                   + (relationship.RelationshipSymbol == null ? "" : $" via {relationship.RelationshipSymbol.NativeSymbol.Name}");
+        }
+
+        private sealed class LicensedService : ILicensingService
+        {
+            public LicensingInfo LicensingInfo { get; } = new LicensingInfo(LicensingState.ValidTrial);
+            public event Action<LicensingInfo> LicensingInfoChanged;
+            public FeatureLevel GetFeatureLevel() => FeatureLevel.Full;
+            public Task ValidateLicensingStateAsync() => Task.CompletedTask;
+            public Task<LicensingInfo> ActivateAsync(string licenseKey) => Task.FromResult(LicensingInfo);
+            public Task<LicensingInfo> StartTrialAsync(string email = null) => Task.FromResult(LicensingInfo);
+        }
+    }
+}
