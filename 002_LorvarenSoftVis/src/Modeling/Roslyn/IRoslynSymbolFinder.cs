@@ -1,3 +1,4 @@
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 using Microsoft.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,3 +1,4 @@
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 using Microsoft.CodeAnalysis;
 
 namespace Lorvaren.SoftVis.Modeling.Roslyn

@@ -1,3 +1,4 @@
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation;
 using Microsoft.CodeAnalysis;
 using System.Collections.Generic;
 
