@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Lorvaren.Util;
 using Xunit;
@@ -14,18 +13,16 @@ namespace Lorvaren.SoftVis.Tests.Util
         {
             var slow = new TaskCompletionSource<int>();
             var fast = new TaskCompletionSource<int>();
-            var results = new List<int>();
+            var results = new[] { slow.Task, fast.Task }.WhenEach().GetAsyncEnumerator();
 
-            var reading = Task.Run(async () =>
-            {
-                await foreach (var result in new[] { slow.Task, fast.Task }.WhenEach())
-                    results.Add(result);
-            });
+            var first = results.MoveNextAsync();
             fast.SetResult(2);
-            await Task.Delay(50);
+            Assert.True(await first);
+            Assert.Equal(2, results.Current);
             slow.SetResult(1);
-            await reading;
-            Assert.Equal(new[] { 2, 1 }, results);
+            Assert.True(await results.MoveNextAsync());
+            Assert.Equal(1, results.Current);
+            Assert.False(await results.MoveNextAsync());
 
             var faulted = Task.FromException<int>(new InvalidOperationException("boom"));
             await Assert.ThrowsAsync<InvalidOperationException>(async () =>
