@@ -37,7 +37,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
         public IEnumerable<ConnectorEndLabel> GetConnectorTargetLabels(IModelBasedDiagramState modelBasedDiagramState,
             DiagramConnectorId connectorId)
         {
-            var roslynBasedModelState = modelBasedDiagramState.ModelState.CastTo<IRoslynBasedModelState>();
+            var roslynBasedModelState = modelBasedDiagramState.ModelState.CastTo<IRoslynModelState>();
             // Only the first Roslyn relationship per model relationship is kept, so each model
             // relationship yields at most one label.
             var relationships = modelBasedDiagramState.GetModelRelationshipIds(connectorId)
@@ -119,7 +119,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
             // Leading "_" or "m_" on a member name is dropped so "_customer" can match a related
             // type named Customer.
             var memberName = connectorEndLabel.TextColumn2.RemovePrefixes(true, IgnoredMemberPrefixes);
-            var relatedTypeName = GetRelatedTypeName(associationDetails.DisplayedRelatedTypeSymbol);
+            var relatedTypeName = GetRelatedTypeName(associationDetails.ModeledRelatedTypeSymbol);
 
             // A multiplicity marker carries information, so the label is hidden only when the
             // first column is empty.
