@@ -57,7 +57,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
                 new MiniButtonFocusManager(),
                 new GroupDiagramNodeArranger(diagramFeatureProvider),
                 new NonGroupDiagramNodeArranger(diagramFeatureProvider),
-                new DiagramNodeContextMenuProvider());
+                new RoslynDiagramNodeContextMenuProvider(nodeId => UpdateDiagramNodeFromSource?.Execute(nodeId)));
 
             _diagramToolViewModel = new DiagramToolViewModel(diagramEntity, _diagramViewportViewModel,
                 new AutoHidePopupTextViewModel(), new StatusBarViewModel(), new GetStartedPanelViewModel(), aboutPanelViewModel);
