@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Diagramming.Implementation;
 using Lorvaren.SoftVis.Diagramming.Implementation.ModelBased;
@@ -32,7 +33,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
     /// <summary>
     /// The WPF UI of the diagram tool window: builds the window's view models and control, keeps them in step with
     /// the diagram (as its updater) and applies what the user does on the nodes to the diagram entity.
-    /// Must be created on the UI thread.
+    /// Must be created on the UI thread; calls from other threads are passed to it.
     /// </summary>
     public sealed class DiagramToolUiService : IDiagramToolUiService, IDiagramImageCreator
     {
@@ -40,6 +41,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
         private const double MaxZoom = 4;
         private const double ZoomIncrement = 0.1;
 
+        private readonly Dispatcher _dispatcher;
         private readonly IRoslynModelPresenterDiagramEntity _diagramEntity;
         private readonly DiagramToolViewModel _diagramToolViewModel;
         private readonly RoslynDiagramViewportViewModel _diagramViewportViewModel;
@@ -47,6 +49,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
 
         public DiagramToolUiService(IRoslynModelPresenterDiagramEntity diagramEntity, IAboutPanelViewModel aboutPanelViewModel)
         {
+            _dispatcher = Dispatcher.CurrentDispatcher;
             _diagramEntity = diagramEntity;
             var diagramFeatureProvider = diagramEntity.CurrentState.DiagramFeatureProvider;
 
@@ -112,28 +115,38 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
         /// </summary>
         public void UpdateLicensingInfo(LicensingInfo licensingInfo) => _diagramToolViewModel.UpdateLicensingInfo(licensingInfo);
 
-        public async Task InitializeAsync(IDiagramState diagramState, CancellationToken cancellationToken)
+        public Task InitializeAsync(IDiagramState diagramState, CancellationToken cancellationToken)
         {
-            await _diagramUiUpdater.InitializeAsync(diagramState, cancellationToken);
-            _diagramToolViewModel.RefreshStatusBar();
+            RunOnUiThread(() =>
+            {
+                _diagramUiUpdater.InitializeAsync(diagramState, cancellationToken);
+                _diagramToolViewModel.RefreshStatusBar();
+            });
+            return Task.CompletedTask;
         }
 
         public void Update(DiagramEventBatch diagramEventBatch, CancellationToken cancellationToken)
         {
-            _diagramUiUpdater.Update(diagramEventBatch, cancellationToken);
-            _diagramToolViewModel.RefreshStatusBar();
+            RunOnUiThread(() =>
+            {
+                _diagramUiUpdater.Update(diagramEventBatch, cancellationToken);
+                _diagramToolViewModel.RefreshStatusBar();
+            });
         }
 
         public void SelectNodes(IEnumerable<DiagramNodeId> nodeIds, bool focusFirstNode = true)
-            => _diagramViewportViewModel.SelectNodes(nodeIds, focusFirstNode);
+            => RunOnUiThread(() => _diagramViewportViewModel.SelectNodes(nodeIds, focusFirstNode));
 
         public void FollowDiagramNodes(IReadOnlyCollection<DiagramNodeId> nodeIds, IDiagramState diagramState)
-            => _diagramViewportViewModel.FollowDiagramNodes(nodeIds, diagramState);
+            => RunOnUiThread(() => _diagramViewportViewModel.FollowDiagramNodes(nodeIds, diagramState));
 
         public void ClearDiagramUi()
         {
-            _diagramUiUpdater.Clear();
-            _diagramToolViewModel.Clear();
+            RunOnUiThread(() =>
+            {
+                _diagramUiUpdater.Clear();
+                _diagramToolViewModel.Clear();
+            });
         }
 
         /// <summary>
@@ -175,6 +188,14 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
             progress?.Report(new StepProgress(3, totalSteps));
 
             return bitmap;
+        }
+
+        private void RunOnUiThread(Action action)
+        {
+            if (_dispatcher.CheckAccess())
+                action();
+            else
+                _dispatcher.Invoke(action);
         }
 
         private void SubscribeToViewportEvents()
