@@ -1,4 +1,4 @@
-namespace Lorvaren.SoftVis.Diagramming.ColaLayout
+namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
 {
     /// <summary>
     /// Names one of the two coordinate axes the layout works along.

@@ -1,4 +1,6 @@
-namespace Lorvaren.SoftVis.Diagramming.ColaLayout
+using Lorvaren.SoftVis.Diagramming.Definition;
+
+namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
 {
     /// <summary>
     /// Defines the distance between two nodes along an axis.
@@ -9,8 +11,8 @@ namespace Lorvaren.SoftVis.Diagramming.ColaLayout
     /// <param name="Separation">The separation between the two nodes.</param>
     public sealed record ConstraintSpecification(
         Axis Axis,
-        int Node1Id,
-        int Node2Id,
+        DiagramNodeId Node1Id,
+        DiagramNodeId Node2Id,
         double Separation
     );
 }

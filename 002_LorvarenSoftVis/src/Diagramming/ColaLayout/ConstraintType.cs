@@ -1,4 +1,4 @@
-namespace Lorvaren.SoftVis.Diagramming.ColaLayout
+namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
 {
     /// <summary>
     /// Kind of layout constraint to apply; None adds no constraint.

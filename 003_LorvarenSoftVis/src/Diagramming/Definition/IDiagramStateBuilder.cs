@@ -4,7 +4,7 @@ using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.Graphs;
 using Lorvaren.SoftVis.Graphs.TypeConstrained;
 using Lorvaren.Util;
-using QuickGraph;
+using QuikGraph;
 using Serilog;
 
 namespace Lorvaren.SoftVis.Diagramming.Definition

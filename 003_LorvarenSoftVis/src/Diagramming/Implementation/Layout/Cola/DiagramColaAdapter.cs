@@ -6,8 +6,8 @@ using Cola;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.Util;
-using QuickGraph;
-using QuickGraph.Algorithms;
+using QuikGraph;
+using QuikGraph.Algorithms;
 
 //
 // This class incrementally builds a layout description which is eventually passed to the layout algorithm (ColaLayout).

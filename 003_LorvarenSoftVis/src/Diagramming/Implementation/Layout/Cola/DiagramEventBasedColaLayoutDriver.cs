@@ -86,7 +86,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
                 // Nodes are added top-down so each parent is already in the map when its children
                 // look it up.
                 foreach (var diagramNode in diagramState.GetNodesInTopDownOrder())
-                    AddNode(diagramNode, diagramState.TryGetParentNodeId(diagramNode.Id).ToValueOrDefault());
+                    AddNode(diagramNode, diagramState.TryGetParentNodeId(diagramNode.Id).ToNullable());
 
                 foreach (var connector in diagramState.Connectors)
                     AddConnector(connector, diagramState);
