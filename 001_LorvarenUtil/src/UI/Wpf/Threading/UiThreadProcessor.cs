@@ -24,8 +24,20 @@ namespace Lorvaren.Util.UI.Wpf.Threading
 
         protected override Task<bool> RunCycleAsync(CancellationToken cancellationToken)
         {
-            var isIdle = (bool)_dispatcher.Invoke(new Func<bool>(() => _cycle(cancellationToken)));
-            return Task.FromResult(isIdle);
+            // BeginInvoke with a priority is the one dispatcher call that both WPF and Mono's WindowsBase carry out.
+            var result = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                try
+                {
+                    result.SetResult(_cycle(cancellationToken));
+                }
+                catch (Exception e)
+                {
+                    result.SetException(e);
+                }
+            }));
+            return result.Task;
         }
     }
 }
