@@ -17,10 +17,16 @@ namespace Lorvaren.Util.Threading
             _cycleAsync = cycleAsync;
         }
 
+        /// <summary>
+        /// A cycle that finished without waiting for anything counts as idle, so a cycle that found nothing to do
+        /// does not make the loop spin.
+        /// </summary>
         protected override async Task<bool> RunCycleAsync(CancellationToken cancellationToken)
         {
-            await _cycleAsync(cancellationToken).ConfigureAwait(false);
-            return false;
+            var cycle = _cycleAsync(cancellationToken);
+            var isIdle = cycle.IsCompleted;
+            await cycle.ConfigureAwait(false);
+            return isIdle;
         }
     }
 }

@@ -6,6 +6,7 @@ using Lorvaren.SoftVis.App;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Diagramming.Implementation.Persistence;
 using Lorvaren.SoftVis.Geometry;
+using Lorvaren.SoftVis.Tests.Layout;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.App.Services;
 using Xunit;
@@ -54,6 +55,8 @@ namespace Lorvaren.SoftVis.Tests.Diagram
             diagram.AddToDiagram(baseClass, 10, 20);
             diagram.Entity.UpdateNodePinState(diagram.AddToDiagram(derivedClass, 300, 400));
             diagram.Entity.WithProperty("AreNodeDescriptionsVisible", true);
+            // Stopped, so the automatic layout does not move the nodes between here and the save.
+            await document.StopAsync();
             var saved = document.CurrentState;
             await service.SaveDiagramAsync(document.Id, _path);
 
@@ -77,7 +80,7 @@ namespace Lorvaren.SoftVis.Tests.Diagram
                 new DiagramStateDtoMapper<string, string>(diagram.BuilderFactory, new PayloadDtoMapper(), new PayloadDtoMapper(), new PropertyDtoMapper()));
             var service = new DiagramDocumentService(diagram.BuilderFactory, diagram.IdGenerator, serializer);
             var ui = new TestDiagramUi();
-            var document = new DiagramDocument(DiagramId.Create(), diagram.Entity, ui, ui);
+            var document = new DiagramDocument(DiagramId.Create(), diagram.Entity, ui, ui, TestDispatcherProvider.Instance);
             service.Add(document);
             await document.StartAsync();
             return (diagram, service, document);

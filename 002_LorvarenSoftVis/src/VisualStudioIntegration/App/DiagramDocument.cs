@@ -1,22 +1,23 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.App;
-using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Diagramming.Definition.ModelBased;
+using Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola;
 using Lorvaren.SoftVis.UI.Wpf.ViewModels.Updaters;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf;
 using Lorvaren.Util.Threading;
+using Lorvaren.Util.UI.Wpf;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.App
 {
     /// <summary>
     /// A diagram as the user works on it: its entity, the window UI that shows it, the file it was
     /// loaded from or saved to, and whether it has unsaved changes. While started, the changes of
-    /// the entity reach the window.
+    /// the entity reach the window and the automatic layout, whose results come back to the entity.
     /// </summary>
     public sealed class DiagramDocument
     {
-        private readonly IDiagramUiUpdater _diagramUiUpdater;
+        private readonly UiUpdaterBackgroundProcessor _uiUpdaterBackgroundProcessor;
 
         public DiagramId Id { get; }
         public IModelBasedDiagramEntity Entity { get; }
@@ -32,16 +33,16 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         /// </summary>
         public string Filename { get; set; }
 
-        public ProcessingState State { get; private set; }
+        public ProcessingState State => _uiUpdaterBackgroundProcessor.State;
 
-        public DiagramDocument(DiagramId id, IModelBasedDiagramEntity entity, IDiagramToolUiService ui, IDiagramUiUpdater diagramUiUpdater)
+        public DiagramDocument(DiagramId id, IModelBasedDiagramEntity entity, IDiagramToolUiService ui, IDiagramUiUpdater diagramUiUpdater,
+            IDispatcherProvider dispatcherProvider)
         {
             Id = id;
             Entity = entity;
             Ui = ui;
-            _diagramUiUpdater = diagramUiUpdater;
-
-            Entity.StateChanged += OnEntityStateChanged;
+            _uiUpdaterBackgroundProcessor = new UiUpdaterBackgroundProcessor(entity, diagramUiUpdater,
+                new DiagramEventBasedColaLayoutDriver(new DiagramColaAdapter()), dispatcherProvider);
         }
 
         public IModelBasedDiagramState CurrentState => Entity.CurrentState;
@@ -52,27 +53,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         public bool IsInInitialState => Filename == null && CurrentState.IsEmpty;
 
         /// <summary>
-        /// The window is brought up to the current state first.
+        /// The window and the layout are brought up to the current state first.
         /// </summary>
-        public async Task StartAsync(CancellationToken cancellationToken = default)
-        {
-            if (State == ProcessingState.Running)
-                return;
+        public Task StartAsync(CancellationToken cancellationToken = default) => _uiUpdaterBackgroundProcessor.StartAsync(cancellationToken);
 
-            await _diagramUiUpdater.InitializeAsync(CurrentState, cancellationToken).ConfigureAwait(false);
-            State = ProcessingState.Running;
-        }
-
-        public Task StopAsync(CancellationToken cancellationToken = default)
-        {
-            State = ProcessingState.Stopped;
-            return Task.CompletedTask;
-        }
-
-        private void OnEntityStateChanged(DiagramEventBatch diagramEventBatch)
-        {
-            if (State == ProcessingState.Running)
-                _diagramUiUpdater.Update(diagramEventBatch, CancellationToken.None);
-        }
+        public Task StopAsync(CancellationToken cancellationToken = default) => _uiUpdaterBackgroundProcessor.StopAsync(cancellationToken);
     }
 }
