@@ -6,7 +6,6 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Lorvaren.Util;
 using Lorvaren.Util.Caching;
-using Lorvaren.Util.Channels;
 using Lorvaren.Util.Progress.Hierarchical;
 using Lorvaren.Util.Threading;
 using Microsoft.CodeAnalysis;
@@ -17,8 +16,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
 {
     /// <summary>
     /// Finds symbols referencing a symbol from a roslyn solution.
+    /// Caches the found reference locations per symbol and solution until ClearCache.
     /// </summary>
-    public sealed class ReferencingSymbolFinder : IReferencingSymbolFinder
+    public sealed class ReferencingSymbolFinder : IReferenceLocationFinder
     {
         private readonly IHierarchicalProgress _progress;
         private readonly ConcurrentAsyncEnumerableCache<ReferenceLocation> _resultCache;
@@ -28,6 +28,11 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             _progress = progress;
             _resultCache = new ConcurrentAsyncEnumerableCache<ReferenceLocation>(maxCachedItemCount);
         }
+
+        public IAsyncEnumerable<ReferenceLocation> FindReferenceLocationsAsync(Solution solution, ISymbol symbol, CancellationToken cancellationToken = default)
+            => FindReferenceLocationsAsync(solution, symbol, null, cancellationToken);
+
+        public void ClearCache() => _resultCache.Clear();
 
         public async IAsyncEnumerable<ReferenceLocation> FindReferenceLocationsAsync(Solution solution, ISymbol symbol, ProgressHandle? parentProgressHandle = null,
             [EnumeratorCancellation] CancellationToken cancellationToken = default)
