@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.Linq;
 using Lorvaren.Util;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
+using Lorvaren.SoftVis.VisualStudioIntegration.UI;
 using MoreLinq;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming

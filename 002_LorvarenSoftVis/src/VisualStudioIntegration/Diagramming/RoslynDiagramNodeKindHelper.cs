@@ -18,7 +18,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
         /// Assembly and Namespace must match exactly. The five names in TypeStereotypes map to
         /// Type, and any other stereotype falls through to Member. Matching is case-sensitive.
         /// </summary>
-        public static RoslynDiagramNodeKind GetDiagramNodeKind(string stereotype)
+        public static RoslynDiagramNodeKind GetDiagramNodeKind(this string stereotype)
         {
             switch (stereotype)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Lorvaren.Util;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
+using Lorvaren.SoftVis.VisualStudioIntegration.UI;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
 {

@@ -133,7 +133,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
         /// NOTE: roslynSymbol must be a class or interface.
         /// </summary>
         public async IAsyncEnumerable<DiagramNodeAddResult> AddTypeHierarchyAsync(RoslynSymbol roslynSymbol, int? maxResultCount = null,
-            Point2D? initialNodeCenter = null, bool randomizePosition = false,
+            Point2D? initialNodeCenter = null, bool addImplementsRelationships = false, bool randomizePosition = false,
             [EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
             if (!CanHaveTypeHierarchy(roslynSymbol))
@@ -184,8 +184,12 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
 
                 // These enumerables are lazy, so the model is only extended while the diagram pass
                 // pulls from them. When the node limit stops that pass, the model is not extended
-                // any further either. Base types are walked before subtypes.
+                // any further either. Base types are walked before subtypes; implemented interfaces
+                // and implementers are walked with them when asked for.
                 var basesAndInterfaces = ExtendNodeRecursiveAsync(nodeToExtendId.Value, nodeToExtendSolution, DirectedRelationshipTypes.BaseType, cancellationToken);
+                if (addImplementsRelationships)
+                    basesAndInterfaces = basesAndInterfaces.Concat(
+                        ExtendNodeRecursiveAsync(nodeToExtendId.Value, nodeToExtendSolution, DirectedRelationshipTypes.ImplementedInterface, cancellationToken));
                 var extendedBasesAndInterfacesDiagramNodesAddedNow =
                     AddModelNodesToDiagramAsync(basesAndInterfaces, addedDiagramNodeIds, maxResultCount, initialNodeCenter, randomizePosition, cancellationToken);
 
@@ -199,6 +203,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
                 }
 
                 var subtypes = ExtendNodeRecursiveAsync(nodeToExtendId.Value, nodeToExtendSolution, DirectedRelationshipTypes.Subtype, cancellationToken);
+                if (addImplementsRelationships)
+                    subtypes = subtypes.Concat(
+                        ExtendNodeRecursiveAsync(nodeToExtendId.Value, nodeToExtendSolution, DirectedRelationshipTypes.ImplementerType, cancellationToken));
                 var extendedSubtypesDiagramNodesAddedNow =
                     AddModelNodesToDiagramAsync(subtypes, addedDiagramNodeIds, maxResultCount, initialNodeCenter, randomizePosition, cancellationToken);
 

@@ -6,7 +6,7 @@ using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 using Lorvaren.Util;
 using Microsoft.CodeAnalysis;
 using Lorvaren.SoftVis.Diagramming;
-using Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.RoslynBased;
+using Lorvaren.SoftVis.VisualStudioIntegration.UI;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation

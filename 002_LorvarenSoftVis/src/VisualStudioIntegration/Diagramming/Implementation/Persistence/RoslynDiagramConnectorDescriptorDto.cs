@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Lorvaren.SoftVis.Diagramming.Persistence.V1;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Persistence
 {

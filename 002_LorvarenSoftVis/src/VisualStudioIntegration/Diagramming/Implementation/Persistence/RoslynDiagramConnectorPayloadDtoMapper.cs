@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lorvaren.SoftVis.Diagramming.Implementation.Persistence;
+using Lorvaren.SoftVis.Diagramming.Persistence.V1;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
+using Lorvaren.SoftVis.VisualStudioIntegration.UI;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Persistence
 {

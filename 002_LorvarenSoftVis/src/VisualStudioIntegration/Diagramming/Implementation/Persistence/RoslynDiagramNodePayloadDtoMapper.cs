@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Lorvaren.SoftVis.Diagramming.Implementation.Persistence;
+using Lorvaren.SoftVis.Diagramming.Persistence.V1;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Persistence

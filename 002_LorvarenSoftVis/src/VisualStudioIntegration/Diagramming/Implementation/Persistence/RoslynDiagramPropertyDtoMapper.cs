@@ -1,5 +1,6 @@
 using System;
 using Lorvaren.SoftVis.Diagramming.Implementation.Persistence;
+using Lorvaren.SoftVis.Diagramming.Persistence.V1;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Persistence
 {
@@ -13,7 +14,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Pe
 			// Only AreNodeDescriptionsVisible can be saved. Any other key throws.
 			switch (key)
 			{
-                case nameof(RoslynDiagram.AreNodeDescriptionsVisible):
+                case DiagramPropertyNames.AreNodeDescriptionsVisibleName:
 					// A null value stays null, so an unset nullable bool survives the round trip.
 					return value?.ToString();
 
@@ -26,7 +27,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Pe
 		{
 			switch (key)
 			{
-				case nameof(RoslynDiagram.AreNodeDescriptionsVisible):
+				case DiagramPropertyNames.AreNodeDescriptionsVisibleName:
 					return DeserializeNullableBool(valueDto);
 
 				default:

@@ -1,4 +1,5 @@
 using Lorvaren.SoftVis.Diagramming.Implementation.Persistence;
+using Lorvaren.SoftVis.Diagramming.Persistence.V1;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Persistence
 {
