@@ -4,7 +4,6 @@ using Lorvaren.SoftVis.VisualStudioIntegration.Diagramming;
 using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 using Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow;
-using Lorvaren.SoftVis.VisualStudioIntegration.Util.RoslynWrappers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -118,7 +118,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
                                 _diagramEntity.UpdateModel(_modelEntity.CurrentState);
                                 return i;
                             })
-                        .Select(i => _diagramEntity.TryAddOrUpdateModelRelationship(i));
+                        .Select(i => i.Select(j => _diagramEntity.TryAddOrUpdateModelRelationship(j)));
 
                     // Callers receive the parent's node result, not the relationship.
                     return nodeAddResult;
