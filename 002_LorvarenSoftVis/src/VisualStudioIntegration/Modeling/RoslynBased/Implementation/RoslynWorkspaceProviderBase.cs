@@ -19,12 +19,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
     /// </summary>
     public abstract class RoslynWorkspaceProviderBase : IRoslynWorkspaceProvider
     {
-        private readonly IRoslynSymbolFactory _roslynSymbolFactory;
-
-        protected RoslynWorkspaceProviderBase(IRoslynSymbolFactory roslynSymbolFactory)
-        {
-            _roslynSymbolFactory = roslynSymbolFactory;
-        }
+        /// <summary>
+        /// Set by the host from the composition root, which creates the symbol layer.
+        /// </summary>
+        public IRoslynSymbolFactory RoslynSymbolFactory { get; set; }
 
         public abstract Task<Workspace> GetWorkspaceAsync();
         public abstract Task<Maybe<RoslynSymbol>> TryGetCurrentRoslynSymbolAsync();
@@ -49,7 +47,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             var symbol = await SymbolFinder.FindSymbolAtPositionAsync(document, position).ConfigureAwait(false)
                          ?? semanticModel.GetEnclosingSymbol(position);
 
-            return symbol == null ? Maybe<RoslynSymbol>.Nothing : _roslynSymbolFactory.Create(symbol, solution).ToMaybe();
+            return symbol == null ? Maybe<RoslynSymbol>.Nothing : RoslynSymbolFactory.Create(symbol, solution).ToMaybe();
         }
 
         /// <summary>
@@ -103,7 +101,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
 
                 var symbol = semanticModel.GetDeclaredSymbol(declaration, cancellationToken);
                 if (symbol != null)
-                    yield return _roslynSymbolFactory.Create(symbol, document.Project.Solution);
+                    yield return RoslynSymbolFactory.Create(symbol, document.Project.Solution);
             }
         }
 
