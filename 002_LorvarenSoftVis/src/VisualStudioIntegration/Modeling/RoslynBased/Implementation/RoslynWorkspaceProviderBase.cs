@@ -47,7 +47,12 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             var symbol = await SymbolFinder.FindSymbolAtPositionAsync(document, position).ConfigureAwait(false)
                          ?? semanticModel.GetEnclosingSymbol(position);
 
-            return symbol == null ? Maybe<RoslynSymbol>.Nothing : RoslynSymbolFactory.Create(symbol, solution).ToMaybe();
+            // The symbol at the caret need not be one the model holds (e.g. a local variable), so it gets a version 1 id,
+            // which any symbol has; the commands take the modeled symbols it stands for.
+            var project = document.Project;
+            return symbol == null
+                ? Maybe<RoslynSymbol>.Nothing
+                : new RoslynSymbol(RoslynSymbolHelper.CreateSymbolId(symbol), symbol, solution, project.Name, project.Name).ToMaybe();
         }
 
         /// <summary>
