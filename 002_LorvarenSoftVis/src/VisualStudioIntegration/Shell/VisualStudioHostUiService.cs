@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI;
 using Lorvaren.Util.Threading;
+using EnvDTE;
+using EnvDTE80;
 using Microsoft;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
@@ -18,6 +22,11 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
     /// </summary>
     internal sealed class VisualStudioHostUiService : IHostUiService
     {
+        // The kinds of Solution Explorer items that hold other items (EnvDTE's vsProjectKindSolutionFolder and
+        // vsProjectItemKindPhysicalFolder).
+        private const string SolutionFolderKind = "{66A26720-8FB5-11D2-AA7E-00C04F688DDE}";
+        private const string PhysicalFolderKind = "{6BB5F8EF-4483-11D3-8BCF-00C04F8EC28C}";
+
         private readonly AsyncPackage _package;
 
         public VisualStudioHostUiService(AsyncPackage package)
@@ -42,14 +51,65 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
             await _package.ShowToolWindowAsync(typeof(StatusMonitorToolWindow), 0, create: true, _package.DisposalToken);
         }
 
-        public Task<SolutionItems> GetSelectedSolutionExplorerItemsAsync()
+        public async Task<SolutionItems> GetSelectedSolutionExplorerItemsAsync()
         {
-            throw new NotImplementedException("Solution Explorer items come with the Roslyn workspace.");
+            var dte = await GetDteAsync();
+            var selectedItems = (object[])dte.ToolWindows.SolutionExplorer.SelectedItems;
+            return new SolutionItems(selectedItems.OfType<UIHierarchyItem>().SelectMany(i => GetSolutionItems(i.Object)).ToList());
         }
 
-        public Task<SolutionItems> GetSolutionExplorerItemsAsync(IEnumerable<SolutionItemSpecification> solutionItemSpecifications)
+        /// <summary>
+        /// A physical folder stands for the files under it, a solution folder for the projects in it.
+        /// </summary>
+        public async Task<SolutionItems> GetSolutionExplorerItemsAsync(IEnumerable<SolutionItemSpecification> solutionItemSpecifications)
         {
-            throw new NotImplementedException("Solution Explorer items come with the Roslyn workspace.");
+            var dte = await GetDteAsync();
+            var solutionFolders = dte.Solution.Projects.OfType<Project>().Where(i => i.Kind == SolutionFolderKind).ToList();
+            return new SolutionItems(solutionItemSpecifications.SelectMany(i => GetSolutionItems(i, solutionFolders)).ToList());
+        }
+
+        private static IEnumerable<(SolutionItemType, string)> GetSolutionItems(SolutionItemSpecification solutionItemSpecification,
+            IReadOnlyCollection<Project> solutionFolders)
+        {
+            switch (solutionItemSpecification.Type)
+            {
+                case SolutionItemSpecificationType.Project:
+                    return new[] { (SolutionItemType.Project, solutionItemSpecification.Path) };
+                case SolutionItemSpecificationType.SolutionFolder:
+                    return solutionFolders.Where(i => i.Name == solutionItemSpecification.Path).SelectMany(GetSolutionItems);
+                case SolutionItemSpecificationType.PhysicalFolder:
+                    return Directory.EnumerateFiles(solutionItemSpecification.Path, "*", SearchOption.AllDirectories).Select(i => (SolutionItemType.Document, i));
+                default:
+                    return new[] { (SolutionItemType.Document, solutionItemSpecification.Path) };
+            }
+        }
+
+        private static IEnumerable<(SolutionItemType, string)> GetSolutionItems(object solutionExplorerItem)
+        {
+            switch (solutionExplorerItem)
+            {
+                case Solution solution:
+                    return solution.Projects.OfType<Project>().SelectMany(GetSolutionItems);
+                case Project project when project.Kind == SolutionFolderKind:
+                    return project.ProjectItems.OfType<ProjectItem>().Select(i => i.SubProject).Where(i => i != null).SelectMany(GetSolutionItems);
+                case Project project:
+                    return new[] { (SolutionItemType.Project, project.FullName) };
+                case ProjectItem projectItem:
+                    var childItems = projectItem.ProjectItems?.OfType<ProjectItem>().SelectMany(GetSolutionItems) ?? Enumerable.Empty<(SolutionItemType, string)>();
+                    return projectItem.Kind == PhysicalFolderKind
+                        ? childItems
+                        : childItems.Prepend((SolutionItemType.Document, projectItem.FileNames[1]));
+                default:
+                    return Enumerable.Empty<(SolutionItemType, string)>();
+            }
+        }
+
+        private async Task<DTE2> GetDteAsync()
+        {
+            await _package.JoinableTaskFactory.SwitchToMainThreadAsync();
+            var dte = (DTE2)await _package.GetServiceAsync(typeof(SDTE));
+            Assumes.Present(dte);
+            return dte;
         }
 
         public async Task<bool> IsSolutionFullyLoadedAsync()
