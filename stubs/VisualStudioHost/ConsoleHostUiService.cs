@@ -3,6 +3,8 @@
 // under Mono; they fail there.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.VisualStudioIntegration;
@@ -56,14 +58,46 @@ namespace Lorvaren.SoftVis.VisualStudioHost
             return Task.CompletedTask;
         }
 
-        public Task<SolutionItems> GetSelectedSolutionExplorerItemsAsync()
+        /// <summary>
+        /// The Solution Explorer selection: paths typed with the command.
+        /// </summary>
+        public IReadOnlyCollection<string> SelectedPaths { get; set; } = Array.Empty<string>();
+
+        /// <summary>
+        /// A typed path points to a folder, a project file or a file, as a Solution Explorer item does.
+        /// </summary>
+        public static SolutionItemSpecification GetSolutionItemSpecification(string path)
         {
-            throw new NotImplementedException("Solution Explorer items come with the Roslyn workspace.");
+            var fullPath = Path.GetFullPath(path);
+            if (Directory.Exists(fullPath))
+                return new SolutionItemSpecification(SolutionItemSpecificationType.PhysicalFolder, fullPath);
+
+            return fullPath.EndsWith(".csproj", StringComparison.OrdinalIgnoreCase)
+                ? new SolutionItemSpecification(SolutionItemSpecificationType.Project, fullPath)
+                : new SolutionItemSpecification(SolutionItemSpecificationType.PhysicalFile, fullPath);
         }
 
+        public Task<SolutionItems> GetSelectedSolutionExplorerItemsAsync()
+            => GetSolutionExplorerItemsAsync(SelectedPaths.Select(GetSolutionItemSpecification));
+
+        /// <summary>
+        /// A folder stands for the C# files under it; the solution has no solution folders.
+        /// </summary>
         public Task<SolutionItems> GetSolutionExplorerItemsAsync(IEnumerable<SolutionItemSpecification> solutionItemSpecifications)
         {
-            throw new NotImplementedException("Solution Explorer items come with the Roslyn workspace.");
+            var items = solutionItemSpecifications.SelectMany(i =>
+            {
+                switch (i.Type)
+                {
+                    case SolutionItemSpecificationType.Project:
+                        return new[] { (SolutionItemType.Project, i.Path) };
+                    case SolutionItemSpecificationType.PhysicalFolder:
+                        return Directory.GetFiles(i.Path, "*.cs", SearchOption.AllDirectories).Select(j => (SolutionItemType.Document, j));
+                    default:
+                        return new[] { (SolutionItemType.Document, i.Path) };
+                }
+            });
+            return Task.FromResult(new SolutionItems(items.ToList()));
         }
 
         /// <summary>

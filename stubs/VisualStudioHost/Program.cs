@@ -5,8 +5,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
+using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI;
+using Lorvaren.Util.Collections;
 
 namespace Lorvaren.SoftVis.VisualStudioHost
 {
@@ -30,14 +33,19 @@ namespace Lorvaren.SoftVis.VisualStudioHost
             Console.WriteLine($"Solution folder {solutionFolder}: {csharpFileCount} C# files");
 
             var hostUiService = new ConsoleHostUiService();
-            var compositionRoot = new CompositionRoot(hostUiService);
+            var roslynWorkspaceProvider = new ConsoleRoslynWorkspaceProvider(solutionFolder);
+            var diagramToolUiService = new ConsoleDiagramToolUiService();
+            var compositionRoot = new CompositionRoot(hostUiService, roslynWorkspaceProvider, diagramToolUiService, diagramToolUiService);
+            roslynWorkspaceProvider.RoslynSymbolFactory = compositionRoot.RoslynSymbolFactory;
             hostUiService.TaskMonitor = compositionRoot.TaskMonitor;
             hostUiService.Commands = await compositionRoot.StartAsync();
 
             var licensingService = compositionRoot.LicensingService;
             Console.WriteLine($"License: {licensingService.LicensingInfo.State}. {licensingService.LicensingInfo.ToDescription()}");
             await hostUiService.UpdateCommandUiAsync();
-            Console.WriteLine("Type a command name, 'list', 'activate <key>', 'trial [<email>]' or 'quit'.");
+            Console.WriteLine("Type a command name, 'list', 'activate <key>', 'trial [<email>]' or 'quit'. With the commands that add to the diagram:");
+            Console.WriteLine("  AddCurrentSymbolToDiagramWithHierarchy <file:line:column of the caret>, AddSelectedSolutionItemsToDiagram <paths>,");
+            Console.WriteLine("  AddSolutionItemsToDiagram <x,y where dropped> <paths>, AddItemsToDiagram <names of model nodes>");
 
             while (true)
             {
@@ -68,13 +76,42 @@ namespace Lorvaren.SoftVis.VisualStudioHost
                         Console.WriteLine((await licensingService.StartTrialAsync(argument)).ToActivationOutcomeMessage());
                         break;
                     default:
-                        await RunCommandAsync(hostUiService, words[0], argument);
+                        await RunCommandAsync(hostUiService, words[0], GetCommandParameter(words[0], argument ?? string.Empty,
+                            hostUiService, roslynWorkspaceProvider, compositionRoot));
                         break;
                 }
             }
         }
 
-        private static async Task RunCommandAsync(ConsoleHostUiService hostUiService, string name, string argument)
+        /// <summary>
+        /// What Visual Studio would have when the command is invoked: the caret, the Solution Explorer selection, the
+        /// items dropped on the diagram, or the model nodes picked on it.
+        /// </summary>
+        private static object GetCommandParameter(string name, string argument, ConsoleHostUiService hostUiService,
+            ConsoleRoslynWorkspaceProvider roslynWorkspaceProvider, CompositionRoot compositionRoot)
+        {
+            var words = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            switch (name.ToLowerInvariant())
+            {
+                case "addcurrentsymboltodiagramwithhierarchy":
+                    roslynWorkspaceProvider.Caret = argument;
+                    return null;
+                case "addselectedsolutionitemstodiagram":
+                    hostUiService.SelectedPaths = words;
+                    return null;
+                case "addsolutionitemstodiagram":
+                    return new AddSolutionItemsToDiagramCommandParameters(
+                        words.Skip(1).Select(ConsoleHostUiService.GetSolutionItemSpecification).ToList(), Point2D.Parse(words.FirstOrDefault() ?? "0,0"));
+                case "additemstodiagram":
+                    var diagramDocument = compositionRoot.DiagramDocumentService.TryGetById(AppDefaults.DiagramId).Value;
+                    var modelNodeIds = diagramDocument.CurrentState.ModelState.Nodes.Where(i => i.Name.In(words)).Select(i => i.Id).ToList();
+                    return new AddItemsToDiagramCommandParameters(modelNodeIds, diagramDocument.Ui.ViewportRect.Center);
+                default:
+                    return argument;
+            }
+        }
+
+        private static async Task RunCommandAsync(ConsoleHostUiService hostUiService, string name, object parameter)
         {
             var commandSpecification = hostUiService.Commands.FirstOrDefault(i =>
                 string.Equals(ConsoleHostUiService.GetCommandName(i), name, StringComparison.OrdinalIgnoreCase));
@@ -91,7 +128,7 @@ namespace Lorvaren.SoftVis.VisualStudioHost
                 return;
             }
 
-            var succeeded = await command.ExecuteAsync(argument);
+            var succeeded = await command.ExecuteAsync(parameter);
             Console.WriteLine($"{ConsoleHostUiService.GetCommandName(commandSpecification)}: {(succeeded ? "done" : "failed")}");
         }
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Lorvaren.SoftVis.Tests.Diagram;
 using Lorvaren.SoftVis.VisualStudioIntegration;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.Hosting;
@@ -21,7 +22,7 @@ namespace Lorvaren.SoftVis.Tests.Start
             var (root, commands) = await StartAsync(new HostUi());
 
             Assert.Equal(LicensingState.NotLicensed, root.LicensingService.LicensingInfo.State);
-            Assert.Equal(new[] { 0x0100, 0x0101, 0x0107 }, commands.Select(i => i.CommandId));
+            Assert.Equal(new[] { 0x0100, 0x0101, 0x0102, 0x0103, 0x0104, 0x0105, 0x0107 }, commands.Select(i => i.CommandId));
             Assert.True(await GetCommand(commands, "ShowDiagramWindowCommand").IsEnabledAsync());
             Assert.False(await GetCommand(commands, "ShowStatusMonitorWindowCommand").IsEnabledAsync());
             Assert.Empty(root.TaskMonitor.Tasks);
@@ -71,7 +72,7 @@ namespace Lorvaren.SoftVis.Tests.Start
 
         private static async Task<(CompositionRoot, IReadOnlyList<CommandSpecification>)> StartAsync(HostUi hostUi)
         {
-            var root = new CompositionRoot(hostUi);
+            var root = new CompositionRoot(hostUi, null, new TestDiagramUi(), new TestDiagramUi());
             return (root, await root.StartAsync());
         }
 

@@ -33,7 +33,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
 
         protected override async Task InitializeAsync(CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
         {
-            _compositionRoot = new CompositionRoot(new VisualStudioHostUiService(this));
+            var roslynWorkspaceProvider = new VisualStudioRoslynWorkspaceProvider(this);
+            _compositionRoot = new CompositionRoot(new VisualStudioHostUiService(this), roslynWorkspaceProvider, null, null);
+            roslynWorkspaceProvider.RoslynSymbolFactory = _compositionRoot.RoslynSymbolFactory;
             var commandSpecifications = await _compositionRoot.StartAsync();
 
             var menuCommandService = (OleMenuCommandService)await GetServiceAsync(typeof(IMenuCommandService));

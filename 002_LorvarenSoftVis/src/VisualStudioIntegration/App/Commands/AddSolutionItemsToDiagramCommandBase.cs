@@ -72,7 +72,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
 
             // Read after adding, so this state contains the new nodes used for following and
             // updating.
-            var diagramState = _diagramDocument.CurrentState;
+            var diagramState = (IRoslynModelBasedDiagramState)_diagramDocument.CurrentState;
             var newlyAddedDiagramNodeIds = diagramNodeAddResults.Select(i => i.DiagramNodeId).ToList();
 
             // Select all underlying symbol nodes if diagram is not empty.

@@ -64,7 +64,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
         {
             // The state is read once and handed to following, selection and the refresh so all
             // three work against the same object.
-            var diagramState = diagramDocument.CurrentState;
+            var diagramState = (IRoslynModelBasedDiagramState)diagramDocument.CurrentState;
             var diagramNodeIds = diagramNodeAddResults.Select(i => i.DiagramNodeId).ToList();
 
             diagramDocument.Ui.FollowDiagramNodes(diagramNodeIds, diagramState);

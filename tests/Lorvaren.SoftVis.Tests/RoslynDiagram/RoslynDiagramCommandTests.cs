@@ -1,0 +1,119 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Lorvaren.SoftVis.Geometry;
+using Lorvaren.SoftVis.VisualStudioIntegration;
+using Lorvaren.SoftVis.VisualStudioIntegration.App;
+using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
+using Lorvaren.SoftVis.VisualStudioIntegration.Diagramming;
+using Xunit;
+
+namespace Lorvaren.SoftVis.Tests.RoslynDiagram
+{
+    public class RoslynDiagramCommandTests
+    {
+        private const string Shapes = @"namespace Sample
+{
+    public abstract class Shape { }
+    public class Polygon : Shape { }
+    public class Square : Polygon { }
+}";
+
+        private const string Tools = @"namespace Tools
+{
+    public class Ruler { }
+    public interface IPen { }
+}";
+
+        private static Task<RoslynDiagramHost> StartAsync()
+            => RoslynDiagramHost.StartAsync(("/src/Shapes.cs", Shapes), ("/src/Tools.cs", Tools));
+
+        [Fact]
+        public async Task CaretSymbol_IsAddedWithItsBaseAndDerivedTypes()
+        {
+            var host = await StartAsync();
+            host.Caret = ("/src/Shapes.cs", 4, 18);
+
+            Assert.True(await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand"));
+
+            Assert.Equal(new[] { "Polygon", "Shape", "Square" }, host.NodeNames);
+            Assert.Equal(new[] { "Polygon Inheritance Shape", "Square Inheritance Polygon" }, host.Connectors);
+            Assert.IsType<RoslynTypeDiagramNodeDescriptor>(host.Diagram.Nodes.First().Payload);
+        }
+
+        [Fact]
+        public async Task SecondAddOfTheSameSymbol_AddsNoNode()
+        {
+            var host = await StartAsync();
+            host.Caret = ("/src/Shapes.cs", 5, 18);
+            await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
+            var nodeIds = host.Diagram.NodeIds.ToList();
+
+            Assert.True(await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand"));
+
+            Assert.Equal(nodeIds, host.Diagram.NodeIds);
+        }
+
+        [Fact]
+        public async Task SelectedFile_HasItsTypesAdded()
+        {
+            var host = await StartAsync();
+            host.SelectedFilePaths = new[] { "/src/Tools.cs" };
+
+            Assert.True(await host.ExecuteAsync("AddSelectedSolutionItemsToDiagramCommand"));
+
+            Assert.Equal(new[] { "IPen", "Ruler", "Tools" }, host.NodeNames);
+        }
+
+        [Fact]
+        public async Task DroppedFile_HasItsTypesAddedAtTheDropPoint()
+        {
+            var host = await StartAsync();
+            var dropPoint = new Point2D(500, 300);
+
+            Assert.True(await host.ExecuteAsync("AddSolutionItemsToDiagramCommand", new AddSolutionItemsToDiagramCommandParameters(
+                new[] { new SolutionItemSpecification(SolutionItemSpecificationType.PhysicalFile, "/src/Tools.cs") }, dropPoint)));
+
+            Assert.Equal(3, host.Diagram.NodeCount);
+            Assert.All(host.Diagram.Nodes, i => Assert.InRange((i.AbsoluteRect.Center - dropPoint).Dx, -30, 30));
+        }
+
+        [Fact]
+        public async Task ModelItems_AreAddedAndSelected()
+        {
+            var host = await StartAsync();
+            host.Caret = ("/src/Shapes.cs", 4, 18);
+            await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
+            var square = host.Diagram.Nodes.Single(i => i.Name == "Square");
+            var squareModelNodeId = host.Document.CurrentState.GetModelNodeIds(square.Id).Single();
+            host.Document.Entity.RemoveNode(square.Id);
+
+            Assert.True(await host.ExecuteAsync("AddItemsToDiagramCommand", new AddItemsToDiagramCommandParameters(
+                new[] { squareModelNodeId }, new Point2D(0, 0))));
+
+            var newSquare = host.Diagram.Nodes.Single(i => i.Name == "Square");
+            Assert.Equal(new[] { newSquare.Id }, host.SelectedNodeIds);
+            Assert.Contains("Square Inheritance Polygon", host.Connectors);
+        }
+
+        [Fact]
+        public async Task RoslynDiagram_RoundTripsThroughSaveAndLoad()
+        {
+            var host = await StartAsync();
+            host.Caret = ("/src/Shapes.cs", 4, 18);
+            await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
+            var saved = host.Diagram;
+            var path = Path.GetTempFileName();
+
+            await host.Root.DiagramDocumentService.SaveDiagramAsync(AppDefaults.DiagramId, path);
+            await host.Root.DiagramDocumentService.ResetDiagramAsync(AppDefaults.DiagramId);
+            Assert.True(host.Diagram.IsEmpty);
+            await host.Root.DiagramDocumentService.LoadDiagramAsync(AppDefaults.DiagramId, path);
+            File.Delete(path);
+
+            Assert.Equal(saved.Nodes.OrderBy(i => i.Id), host.Diagram.Nodes.OrderBy(i => i.Id));
+            Assert.Equal(saved.Connectors.Select(i => (i.Id, i.SourceId, i.TargetId, i.Stereotype, ((IRoslynDiagramConnectorDescriptor)i.Payload).RoslynConnectorId)).OrderBy(i => i.Id),
+                host.Diagram.Connectors.Select(i => (i.Id, i.SourceId, i.TargetId, i.Stereotype, ((IRoslynDiagramConnectorDescriptor)i.Payload).RoslynConnectorId)).OrderBy(i => i.Id));
+        }
+    }
+}
