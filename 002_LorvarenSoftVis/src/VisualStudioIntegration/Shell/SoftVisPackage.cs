@@ -3,6 +3,7 @@ using System.ComponentModel.Design;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.Hosting;
 using Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow;
@@ -33,11 +34,16 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
 
         protected override async Task InitializeAsync(CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
         {
-            _compositionRoot = new CompositionRoot(new VisualStudioHostUiService(this));
-            var commandSpecifications = await _compositionRoot.StartAsync();
-
             var menuCommandService = (OleMenuCommandService)await GetServiceAsync(typeof(IMenuCommandService));
             Assumes.Present(menuCommandService);
+            await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
+
+            var roslynWorkspaceProvider = new VisualStudioRoslynWorkspaceProvider(this);
+            _compositionRoot = new CompositionRoot(new VisualStudioHostUiService(this), roslynWorkspaceProvider, null, null,
+                new UiThreadDispatcherProvider(Dispatcher.CurrentDispatcher));
+            roslynWorkspaceProvider.RoslynSymbolFactory = _compositionRoot.RoslynSymbolFactory;
+            var commandSpecifications = await _compositionRoot.StartAsync();
+
             await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
             foreach (var commandSpecification in commandSpecifications)
                 menuCommandService.AddCommand(CreateMenuCommand(commandSpecification));
