@@ -35,7 +35,7 @@ namespace Lorvaren.SoftVis.VisualStudioHost
             var hostUiService = new ConsoleHostUiService();
             var roslynWorkspaceProvider = new ConsoleRoslynWorkspaceProvider(solutionFolder);
             var diagramToolUiService = new ConsoleDiagramToolUiService();
-            var compositionRoot = new CompositionRoot(hostUiService, roslynWorkspaceProvider, diagramToolUiService, diagramToolUiService,
+            var compositionRoot = new CompositionRoot(hostUiService, roslynWorkspaceProvider, (_, _) => diagramToolUiService,
                 new ConsoleUiThread());
             roslynWorkspaceProvider.RoslynSymbolFactory = compositionRoot.RoslynSymbolFactory;
             hostUiService.TaskMonitor = compositionRoot.TaskMonitor;

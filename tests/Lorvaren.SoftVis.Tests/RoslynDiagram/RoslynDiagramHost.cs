@@ -50,7 +50,7 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
                     loader: TextLoader.From(TextAndVersion.Create(SourceText.From(text), VersionStamp.Create()))));
 
             _workspaceProvider = new WorkspaceProvider(this, workspace);
-            Root = new CompositionRoot(this, _workspaceProvider, this, this, TestDispatcherProvider.Instance, this);
+            Root = new CompositionRoot(this, _workspaceProvider, (_, _) => this, TestDispatcherProvider.Instance, this);
             _workspaceProvider.RoslynSymbolFactory = Root.RoslynSymbolFactory;
         }
 

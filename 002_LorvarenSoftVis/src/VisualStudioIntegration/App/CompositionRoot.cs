@@ -1,10 +1,12 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Diagramming.Implementation;
 using Lorvaren.SoftVis.Diagramming.Implementation.ModelBased;
 using Lorvaren.SoftVis.Diagramming.Implementation.Persistence;
 using Lorvaren.SoftVis.Diagramming.Persistence.V1;
-using Lorvaren.SoftVis.UI.Wpf.ViewModels.Updaters;
+using Lorvaren.SoftVis.UI.Wpf.Commands;
 using Lorvaren.SoftVis.VisualStudioIntegration.App.Services;
 using Lorvaren.SoftVis.VisualStudioIntegration.Diagramming;
 using Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation;
@@ -20,6 +22,7 @@ using Lorvaren.SoftVis.VisualStudioIntegration.UI;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation.Panels.About;
+using Lorvaren.Util;
 using Lorvaren.Util.TaskMonitoring;
 using Lorvaren.Util.Threading;
 using Lorvaren.Util.UI.Wpf;
@@ -42,6 +45,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         private const int AddSolutionItemsToDiagramCommandId = 0x0104;
         private const int AddItemsToDiagramCommandId = 0x0105;
         private const int ClearModelCommandId = 0x0107;
+        private const int PinAllNodesCommandId = 0x0108;
+        private const int UnpinAllNodesCommandId = 0x0109;
+        private const int CopyToClipboardCommandId = 0x010A;
+        private const int ExportImageToFileCommandId = 0x010B;
 
         private readonly IApplicationUiService _applicationUiService;
 
@@ -58,7 +65,6 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         // The diagram of the Roslyn model, its document, and what the host gives for it.
         private readonly IRoslynWorkspaceProvider _roslynWorkspaceProvider;
         private readonly IDiagramToolUiService _diagramToolUiService;
-        private readonly IDiagramUiUpdater _diagramUiUpdater;
         private readonly IDispatcherProvider _dispatcherProvider;
         private readonly IRoslynModelPresenterDiagramEntity _diagramEntity;
         private readonly IRelatedSymbolPresenter _relatedSymbolPresenter;
@@ -74,16 +80,15 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         /// only in place of the licence server's.
         /// </summary>
         public CompositionRoot(IHostUiService hostUiService, IRoslynWorkspaceProvider roslynWorkspaceProvider,
-            IDiagramToolUiService diagramToolUiService, IDiagramUiUpdater diagramUiUpdater, IDispatcherProvider dispatcherProvider,
-            ILicensingService licensingService = null)
+            Func<IRoslynModelPresenterDiagramEntity, IAboutPanelViewModel, IDiagramToolUiService> createDiagramToolUi,
+            IDispatcherProvider dispatcherProvider, ILicensingService licensingService = null)
         {
             TaskMonitor = new TaskMonitor();
             LicensingService = licensingService ?? new LicenseSpringAdapter(TaskMonitor);
             _roslynWorkspaceProvider = roslynWorkspaceProvider;
-            _diagramToolUiService = diagramToolUiService;
-            _diagramUiUpdater = diagramUiUpdater;
             _dispatcherProvider = dispatcherProvider;
-            _applicationUiService = new ApplicationUiService(hostUiService, new AboutPanelViewModel())
+            var aboutPanelViewModel = new AboutPanelViewModel();
+            _applicationUiService = new ApplicationUiService(hostUiService, aboutPanelViewModel)
             {
                 ActivateCommand = new DelegateCommand(() => ActivateWithKeyFromUserAsync().FireAndForget()),
                 StartTrialCommand = new DelegateCommand(() => StartTrialAsync().FireAndForget())
@@ -107,6 +112,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
             var diagramShapeIdGenerator = new SequentialDiagramShapeIdGenerator();
             _diagramEntity = new RoslynModelPresenterDiagramEntity((IRoslynModelBasedDiagramStateBuilder)diagramStateBuilderFactory.Create(),
                 new RoslynDiagramShapeFactory(diagramShapeIdGenerator, new RoslynModelToDiagramTranslator()));
+            _diagramToolUiService = createDiagramToolUi(_diagramEntity, aboutPanelViewModel);
             _relatedSymbolPresenter = new RelatedSymbolPresenter(_roslynModelEntity, _diagramEntity, _roslynModelExtender, _relatedRoslynSymbolFinder,
                 TaskMonitor);
             _diagramBackingModelUpdater = new DiagramBackingModelUpdater(_roslynModelEntity, _roslynModelUpdater,
@@ -129,9 +135,22 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
             await LicensingService.ValidateLicensingStateAsync().ConfigureAwait(false);
 
             // The commands look the diagram document up when they are created.
-            var diagramDocument = new DiagramDocument(AppDefaults.DiagramId, _diagramEntity, _diagramToolUiService, _diagramUiUpdater, _dispatcherProvider);
+            var diagramDocument = new DiagramDocument(AppDefaults.DiagramId, _diagramEntity, _diagramToolUiService, _diagramToolUiService, _dispatcherProvider);
             DiagramDocumentService.Add(diagramDocument);
             await diagramDocument.StartAsync().ConfigureAwait(false);
+
+            var addSolutionItemsToDiagramCommand = new AddSolutionItemsToDiagramCommand(LicensingService,
+                _roslynWorkspaceProvider, _diagramBackingModelUpdater, _roslynSymbolToModelTranslator, DiagramDocumentService, _relatedSymbolPresenter,
+                _applicationUiService, _roslynSymbolFactory, TaskMonitor);
+            var clearModelCommand = new ClearModelCommand(LicensingService, _roslynModelEntity, _roslynRelationshipFinder, _referenceLocationFinder, TaskMonitor);
+
+            // What the user does in the diagram window: drop solution items, clear the model, load a diagram file,
+            // update a node from its source.
+            _diagramToolUiService.AddSolutionExplorerItemsToDiagram = new SolutionItemsAndPointDelegateCommand((solutionItems, point) =>
+                ExecuteIfEnabledAsync(addSolutionItemsToDiagramCommand, new AddSolutionItemsToDiagramCommandParameters(solutionItems, point)).FireAndForget());
+            _diagramToolUiService.ClearModel = new DelegateCommand(() => ExecuteIfEnabledAsync(clearModelCommand).FireAndForget());
+            _diagramToolUiService.LoadDiagramCommand = new DelegateCommand(() => LoadDiagramFromFileAsync().FireAndForget());
+            _diagramToolUiService.UpdateDiagramNodeFromSource = new DelegateCommand<DiagramNodeId>(i => UpdateDiagramNodeFromSourceAsync(i).FireAndForget());
 
             return new[]
             {
@@ -143,14 +162,40 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
                 new CommandSpecification(AddSelectedSolutionItemsToDiagramCommandId, new AddSelectedSolutionItemsToDiagramCommand(LicensingService,
                     _roslynWorkspaceProvider, _diagramBackingModelUpdater, _roslynSymbolToModelTranslator, DiagramDocumentService, _relatedSymbolPresenter,
                     _applicationUiService, _roslynSymbolFactory, TaskMonitor)),
-                new CommandSpecification(AddSolutionItemsToDiagramCommandId, new AddSolutionItemsToDiagramCommand(LicensingService,
-                    _roslynWorkspaceProvider, _diagramBackingModelUpdater, _roslynSymbolToModelTranslator, DiagramDocumentService, _relatedSymbolPresenter,
-                    _applicationUiService, _roslynSymbolFactory, TaskMonitor)),
+                new CommandSpecification(AddSolutionItemsToDiagramCommandId, addSolutionItemsToDiagramCommand),
                 new CommandSpecification(AddItemsToDiagramCommandId,
                     new AddItemsToDiagramCommand(LicensingService, DiagramDocumentService, _diagramEntity, _applicationUiService)),
-                new CommandSpecification(ClearModelCommandId,
-                    new ClearModelCommand(LicensingService, _roslynModelEntity, _roslynRelationshipFinder, _referenceLocationFinder, TaskMonitor))
+                new CommandSpecification(ClearModelCommandId, clearModelCommand),
+                new CommandSpecification(PinAllNodesCommandId, new PinAllNodesCommand(LicensingService, new PinAllNodesUiCommand(_diagramEntity))),
+                new CommandSpecification(UnpinAllNodesCommandId, new UnpinAllNodesCommand(LicensingService, new UnpinAllNodesUiCommand(_diagramEntity))),
+                new CommandSpecification(CopyToClipboardCommandId, new CopyToClipboardCommand(LicensingService, DiagramDocumentService, _applicationUiService)),
+                new CommandSpecification(ExportImageToFileCommandId, new ExportImageToFileCommand(LicensingService, DiagramDocumentService, _applicationUiService))
             };
+        }
+
+        /// <summary>
+        /// As a menu does, runs a command only while it is enabled (e.g. licensed).
+        /// </summary>
+        private static async Task ExecuteIfEnabledAsync(CommandBase command, object parameter = null)
+        {
+            if (await command.IsEnabledAsync().ConfigureAwait(false))
+                await command.ExecuteAsync(parameter).ConfigureAwait(false);
+        }
+
+        private async Task LoadDiagramFromFileAsync()
+        {
+            var filename = await _applicationUiService.SelectFilenameForOpeningAsync("Load Diagram", "Diagram Files (*.json)|*.json", "json").ConfigureAwait(false);
+            if (string.IsNullOrWhiteSpace(filename))
+                return;
+
+            await DiagramDocumentService.LoadDiagramAsync(AppDefaults.DiagramId, filename).ConfigureAwait(false);
+        }
+
+        private async Task UpdateDiagramNodeFromSourceAsync(DiagramNodeId diagramNodeId)
+        {
+            var workspace = await _roslynWorkspaceProvider.GetWorkspaceAsync().ConfigureAwait(false);
+            await _diagramBackingModelUpdater.UpdateNodesAsync(new[] { diagramNodeId }, _diagramEntity.CurrentState.CastTo<IRoslynModelBasedDiagramState>(),
+                workspace.CurrentSolution).ConfigureAwait(false);
         }
 
         private async Task ActivateWithKeyFromUserAsync()

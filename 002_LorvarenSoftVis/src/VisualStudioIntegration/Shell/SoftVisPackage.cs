@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Design;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
+using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
 using Lorvaren.SoftVis.VisualStudioIntegration.Hosting;
 using Lorvaren.SoftVis.VisualStudioIntegration.ToolWindow;
+using Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation;
 using Microsoft;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
@@ -31,6 +35,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
         private static readonly Guid CommandSetGuid = new Guid("14654977-016d-433b-a865-20cc70e7ea88");
 
         private CompositionRoot _compositionRoot;
+        private DiagramToolUiService _diagramToolUiService;
 
         protected override async Task InitializeAsync(CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
         {
@@ -39,7 +44,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
             await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
 
             var roslynWorkspaceProvider = new VisualStudioRoslynWorkspaceProvider(this);
-            _compositionRoot = new CompositionRoot(new VisualStudioHostUiService(this), roslynWorkspaceProvider, null, null,
+            // The diagram window's view models and control are made here, on the UI thread.
+            _compositionRoot = new CompositionRoot(new VisualStudioHostUiService(this), roslynWorkspaceProvider,
+                (diagramEntity, aboutPanelViewModel) => _diagramToolUiService = new DiagramToolUiService(diagramEntity, aboutPanelViewModel),
                 new UiThreadDispatcherProvider(Dispatcher.CurrentDispatcher));
             roslynWorkspaceProvider.RoslynSymbolFactory = _compositionRoot.RoslynSymbolFactory;
             var commandSpecifications = await _compositionRoot.StartAsync();
@@ -47,6 +54,28 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
             await JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
             foreach (var commandSpecification in commandSpecifications)
                 menuCommandService.AddCommand(CreateMenuCommand(commandSpecification));
+
+            JoinDiagramWindow(commandSpecifications);
+        }
+
+        /// <summary>
+        /// The diagram window shows the licensing state, and the nodes picked on a node (e.g. from its related-node
+        /// list) are added by the add items command.
+        /// </summary>
+        private void JoinDiagramWindow(IReadOnlyList<CommandSpecification> commandSpecifications)
+        {
+            var licensingService = _compositionRoot.LicensingService;
+            _diagramToolUiService.UpdateLicensingInfo(licensingService.LicensingInfo);
+            licensingService.LicensingInfoChanged += licensingInfo => JoinableTaskFactory.RunAsync(async () =>
+            {
+                await JoinableTaskFactory.SwitchToMainThreadAsync();
+                _diagramToolUiService.UpdateLicensingInfo(licensingInfo);
+            }).FileAndForget($"{nameof(SoftVisPackage)}/{nameof(DiagramToolUiService.UpdateLicensingInfo)}");
+
+            var addItemsToDiagramCommand = commandSpecifications.Single(i => i.CommandType == typeof(AddItemsToDiagramCommand)).Command;
+            _diagramToolUiService.ShowModelNodesRequested += (modelNodeIds, nodeCenter, initiatorNodeId) => JoinableTaskFactory.RunAsync(() =>
+                    addItemsToDiagramCommand.ExecuteAsync(new AddItemsToDiagramCommandParameters(modelNodeIds, nodeCenter, FollowWithViewport: true, initiatorNodeId)))
+                .FileAndForget($"{nameof(SoftVisPackage)}/{nameof(AddItemsToDiagramCommand)}");
         }
 
         private OleMenuCommand CreateMenuCommand(CommandSpecification commandSpecification)
@@ -69,7 +98,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
         public override IVsAsyncToolWindowFactory GetAsyncToolWindowFactory(Guid toolWindowType)
         {
             ThreadHelper.ThrowIfNotOnUIThread();
-            return toolWindowType == typeof(StatusMonitorToolWindow).GUID ? this : base.GetAsyncToolWindowFactory(toolWindowType);
+            return toolWindowType == typeof(StatusMonitorToolWindow).GUID || toolWindowType == typeof(DiagramToolWindow).GUID
+                ? this
+                : base.GetAsyncToolWindowFactory(toolWindowType);
         }
 
         /// <summary>
@@ -77,7 +108,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Shell
         /// </summary>
         protected override Task<object> InitializeToolWindowAsync(Type toolWindowType, int id, CancellationToken cancellationToken)
         {
-            return Task.FromResult<object>(_compositionRoot.TaskMonitor);
+            return toolWindowType == typeof(DiagramToolWindow)
+                ? Task.FromResult(_diagramToolUiService.DiagramToolControl)
+                : Task.FromResult<object>(_compositionRoot.TaskMonitor);
         }
     }
 }
