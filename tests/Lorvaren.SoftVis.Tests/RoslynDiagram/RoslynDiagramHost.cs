@@ -39,6 +39,8 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
         public (string FilePath, int Line, int Column) Caret { get; set; }
         public IReadOnlyCollection<string> SelectedFilePaths { get; set; } = Array.Empty<string>();
         public List<DiagramNodeId> SelectedNodeIds { get; } = new List<DiagramNodeId>();
+        public bool ConfirmationAnswer { get; set; }
+        public int ConfirmationCount { get; private set; }
 
         private RoslynDiagramHost(params (string FilePath, string Text)[] sources)
         {
@@ -94,7 +96,15 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
         public void RunOnUiThread(Action func) => throw new NotSupportedException();
         public void RunOnUiThread(Func<Task> asyncMethod) => throw new NotSupportedException();
         public Task RunOnUiThreadAsync(Action func) => throw new NotSupportedException();
-        public Task<T> RunOnUiThreadAsync<T>(Func<T> func) => throw new NotSupportedException();
+        /// <summary>
+        /// The only dialog with an answer asked here is a confirmation: the user's answer stands in for it.
+        /// </summary>
+        public Task<T> RunOnUiThreadAsync<T>(Func<T> func)
+        {
+            ConfirmationCount++;
+            return Task.FromResult((T)(object)ConfirmationAnswer);
+        }
+
         public Task RunOnUiThreadAsync(Func<Task> asyncMethod) => throw new NotSupportedException();
         public Task<T> RunOnUiThreadAsync<T>(Func<Task<T>> asyncMethod) => throw new NotSupportedException();
 

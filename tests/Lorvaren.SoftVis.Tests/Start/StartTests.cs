@@ -23,7 +23,7 @@ namespace Lorvaren.SoftVis.Tests.Start
             var (root, commands) = await StartAsync(new HostUi());
 
             Assert.Equal(LicensingState.NotLicensed, root.LicensingService.LicensingInfo.State);
-            Assert.Equal(new[] { 0x0100, 0x0101, 0x0102, 0x0103, 0x0104, 0x0105, 0x0107, 0x0108, 0x0109, 0x010A, 0x010B }, commands.Select(i => i.CommandId));
+            Assert.Equal(new[] { 0x0100, 0x0101, 0x0102, 0x0103, 0x0104, 0x0105, 0x0106, 0x0107, 0x0108, 0x0109, 0x010A, 0x010B }, commands.Select(i => i.CommandId));
             Assert.True(await GetCommand(commands, "ShowDiagramWindowCommand").IsEnabledAsync());
             Assert.False(await GetCommand(commands, "ShowStatusMonitorWindowCommand").IsEnabledAsync());
             Assert.Empty(root.TaskMonitor.Tasks);

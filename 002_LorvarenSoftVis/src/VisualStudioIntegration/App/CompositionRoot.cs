@@ -44,6 +44,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         private const int AddSelectedSolutionItemsToDiagramCommandId = 0x0103;
         private const int AddSolutionItemsToDiagramCommandId = 0x0104;
         private const int AddItemsToDiagramCommandId = 0x0105;
+        private const int ClearDiagramCommandId = 0x0106;
         private const int ClearModelCommandId = 0x0107;
         private const int PinAllNodesCommandId = 0x0108;
         private const int UnpinAllNodesCommandId = 0x0109;
@@ -165,6 +166,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
                 new CommandSpecification(AddSolutionItemsToDiagramCommandId, addSolutionItemsToDiagramCommand),
                 new CommandSpecification(AddItemsToDiagramCommandId,
                     new AddItemsToDiagramCommand(LicensingService, DiagramDocumentService, _diagramEntity, _applicationUiService)),
+                new CommandSpecification(ClearDiagramCommandId, new ClearDiagramCommand(LicensingService, _applicationUiService, DiagramDocumentService)),
                 new CommandSpecification(ClearModelCommandId, clearModelCommand),
                 new CommandSpecification(PinAllNodesCommandId, new PinAllNodesCommand(LicensingService, new PinAllNodesUiCommand(_diagramEntity))),
                 new CommandSpecification(UnpinAllNodesCommandId, new UnpinAllNodesCommand(LicensingService, new UnpinAllNodesUiCommand(_diagramEntity))),
