@@ -1,4 +1,3 @@
-using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.App;
@@ -11,19 +10,11 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
     /// </summary>
     public interface IDiagramDocumentService
     {
-        event Action<DiagramId, bool> IsDirtyChanged;
-        event Action<DiagramId> DiagramReset;
-        event Action<DiagramId, string> DiagramLoaded;
-        event Action<DiagramId, string> DiagramSaved;
-
         void Add(DiagramDocument diagramDocument);
-        void Remove(DiagramId diagramId);
         Maybe<DiagramDocument> TryGetById(DiagramId diagramId);
-        bool IsDirty(DiagramId diagramId);
 
         Task ResetDiagramAsync(DiagramId diagramId, CancellationToken cancellationToken = default);
         Task LoadDiagramAsync(DiagramId diagramId, string path, CancellationToken cancellationToken = default);
         Task SaveDiagramAsync(DiagramId diagramId, string path, CancellationToken cancellationToken = default);
-        Task AwaitStopAllAsync(CancellationToken cancellationToken = default);
     }
 }
