@@ -20,6 +20,5 @@ namespace Lorvaren.SoftVis.Diagramming.Definition.ModelBased
         Maybe<DiagramConnectorId> TryAddOrUpdateModelRelationship(ModelRelationshipId relationshipId);
 
         void UpdateDiagramNode(ModelNodeId modelNodeId);
-        void UpdateDiagramConnector(ModelRelationshipId relationshipId);
     }
 }
