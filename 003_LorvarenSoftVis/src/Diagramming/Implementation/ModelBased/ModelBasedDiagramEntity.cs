@@ -27,15 +27,11 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
         public object StateUpdateLockObject { get; } = new object();
         public event Action<DiagramEventBatch> StateChanged;
 
-        public ModelBasedDiagramEntity(
-            IModelBasedDiagramStateBuilder diagramStateBuilder,
-            IModelBasedDiagramShapeFactory diagramShapeFactory,
-            IModelToDiagramMappingStrategy modelToDiagramMappingStrategy = null,
-            IDiagramShapePayloadProvider diagramShapePayloadProvider = null)
+        public ModelBasedDiagramEntity(IModelBasedDiagramStateBuilder diagramStateBuilder, IModelBasedDiagramShapeFactory diagramShapeFactory)
         {
             _diagramStateBuilder = diagramStateBuilder;
             _currentState = (IModelBasedDiagramState)diagramStateBuilder.GetSnapshot();
-            _modelPresenter = new ModelPresenter(this, diagramShapeFactory, modelToDiagramMappingStrategy, diagramShapePayloadProvider);
+            _modelPresenter = new ModelPresenter(this, diagramShapeFactory);
         }
 
         /// <summary>
