@@ -38,14 +38,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation
         /// </summary>
         public Size2D CalculateDefaultNodeSize(IDiagramNode node, IReadOnlyCollection<IDiagramNode> childNodes)
         {
-            var headerSize = GetHeaderSize(node);
-            if (childNodes.Count == 0)
-                return headerSize;
-
-            var border = _diagramFeatureProvider.ChildrenAreaBorder;
-            return new Size2D(
-                Math.Max(headerSize.Width, border.Left + childNodes.Max(i => i.NodeTotalSize.Width) + border.Right),
-                headerSize.Height + CalculateChildrenAreaHeightWithoutBorder(childNodes) + border.Bottom);
+            return CalculateNodeSize(node, childNodes, i => i.NodeTotalSize);
         }
 
         public Size2D CalculateNodeSizeAfterAddingChild(IDiagramNode node, IReadOnlyCollection<IDiagramNode> childNodes, IDiagramNode newChildNode)
@@ -63,14 +56,19 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation
         /// </summary>
         public Size2D CalculateNodeSizeByPreferredHeaderSizes(IDiagramNode node, IReadOnlyCollection<IDiagramNode> childNodes)
         {
+            return CalculateNodeSize(node, childNodes, i => i.PreferredHeaderSize);
+        }
+
+        private Size2D CalculateNodeSize(IDiagramNode node, IReadOnlyCollection<IDiagramNode> childNodes, Func<IDiagramNode, Size2D> getChildSize)
+        {
             var headerSize = GetHeaderSize(node);
             if (childNodes.Count == 0)
                 return headerSize;
 
             var border = _diagramFeatureProvider.ChildrenAreaBorder;
             return new Size2D(
-                Math.Max(headerSize.Width, border.Left + childNodes.Max(i => i.PreferredHeaderSize.Width) + border.Right),
-                headerSize.Height + childNodes.Sum(i => i.PreferredHeaderSize.Height) + border.Bottom);
+                Math.Max(headerSize.Width, border.Left + childNodes.Max(i => getChildSize(i).Width) + border.Right),
+                headerSize.Height + childNodes.Sum(i => getChildSize(i).Height) + border.Bottom);
         }
 
         /// <summary>
