@@ -102,6 +102,8 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
             var host = await StartAsync();
             host.Caret = ("/src/Shapes.cs", 4, 18);
             await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
+            // Stopped, so that the layout moves no node between the snapshot and the save.
+            await host.Root.DiagramDocumentService.TryGetById(AppDefaults.DiagramId).Value.StopAsync();
             var saved = host.Diagram;
             var path = Path.GetTempFileName();
 
