@@ -7,7 +7,7 @@ namespace Lorvaren.Util.Threading
     /// <summary>
     /// Runs an async cycle in a loop on the thread pool.
     /// </summary>
-    public sealed class BackgroundProcessor : ProcessorBase, IBackgroundProcessor
+    public sealed class BackgroundProcessor : ProcessorBase
     {
         private readonly Func<CancellationToken, Task> _cycleAsync;
 

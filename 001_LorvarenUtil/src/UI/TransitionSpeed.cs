@@ -5,8 +5,6 @@ namespace Lorvaren.Util.UI
         None,
         Instant,
         ToMove,
-        Fast,
-        Medium,
-        Slow
+        Medium
     }
 }

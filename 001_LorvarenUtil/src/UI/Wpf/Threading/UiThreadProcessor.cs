@@ -10,7 +10,7 @@ namespace Lorvaren.Util.UI.Wpf.Threading
     /// Runs a synchronous cycle in a loop on the UI thread (through its dispatcher).
     /// The cycle returns true when it found nothing to do.
     /// </summary>
-    public sealed class UiThreadProcessor : ProcessorBase, IBackgroundProcessor
+    public sealed class UiThreadProcessor : ProcessorBase
     {
         private readonly Dispatcher _dispatcher;
         private readonly Func<CancellationToken, bool> _cycle;
