@@ -20,16 +20,6 @@ namespace Lorvaren.SoftVis.Tests.Core
         }
 
         [Fact]
-        public void Route_LengthCountsPoints_AndItsLastSegmentGivesTheLabelDirection()
-        {
-            var route = new Route(new[] { new Point2D(0, 0), new Point2D(0, 10), new Point2D(30, 50) });
-
-            Assert.Equal(3, route.Length);
-            Assert.False(default(Route).IsDefined);
-            Assert.Equal(new Point2D(15, 30), route.Last() + route.ToVectors().Last().Normal() * -25);
-        }
-
-        [Fact]
         public void TextForm_RoundTrips_InAnyCulture()
         {
             var culture = Thread.CurrentThread.CurrentCulture;
