@@ -2,6 +2,7 @@ namespace Lorvaren.Util.TaskMonitoring
 {
     public enum TaskExecutionStatus
     {
-        Executing
+        Executing,
+        Waiting
     }
 }
