@@ -2,7 +2,6 @@ namespace Lorvaren.Util.TaskMonitoring
 {
     public enum TaskExecutionStatus
     {
-        Executing,
-        Waiting
+        Executing
     }
 }
