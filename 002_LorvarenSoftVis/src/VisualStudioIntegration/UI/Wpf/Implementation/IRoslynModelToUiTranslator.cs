@@ -1,18 +1,14 @@
 using System.Collections.Generic;
-using System.Windows;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Diagramming.Definition.ModelBased;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
 {
     /// <summary>
-    /// Tells what the UI shows for the Roslyn model behind a diagram: the labels at a connector's target end and
-    /// where they go.
+    /// Tells what the UI shows for the Roslyn model behind a diagram: the labels at a connector's target end.
     /// </summary>
     public interface IRoslynModelToUiTranslator
     {
         IEnumerable<ConnectorEndLabel> GetConnectorTargetLabels(IModelBasedDiagramState modelBasedDiagramState, DiagramConnectorId connectorId);
-
-        Point GetConnectorTargetLabelCenter(Point[] routePoints);
     }
 }
