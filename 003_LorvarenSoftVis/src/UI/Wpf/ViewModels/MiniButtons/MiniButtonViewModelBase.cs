@@ -15,13 +15,11 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
 
         private readonly MiniButtonPlacement _placement;
         private Rect2D _actualRect;
-        private bool _isVisible;
 
-        protected MiniButtonViewModelBase(string type, MiniButtonPlacement placement, bool isVisible = true)
+        protected MiniButtonViewModelBase(string type, MiniButtonPlacement placement)
         {
             Type = type;
             _placement = placement;
-            _isVisible = isVisible;
             _actualRect = Rect2D.CreateFromCenterAndSize(placement.GetCenter(Size2D.Zero), DefaultSize);
             ClickCommand = new DelegateCommand(() => Clicked?.Invoke(this));
             DoubleClickCommand = new DelegateCommand(() => DoubleClicked?.Invoke(this));
@@ -42,17 +40,6 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
                 if (_actualRect == value) return;
                 _actualRect = value;
                 OnPropertyChanged(nameof(ActualRect));
-            }
-        }
-
-        public bool IsVisible
-        {
-            get { return _isVisible; }
-            set
-            {
-                if (_isVisible == value) return;
-                _isVisible = value;
-                OnPropertyChanged(nameof(IsVisible));
             }
         }
 
