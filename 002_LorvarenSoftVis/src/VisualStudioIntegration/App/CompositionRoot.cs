@@ -57,11 +57,8 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         private readonly IRoslynSymbolToModelTranslator _roslynSymbolToModelTranslator;
         private readonly IRoslynSymbolFactory _roslynSymbolFactory;
         private readonly ReferencingSymbolFinder _referenceLocationFinder;
-        private readonly IRelatedRoslynSymbolFinder _relatedRoslynSymbolFinder;
         private readonly RoslynRelationshipFinder _roslynRelationshipFinder;
         private readonly IRoslynModelEntity _roslynModelEntity;
-        private readonly IRoslynModelExtender _roslynModelExtender;
-        private readonly IRoslynModelUpdater _roslynModelUpdater;
 
         // The diagram of the Roslyn model, its document, and what the host gives for it.
         private readonly IRoslynWorkspaceProvider _roslynWorkspaceProvider;
@@ -99,13 +96,13 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
             var roslynSymbolIdFactory = new RoslynSymbolIdFactoryV2(_roslynSymbolToModelTranslator);
             _roslynSymbolFactory = new RoslynSymbolFactory(roslynSymbolIdFactory);
             _referenceLocationFinder = new ReferencingSymbolFinder();
-            _relatedRoslynSymbolFinder = new RelatedRoslynSymbolFinder(_roslynSymbolFactory, _roslynSymbolToModelTranslator,
+            var relatedRoslynSymbolFinder = new RelatedRoslynSymbolFinder(_roslynSymbolFactory, _roslynSymbolToModelTranslator,
                 new IdBasedSymbolEqualityComparerProvider(roslynSymbolIdFactory, _roslynSymbolToModelTranslator), _referenceLocationFinder);
-            _roslynRelationshipFinder = new RoslynRelationshipFinder(_relatedRoslynSymbolFinder);
+            _roslynRelationshipFinder = new RoslynRelationshipFinder(relatedRoslynSymbolFinder);
             var modelStateFactory = new RoslynModelStateFactory(new RoslynModelConstraintProvider());
             _roslynModelEntity = new RoslynModelEntity(modelStateFactory);
-            _roslynModelExtender = new RoslynModelExtender(_roslynModelEntity, _roslynRelationshipFinder, TaskMonitor);
-            _roslynModelUpdater = new RoslynModelUpdater(_roslynModelEntity, _roslynRelationshipFinder, _roslynSymbolFactory, TaskMonitor);
+            var roslynModelExtender = new RoslynModelExtender(_roslynModelEntity, _roslynRelationshipFinder, TaskMonitor);
+            var roslynModelUpdater = new RoslynModelUpdater(_roslynModelEntity, _roslynRelationshipFinder, _roslynSymbolFactory, TaskMonitor);
 
             var diagramStateFactory = new ModelBasedDiagramStateFactory(modelStateFactory, new DefaultDiagramFeatureProvider(), null,
                 (DiagramPropertyNames.AreNodeDescriptionsVisibleName, AppDefaults.NodeDescriptionsVisibleByDefault));
@@ -114,9 +111,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
             _diagramEntity = new RoslynModelPresenterDiagramEntity((IRoslynModelBasedDiagramStateBuilder)diagramStateBuilderFactory.Create(),
                 new RoslynDiagramShapeFactory(diagramShapeIdGenerator, new RoslynModelToDiagramTranslator()));
             _diagramToolUiService = createDiagramToolUi(_diagramEntity, aboutPanelViewModel);
-            _relatedSymbolPresenter = new RelatedSymbolPresenter(_roslynModelEntity, _diagramEntity, _roslynModelExtender, _relatedRoslynSymbolFinder,
+            _relatedSymbolPresenter = new RelatedSymbolPresenter(_roslynModelEntity, _diagramEntity, roslynModelExtender, relatedRoslynSymbolFinder,
                 TaskMonitor);
-            _diagramBackingModelUpdater = new DiagramBackingModelUpdater(_roslynModelEntity, _roslynModelUpdater,
+            _diagramBackingModelUpdater = new DiagramBackingModelUpdater(_roslynModelEntity, roslynModelUpdater,
                 new RoslynSymbolFinder(_roslynSymbolFactory, roslynSymbolIdFactory, _roslynSymbolToModelTranslator));
 
             var diagramStateSerializer = new RoslynDiagramStateJsonSerializer(
