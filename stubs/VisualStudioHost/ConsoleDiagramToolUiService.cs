@@ -46,7 +46,7 @@ namespace Lorvaren.SoftVis.VisualStudioHost
             }
         }
 
-        public void SelectNodes(IEnumerable<DiagramNodeId> diagramNodeIds, bool clearCurrentSelection = true)
+        public void SelectNodes(IEnumerable<DiagramNodeId> diagramNodeIds, bool focusFirstNode = true)
             => Console.WriteLine($"[diagram] selected: {string.Join(", ", diagramNodeIds)}");
 
         public void FollowDiagramNodes(IReadOnlyCollection<DiagramNodeId> diagramNodeIds, IDiagramState diagramState)
