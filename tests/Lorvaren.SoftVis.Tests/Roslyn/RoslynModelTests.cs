@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Diagramming;
 using Lorvaren.SoftVis.Modeling.Definition;
+using Lorvaren.SoftVis.Tests.Start;
 using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
 using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
@@ -178,16 +179,6 @@ namespace N
             private static string Describe(RoslynRelationship relationship)
                 => $"{relationship.SourceSymbol.NativeSymbol.Name} -{relationship.Stereotype}-> {relationship.TargetSymbol.NativeSymbol.Name}"
                    + (relationship.RelationshipSymbol == null ? "" : $" via {relationship.RelationshipSymbol.NativeSymbol.Name}");
-        }
-
-        private sealed class LicensedService : ILicensingService
-        {
-            public LicensingInfo LicensingInfo { get; } = new LicensingInfo(LicensingState.ValidTrial);
-            public event Action<LicensingInfo> LicensingInfoChanged;
-            public FeatureLevel GetFeatureLevel() => FeatureLevel.Full;
-            public Task ValidateLicensingStateAsync() => Task.CompletedTask;
-            public Task<LicensingInfo> ActivateAsync(string licenseKey) => Task.FromResult(LicensingInfo);
-            public Task<LicensingInfo> StartTrialAsync(string email = null) => Task.FromResult(LicensingInfo);
         }
     }
 }

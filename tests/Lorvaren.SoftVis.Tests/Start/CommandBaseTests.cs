@@ -1,6 +1,4 @@
-using System;
 using System.Threading.Tasks;
-using Lorvaren.SoftVis.Diagramming;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
 using Xunit;
@@ -22,16 +20,6 @@ namespace Lorvaren.SoftVis.Tests.Start
             }
 
             protected override Task<bool> ExecuteCoreAsync(object parameter) => Task.FromResult(true);
-        }
-
-        private sealed class LicensedService : ILicensingService
-        {
-            public LicensingInfo LicensingInfo { get; } = new LicensingInfo(LicensingState.ValidTrial);
-            public event Action<LicensingInfo> LicensingInfoChanged;
-            public FeatureLevel GetFeatureLevel() => FeatureLevel.Full;
-            public Task ValidateLicensingStateAsync() => Task.CompletedTask;
-            public Task<LicensingInfo> ActivateAsync(string licenseKey) => Task.FromResult(LicensingInfo);
-            public Task<LicensingInfo> StartTrialAsync(string email = null) => Task.FromResult(LicensingInfo);
         }
     }
 }
