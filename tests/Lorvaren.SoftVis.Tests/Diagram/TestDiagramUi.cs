@@ -37,7 +37,7 @@ namespace Lorvaren.SoftVis.Tests.Diagram
         public Dpi ImageExportDpi { get; set; }
         public bool AreNodeDescriptionsVisible { get; set; }
         public Rect2D ViewportRect => Rect2D.Undefined;
-        public void SelectNodes(IEnumerable<DiagramNodeId> diagramNodeIds, bool clearCurrentSelection = true) { }
+        public void SelectNodes(IEnumerable<DiagramNodeId> diagramNodeIds, bool focusFirstNode = true) { }
         public void FollowDiagramNodes(IReadOnlyCollection<DiagramNodeId> diagramNodeIds, IDiagramState diagramState) { }
     }
 }

@@ -109,7 +109,7 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
         public Task<T> RunOnUiThreadAsync<T>(Func<Task<T>> asyncMethod) => throw new NotSupportedException();
 
         public Rect2D ViewportRect { get; } = new Rect2D(-400, -300, 400, 300);
-        public void SelectNodes(IEnumerable<DiagramNodeId> diagramNodeIds, bool clearCurrentSelection = true) => SelectedNodeIds.AddRange(diagramNodeIds);
+        public void SelectNodes(IEnumerable<DiagramNodeId> diagramNodeIds, bool focusFirstNode = true) => SelectedNodeIds.AddRange(diagramNodeIds);
         public void FollowDiagramNodes(IReadOnlyCollection<DiagramNodeId> diagramNodeIds, IDiagramState diagramState) { }
         public void ClearDiagramUi() { }
         public SolutionItemsAndPointDelegateCommand AddSolutionExplorerItemsToDiagram { get; set; }
