@@ -1,5 +1,6 @@
 using System.Windows;
 using Lorvaren.SoftVis.UI.Diagramming.MiniButtons;
+using Lorvaren.SoftVis.UI.Wpf.ViewModels;
 
 namespace Lorvaren.SoftVis.UI.Diagramming.Shapes
 {

@@ -2,6 +2,7 @@ using System.Windows.Input;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.Modeling;
 using Lorvaren.SoftVis.Modeling.Roslyn;
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 
 namespace Lorvaren.SoftVis.UI.Diagramming.Shapes
 {
