@@ -1,6 +1,7 @@
 // Stands in for Visual Studio's Roslyn workspace: the C# files of a folder are loaded into an AdhocWorkspace as one
-// project, and the caret is at a typed file:line:column.
+// project and follow the edits of the folder, and the caret is at a typed file:line:column.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -15,6 +16,8 @@ namespace Lorvaren.SoftVis.VisualStudioHost
     internal sealed class ConsoleRoslynWorkspaceProvider : RoslynWorkspaceProviderBase
     {
         private readonly AdhocWorkspace _workspace = new AdhocWorkspace();
+        private readonly string _folder;
+        private readonly Dictionary<string, DateTime> _lastWriteTimes = new Dictionary<string, DateTime>();
 
         /// <summary>
         /// As typed: file:line:column, line and column counted from 1, the file by its path or name. Null while no
@@ -24,17 +27,49 @@ namespace Lorvaren.SoftVis.VisualStudioHost
 
         public ConsoleRoslynWorkspaceProvider(string folder)
         {
+            _folder = folder;
             var project = _workspace.AddProject(Path.GetFileName(Path.GetFullPath(folder)), LanguageNames.CSharp)
                 .AddMetadataReferences(new[] { typeof(object), typeof(Enumerable) }
                     .Select(i => MetadataReference.CreateFromFile(i.Assembly.Location)));
 
-            foreach (var filePath in Directory.GetFiles(folder, "*.cs", SearchOption.AllDirectories))
+            _workspace.TryApplyChanges(project.Solution);
+            TakeInChangedFiles();
+        }
+
+        /// <summary>
+        /// As Visual Studio's workspace follows edits: takes in the folder's C# files that were added, changed or
+        /// deleted since the last look, and returns their paths.
+        /// </summary>
+        public IReadOnlyCollection<string> TakeInChangedFiles()
+        {
+            var project = _workspace.CurrentSolution.Projects.Single();
+            var filePaths = Directory.GetFiles(_folder, "*.cs", SearchOption.AllDirectories).Select(Path.GetFullPath).ToList();
+            var changedFilePaths = new List<string>();
+
+            foreach (var document in project.Documents.Where(i => !filePaths.Contains(i.FilePath)).ToList())
             {
-                var fullPath = Path.GetFullPath(filePath);
-                project = project.AddDocument(Path.GetFileName(fullPath), SourceText.From(File.ReadAllText(fullPath)), filePath: fullPath).Project;
+                project = project.RemoveDocument(document.Id);
+                _lastWriteTimes.Remove(document.FilePath);
+                changedFilePaths.Add(document.FilePath);
+            }
+
+            foreach (var filePath in filePaths)
+            {
+                var lastWriteTime = File.GetLastWriteTimeUtc(filePath);
+                if (_lastWriteTimes.TryGetValue(filePath, out var takenInWriteTime) && takenInWriteTime == lastWriteTime)
+                    continue;
+
+                _lastWriteTimes[filePath] = lastWriteTime;
+                changedFilePaths.Add(filePath);
+                var text = SourceText.From(File.ReadAllText(filePath));
+                var document = project.Documents.FirstOrDefault(i => i.FilePath == filePath);
+                project = document == null
+                    ? project.AddDocument(Path.GetFileName(filePath), text, filePath: filePath).Project
+                    : document.WithText(text).Project;
             }
 
             _workspace.TryApplyChanges(project.Solution);
+            return changedFilePaths;
         }
 
         public override Task<Workspace> GetWorkspaceAsync() => Task.FromResult<Workspace>(_workspace);

@@ -59,6 +59,10 @@ namespace Lorvaren.SoftVis.VisualStudioHost
                 if (words.Length == 0)
                     continue;
 
+                // Visual Studio's workspace follows the edits of the files as they are made.
+                foreach (var filePath in roslynWorkspaceProvider.TakeInChangedFiles())
+                    Console.WriteLine($"[workspace] {filePath} taken in");
+
                 var argument = words.Length > 1 ? words[1] : null;
                 switch (words[0].ToLowerInvariant())
                 {

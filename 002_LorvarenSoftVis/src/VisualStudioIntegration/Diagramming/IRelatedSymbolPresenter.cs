@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
+using Microsoft.CodeAnalysis;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
 {
@@ -19,5 +21,11 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
         IAsyncEnumerable<DiagramNodeAddResult> AddTypeHierarchyAsync(RoslynSymbol roslynSymbol, int? maxResultCount = null,
             Point2D? initialNodeCenter = null, bool addImplementsRelationships = false, bool randomizePosition = false,
             CancellationToken cancellationToken = default);
+
+        /// <summary>
+        /// Adds the symbols related to the diagram nodes' symbols to the model, then the diagram follows the model, so
+        /// that the nodes' related-node lists offer them.
+        /// </summary>
+        Task ExtendWithRelatedNodesAsync(IReadOnlyCollection<DiagramNodeId> diagramNodeIds, Solution solution);
     }
 }

@@ -88,6 +88,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
 
             // Results from all symbols are gathered first and then processed together in one pass.
             await ProcessDiagramNodeAddResultsAsync(diagramNodeAddResults, _diagramDocument, wasDiagramEmptyBefore);
+            await ExtendWithRelatedNodesInBackgroundAsync(_relatedSymbolPresenter, diagramNodeAddResults).ConfigureAwait(false);
         }
     }
 }

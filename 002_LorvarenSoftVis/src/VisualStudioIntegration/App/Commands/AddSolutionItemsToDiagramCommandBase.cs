@@ -88,6 +88,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
             }
 
             await UpdateAlreadyAddedNodesFromSourceAsync(diagramNodeAddResults, diagramState);
+            await ExtendWithRelatedNodesInBackgroundAsync(_relatedSymbolPresenter, diagramNodeAddResults).ConfigureAwait(false);
         }
 
         private async Task<IReadOnlyCollection<DiagramNodeAddResult>> AddSolutionItemsToDiagramCoreAsync(

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.UI;
 using Lorvaren.Util;
+using Lorvaren.Util.Threading;
 
 namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
 {
@@ -112,6 +113,19 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
             var currentSolution = (await RoslynWorkspaceProvider.GetWorkspaceAsync().ConfigureAwait(false)).CurrentSolution;
             
             await _diagramBackingModelUpdater.UpdateNodesAsync(diagramNodeIdsAlreadyOnTheDiagram, diagramState, currentSolution).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The symbols related to the added nodes' symbols are found in the background (the task monitor lists it and
+        /// can cancel it), so that the nodes' related-node lists offer those not yet on the diagram.
+        /// </summary>
+        protected async Task ExtendWithRelatedNodesInBackgroundAsync(IRelatedSymbolPresenter relatedSymbolPresenter,
+            IEnumerable<DiagramNodeAddResult> diagramNodeAddResults)
+        {
+            var diagramNodeIds = diagramNodeAddResults.Select(i => i.DiagramNodeId).ToList();
+            var currentSolution = (await RoslynWorkspaceProvider.GetWorkspaceAsync().ConfigureAwait(false)).CurrentSolution;
+
+            Task.Run(() => relatedSymbolPresenter.ExtendWithRelatedNodesAsync(diagramNodeIds, currentSolution)).FireAndForget();
         }
     }
 }

@@ -226,6 +226,14 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
             }
         }
 
+        public async Task ExtendWithRelatedNodesAsync(IReadOnlyCollection<DiagramNodeId> diagramNodeIds, Solution solution)
+        {
+            var modelNodeIds = diagramNodeIds.SelectMany(_diagramEntity.CurrentState.GetModelNodeIds).Distinct().ToList();
+            await _modelExtender.ExtendModelNodesWithRelatedNodesAsync(modelNodeIds, _modelEntity.CurrentState, solution).ConfigureAwait(false);
+
+            _diagramEntity.UpdateModel(_modelEntity.CurrentState);
+        }
+
         private async IAsyncEnumerable<ModelNodeAndDiagramNodeAddResult> AddModelNodesToDiagramAsync(IAsyncEnumerable<ModelNodeId> modelNodeIds,
             ISet<DiagramNodeId> addedDiagramNodeIds, int? maxResultCount, Point2D? initialNodeCenter, bool randomizePosition, [EnumeratorCancellation] CancellationToken cancellationToken)
         {
