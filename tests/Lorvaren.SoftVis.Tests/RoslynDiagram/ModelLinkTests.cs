@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.Modeling.Definition;
+using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
 using Xunit;
 
@@ -29,6 +31,25 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
 
             Assert.Equal(new[] { "Animal", "Dog", "Keeper" }, host.NodeNames);
             Assert.Equal(new[] { "Keeper Association Animal", "Keeper Association Dog" }, host.Connectors);
+        }
+
+        [Fact]
+        public async Task LoadedDiagram_IsLinkedToTheModel_SoThatAnAddFindsItsNodes()
+        {
+            var host = await RoslynDiagramHost.StartAsync(("/src/Dog.cs", "class Animal { }\ninterface IPet { }\nclass Dog : Animal, IPet { }"));
+            host.Caret = ("/src/Dog.cs", 3, 7);
+            await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
+            var path = Path.GetTempFileName();
+            await host.Root.DiagramDocumentService.SaveDiagramAsync(AppDefaults.DiagramId, path);
+            await host.Root.DiagramDocumentService.LoadDiagramAsync(AppDefaults.DiagramId, path);
+            File.Delete(path);
+
+            // The loaded nodes get their symbols back in the background.
+            Assert.True(SpinWait.SpinUntil(() => host.Diagram.NodeIds.All(i => host.Document.CurrentState.GetModelNodeIds(i).Any()), TimeSpan.FromSeconds(20)));
+            Assert.True(await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand"));
+
+            Assert.Equal(new[] { "Animal", "Dog", "IPet" }, host.NodeNames);
+            Assert.All(host.Diagram.NodeIds, i => Assert.Single(host.Document.CurrentState.GetModelNodeIds(i)));
         }
     }
 }

@@ -113,13 +113,16 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
             _diagramToolUiService = createDiagramToolUi(_diagramEntity, aboutPanelViewModel);
             _relatedSymbolPresenter = new RelatedSymbolPresenter(_roslynModelEntity, _diagramEntity, roslynModelExtender, relatedRoslynSymbolFinder,
                 TaskMonitor);
-            _diagramBackingModelUpdater = new DiagramBackingModelUpdater(_roslynModelEntity, roslynModelUpdater,
-                new RoslynSymbolFinder(_roslynSymbolFactory, roslynSymbolIdFactory, _roslynSymbolToModelTranslator));
+            _diagramBackingModelUpdater = new DiagramBackingModelUpdater(_roslynModelEntity, _diagramEntity, roslynModelUpdater,
+                new RoslynSymbolFinder(_roslynSymbolFactory, roslynSymbolIdFactory, _roslynSymbolToModelTranslator), TaskMonitor);
 
             var diagramStateSerializer = new RoslynDiagramStateJsonSerializer(
                 new DiagramStateDtoMapper<RoslynDiagramNodeDescriptorDto, RoslynDiagramConnectorDescriptorDto>(diagramStateBuilderFactory,
                     new RoslynDiagramNodePayloadDtoMapper(), new RoslynDiagramConnectorPayloadDtoMapper(), new RoslynDiagramPropertyDtoMapper()));
-            DiagramDocumentService = new DiagramDocumentService(diagramStateBuilderFactory, diagramShapeIdGenerator, diagramStateSerializer, TaskMonitor);
+            var diagramDocumentService = new DiagramDocumentService(diagramStateBuilderFactory, diagramShapeIdGenerator, diagramStateSerializer, TaskMonitor);
+            // A loaded diagram's nodes get their symbols back in the background; a reset or another load cancels it.
+            diagramDocumentService.DiagramLoaded += (_, _) => Task.Run(LinkDiagramToModelAsync).FireAndForget();
+            DiagramDocumentService = diagramDocumentService;
 
             // Most commands are enabled only while licensed, so the host refreshes their states on each change.
             LicensingService.LicensingInfoChanged += _ => _applicationUiService.UpdateUiCommandStatesAsync().FireAndForget();
@@ -194,6 +197,13 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         {
             var workspace = await _roslynWorkspaceProvider.GetWorkspaceAsync().ConfigureAwait(false);
             await _diagramBackingModelUpdater.UpdateNodesAsync(new[] { diagramNodeId }, _diagramEntity.CurrentState.CastTo<IRoslynModelBasedDiagramState>(),
+                workspace.CurrentSolution).ConfigureAwait(false);
+        }
+
+        private async Task LinkDiagramToModelAsync()
+        {
+            var workspace = await _roslynWorkspaceProvider.GetWorkspaceAsync().ConfigureAwait(false);
+            await _diagramBackingModelUpdater.LinkToModelAsync(_diagramEntity.CurrentState.CastTo<IRoslynModelBasedDiagramState>(),
                 workspace.CurrentSolution).ConfigureAwait(false);
         }
 

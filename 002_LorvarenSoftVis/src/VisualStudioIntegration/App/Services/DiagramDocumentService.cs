@@ -193,8 +193,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Services
         private async Task ReplaceDiagramStateAsync(
             DiagramDocument diagramDocument, IDiagramStateBuilder newDiagramState, CancellationToken cancellationToken)
         {
-            // Cancel expensive background operations like loading node symbols and node descriptions.
-            _taskMonitor?.CancelAll();
+            // Cancel expensive background operations like loading node symbols and node descriptions. Awaited, so that
+            // those started for the new state are not cancelled with them.
+            if (_taskMonitor != null)
+                await _taskMonitor.CancelAllTasksAsync().ConfigureAwait(false);
 
             // Captured before stopping, so the document is restarted only if it was running
             // before. The finally block restarts it even when the replace throws.

@@ -12,5 +12,11 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
     public interface IDiagramBackingModelUpdater
     {
         Task UpdateNodesAsync(IReadOnlyCollection<DiagramNodeId> diagramNodeIds, IRoslynModelBasedDiagramState diagramState, Solution solution);
+
+        /// <summary>
+        /// Maps the diagram's nodes and connectors (e.g. of a loaded diagram) to the model nodes and relationships of
+        /// their symbols.
+        /// </summary>
+        Task LinkToModelAsync(IRoslynModelBasedDiagramState diagramState, Solution solution);
     }
 }

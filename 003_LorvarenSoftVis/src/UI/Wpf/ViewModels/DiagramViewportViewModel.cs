@@ -130,7 +130,7 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
                 name: diagramNode.Name,
                 stereotype: diagramNode.Stereotype,
                 tooltip: diagramNode.Tooltip,
-                isLinkedToModel: true,
+                isLinkedToModel: IsLinkedToModel(diagramNode.Id),
                 rect: diagramNode.AbsoluteRect,
                 preferredHeaderSize: diagramNode.PreferredHeaderSize,
                 preferredMaxSize: diagramFeatureProvider.GetNodePreferredMaxSize(diagramNode.Stereotype),
@@ -165,6 +165,7 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
             diagramNodeViewModel.Tooltip = diagramNode.Tooltip;
             if (newHeader != null)
                 diagramNodeViewModel.Header = newHeader;
+            diagramNodeViewModel.IsLinkedToModel = IsLinkedToModel(diagramNode.Id);
 
             diagramNodeViewModel.UpdateTopLeft(diagramNode.AbsoluteTopLeft, animateMovement: true);
             diagramNodeViewModel.UpdateSize(diagramNode.NodeTotalSize, animateMovement: true);
@@ -175,6 +176,12 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
 
             UpdateRelatedNodeMiniButtons(diagramNodeViewModel);
         }
+
+        /// <summary>
+        /// A node is linked while the diagram maps it to a model node; e.g. a loaded node whose symbol is gone is not.
+        /// </summary>
+        private bool IsLinkedToModel(DiagramNodeId diagramNodeId)
+            => !(_diagramState is IModelBasedDiagramState modelBasedDiagramState) || modelBasedDiagramState.GetModelNodeIds(diagramNodeId).Any();
 
         public void RemoveNode(DiagramNodeId diagramNodeId)
         {
