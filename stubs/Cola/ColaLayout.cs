@@ -9,10 +9,10 @@ namespace Cola
     /// <summary>
     /// A simple constraint layout. One iteration: every free node steps toward the places its links put it
     /// (ideal lengths, weighted by link weight); separation constraints are projected; with avoidOverlaps, siblings
-    /// are pushed apart (OverlapRemoval); fixed nodes are pulled back to their hold point by their weight; node and
-    /// group bounds are recomputed. alpha() is the largest distance a node moved in the last tick; tick() returns true
-    /// (converged, alpha 0) once that falls below the convergence threshold or the layout has cooled down.
-    /// Runs synchronously: no timer, no thread.
+    /// are pushed apart (OverlapRemoval) and the constraints projected again, a few rounds; fixed nodes are pulled
+    /// back to their hold point by their weight; node and group bounds are recomputed. alpha() is the largest
+    /// distance a node moved in the last tick; tick() returns true (converged, alpha 0) once that falls below the
+    /// convergence threshold or the layout has cooled down. Runs synchronously: no timer, no thread.
     /// </summary>
     public class ColaLayout
     {
@@ -22,6 +22,7 @@ namespace Cola
         private const double MinHeat = 0.001;
         private const double HotAlpha = 10;
         private const int ConstraintSweeps = 10;
+        private const int OverlapRounds = 3;
 
         private enum Phase { Unconstrained, UserConstraints, AllConstraints }
 
@@ -240,7 +241,8 @@ namespace Cola
             var startY = _all.Select(i => i.y).ToArray();
 
             // Each link tells both its ends where the link's ideal length would put them; a free node steps toward
-            // the weighted mean of those places.
+            // those places, each by its link's weight over one weight common to all nodes, so the two ends of a link
+            // are pulled equally and oppositely and the links never move the diagram as a whole.
             var sumX = new double[count];
             var sumY = new double[count];
             var sumW = new double[count];
@@ -266,12 +268,13 @@ namespace Cola
                 sumY[b] += weight * (startY[a] - uy);
                 sumW[b] += weight;
             }
+            var commonWeight = sumW.DefaultIfEmpty().Max();
             for (var i = 0; i < count; i++)
             {
                 if (_all[i].isfixed || sumW[i] == 0)
                     continue;
-                _all[i].x += step * (sumX[i] / sumW[i] - _all[i].x);
-                _all[i].y += step * (sumY[i] / sumW[i] - _all[i].y);
+                _all[i].x += step * (sumX[i] - sumW[i] * _all[i].x) / commonWeight;
+                _all[i].y += step * (sumY[i] - sumW[i] * _all[i].y) / commonWeight;
             }
 
             if (phase >= Phase.UserConstraints)
@@ -279,9 +282,13 @@ namespace Cola
 
             if (phase == Phase.AllConstraints && _avoidOverlaps)
             {
-                UpdateBounds();
-                OverlapRemoval.Run(GetRootGroup(), _avoidOverlapGap, Mass);
-                ProjectConstraints();
+                // Projecting the constraints can push siblings back into each other, so the two take turns a few rounds.
+                for (var round = 0; round < OverlapRounds; round++)
+                {
+                    UpdateBounds();
+                    OverlapRemoval.Run(GetRootGroup(), _avoidOverlapGap, Mass);
+                    ProjectConstraints();
+                }
             }
 
             // Fixed nodes go back to (px, py), or to where they stood when first held.
