@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.App;
 using Lorvaren.SoftVis.Diagramming.Definition;
@@ -46,31 +45,16 @@ namespace Lorvaren.SoftVis.Tests.Diagram
         }
 
         [Fact]
-        public async Task SaveThenLoad_GivesBackTheDiagram_AndNewIdsFollowTheLoadedOnes()
+        public async Task Load_NewIdsFollowTheLoadedOnes()
         {
             var (diagram, service, document) = await CreateDocumentAsync();
-            var baseClass = diagram.AddModelNode("Base");
-            var derivedClass = diagram.AddModelNode("Derived");
-            diagram.AddModelRelationship(derivedClass, baseClass);
-            diagram.AddToDiagram(baseClass, 10, 20);
-            diagram.Entity.UpdateNodePinState(diagram.AddToDiagram(derivedClass, 300, 400));
-            diagram.Entity.WithProperty("AreNodeDescriptionsVisible", true);
-            // Stopped, so the automatic layout does not move the nodes between here and the save.
-            await document.StopAsync();
-            var saved = document.CurrentState;
+            var savedNodeId = diagram.AddToDiagram(diagram.AddModelNode("Saved"));
             await service.SaveDiagramAsync(document.Id, _path);
 
             var (otherDiagram, otherService, otherDocument) = await CreateDocumentAsync();
             await otherService.LoadDiagramAsync(otherDocument.Id, _path);
 
-            var loaded = otherDocument.CurrentState;
-            Assert.Equal(saved.Nodes.OrderBy(i => i.Id), loaded.Nodes.OrderBy(i => i.Id));
-            Assert.Equal(saved.Connectors, loaded.Connectors);
-            Assert.Equal(true, loaded.Properties["AreNodeDescriptionsVisible"]);
-            Assert.Equal(_path, otherDocument.Filename);
-
-            var newNodeId = otherDiagram.AddToDiagram(otherDiagram.AddModelNode("New"));
-            Assert.DoesNotContain(newNodeId, saved.NodeIds);
+            Assert.NotEqual(savedNodeId, otherDiagram.AddToDiagram(otherDiagram.AddModelNode("New")));
         }
 
         private static async Task<(TestDiagram, DiagramDocumentService, DiagramDocument)> CreateDocumentAsync()

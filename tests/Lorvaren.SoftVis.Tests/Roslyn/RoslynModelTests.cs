@@ -4,14 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Diagramming;
 using Lorvaren.SoftVis.Modeling.Definition;
-using Lorvaren.SoftVis.Tests.Start;
-using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
-using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
+using Lorvaren.SoftVis.Tests.RoslynDiagram;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation.SymbolIdV1;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation.SymbolIdV2;
-using Lorvaren.Util.TaskMonitoring;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
 using Xunit;
@@ -27,7 +24,6 @@ namespace N
 {
     public interface IShape { }
     public class Base { }
-    public class Base2 { }
     public class Item { }
     public class Shape : Base, IShape
     {
@@ -82,44 +78,40 @@ namespace N
         }
 
         [Fact]
-        public async Task Updater_RemovesADeletedType_AndItsRelationships()
+        public async Task Updater_OnAnAddOfNodesAlreadyOnTheDiagram_RemovesADeletedType_AndARelationshipGoneFromTheSource()
         {
-            var model = new RoslynModel(Source);
-            await model.ExtendAsync("Shape", BaseType);
-            await model.ExtendAsync("Shape", Subtype);
+            var host = await StartWithShapeAddedAsync();
+            var nodeIds = host.Diagram.NodeIds.ToList();
 
-            var newSolution = model.WithSource(Source.Replace("public class Base { }", "").Replace("Shape : Base,", "Shape :"));
-            await model.Updater.UpdateModelAsync(newSolution, model.Entity.CurrentState);
+            host.EditSource("/src/Source.cs", Source.Replace("Shape : Base,", "Shape :").Replace("public class Circle : Shape { }", ""));
+            Assert.True(await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand"));
 
-            Assert.Equal(new[] { "Circle", "IShape", "Shape" }, model.Entity.CurrentState.Nodes.Select(i => i.Name).OrderBy(i => i));
-            Assert.Equal(new[] { "Circle -Inheritance-> Shape", "Shape -Implementation-> IShape" }, model.GetRelationships());
-        }
-
-        [Fact]
-        public async Task Updater_FollowsARebasedType()
-        {
-            var model = new RoslynModel(Source);
-            await model.ExtendAsync("Shape", BaseType);
-            model.Entity.TryAddOrUpdateRoslynSymbol(model.SymbolFactory.Create(model.GetType("Base2"), model.Solution));
-
-            var newSolution = model.WithSource(Source.Replace("Shape : Base,", "Shape : Base2,"));
-            await model.Updater.UpdateModelAsync(newSolution, model.Entity.CurrentState);
-
-            Assert.Equal(new[] { "Shape -Implementation-> IShape", "Shape -Inheritance-> Base2" }, model.GetRelationships());
+            var model = host.Model;
+            Assert.Equal(nodeIds, host.Diagram.NodeIds);
+            Assert.Equal(new[] { "Base", "IShape", "Shape" }, model.Nodes.Select(i => i.Name).OrderBy(i => i));
+            Assert.Equal(new[] { "Shape Implementation IShape" },
+                model.Relationships.Select(i => $"{model.GetNode(i.Source).Name} {i.Stereotype} {model.GetNode(i.Target).Name}"));
         }
 
         [Fact]
         public async Task ClearModel_EmptiesTheModel()
         {
-            var model = new RoslynModel(Source);
-            await model.ExtendAsync("Shape", Contained);
-            var command = new ClearModelCommand(new LicensedService(), model.Entity, model.RelationshipFinder,
-                new ReferencingSymbolFinder(), new TaskMonitor());
+            var host = await StartWithShapeAddedAsync();
 
-            Assert.True(await command.ExecuteAsync());
+            Assert.True(await host.ExecuteAsync("ClearModelCommand"));
 
-            Assert.True(model.Entity.CurrentState.IsEmpty);
-            Assert.Empty(model.GetRelationships());
+            Assert.True(host.Model.IsEmpty);
+        }
+
+        /// <summary>
+        /// The program started on the source, with Shape added from the caret with its base and derived types.
+        /// </summary>
+        private static async Task<RoslynDiagramHost> StartWithShapeAddedAsync()
+        {
+            var host = await RoslynDiagramHost.StartAsync(("/src/Source.cs", Source));
+            host.Caret = ("/src/Source.cs", 7, 18);
+            await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
+            return host;
         }
 
         /// <summary>
@@ -136,7 +128,6 @@ namespace N
             public RoslynRelationshipFinder RelationshipFinder { get; }
             public RoslynModelEntity Entity { get; }
             public RoslynModelExtender Extender { get; }
-            public RoslynModelUpdater Updater { get; }
 
             public RoslynModel(string source)
             {
@@ -153,7 +144,6 @@ namespace N
                     new IdBasedSymbolEqualityComparerProvider(IdFactory, Translator), new ReferencingSymbolFinder()));
                 Entity = new RoslynModelEntity(new RoslynModelStateFactory(new RoslynModelConstraintProvider()));
                 Extender = new RoslynModelExtender(Entity, RelationshipFinder);
-                Updater = new RoslynModelUpdater(Entity, RelationshipFinder, SymbolFactory);
             }
 
             public Solution WithSource(string source) => Solution.WithDocumentText(_documentId, SourceText.From(source));

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -42,19 +43,6 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
         }
 
         [Fact]
-        public async Task SecondAddOfTheSameSymbol_AddsNoNode()
-        {
-            var host = await StartAsync();
-            host.Caret = ("/src/Shapes.cs", 5, 18);
-            await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
-            var nodeIds = host.Diagram.NodeIds.ToList();
-
-            Assert.True(await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand"));
-
-            Assert.Equal(nodeIds, host.Diagram.NodeIds);
-        }
-
-        [Fact]
         public async Task SelectedFile_HasItsTypesAdded()
         {
             var host = await StartAsync();
@@ -70,12 +58,17 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
         {
             var host = await StartAsync();
             var dropPoint = new Point2D(500, 300);
+            // Stopped, so that the layout moves no node from where the drop put it.
+            await host.Document.StopAsync();
 
             Assert.True(await host.ExecuteAsync("AddSolutionItemsToDiagramCommand", new AddSolutionItemsToDiagramCommandParameters(
                 new[] { new SolutionItemSpecification(SolutionItemSpecificationType.PhysicalFile, "/src/Tools.cs") }, dropPoint)));
 
-            Assert.Equal(3, host.Diagram.NodeCount);
-            Assert.All(host.Diagram.Nodes, i => Assert.InRange((i.AbsoluteRect.Center - dropPoint).Dx, -30, 30));
+            // The first node is centred on the drop point, the others around it (by at most 30 along each axis).
+            var offsets = host.Diagram.Nodes.Select(i => i.AbsoluteRect.Center - dropPoint).ToList();
+            Assert.Equal(3, offsets.Count);
+            Assert.Contains(new Vector2D(0, 0), offsets);
+            Assert.All(offsets, i => Assert.True(Math.Abs(i.Dx) <= 30 && Math.Abs(i.Dy) <= 30));
         }
 
         [Fact]

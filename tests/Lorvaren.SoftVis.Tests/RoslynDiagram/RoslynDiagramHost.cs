@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Tests.Layout;
+using Lorvaren.SoftVis.Tests.Start;
 using Lorvaren.SoftVis.Diagramming;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Geometry;
@@ -12,7 +13,6 @@ using Lorvaren.SoftVis.UI.Wpf.ViewModels.Updaters;
 using Lorvaren.SoftVis.VisualStudioIntegration;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.Hosting;
-using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI;
@@ -26,12 +26,13 @@ using IHostUiService = Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implement
 namespace Lorvaren.SoftVis.Tests.RoslynDiagram
 {
     /// <summary>
-    /// The program's object graph, started by its composition root, over C# sources in an AdhocWorkspace, with a
-    /// licence that says licensed, a caret and a Solution Explorer selection set by the test, and a diagram window
-    /// that remembers what it was told to select and follow.
+    /// The program's object graph, started by its composition root behind the test's licensed service, over C# sources
+    /// in an AdhocWorkspace that the test can edit, with a caret and a Solution Explorer selection set by the test, and a
+    /// diagram window that remembers what it was told to select and follow.
     /// </summary>
-    internal sealed class RoslynDiagramHost : IHostUiService, IDiagramToolUiService, IDiagramUiUpdater, ILicensingService
+    internal sealed class RoslynDiagramHost : IHostUiService, IDiagramToolUiService, IDiagramUiUpdater
     {
+        private readonly Workspace _workspace;
         private readonly WorkspaceProvider _workspaceProvider;
         private IReadOnlyList<CommandSpecification> _commands;
 
@@ -51,8 +52,9 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
                 workspace.AddDocument(DocumentInfo.Create(DocumentId.CreateNewId(project.Id), filePath, filePath: filePath,
                     loader: TextLoader.From(TextAndVersion.Create(SourceText.From(text), VersionStamp.Create()))));
 
+            _workspace = workspace;
             _workspaceProvider = new WorkspaceProvider(this, workspace);
-            Root = new CompositionRoot(this, _workspaceProvider, (_, _) => this, TestDispatcherProvider.Instance, this);
+            Root = new CompositionRoot(this, _workspaceProvider, (_, _) => this, TestDispatcherProvider.Instance, new LicensedService());
             _workspaceProvider.RoslynSymbolFactory = Root.RoslynSymbolFactory;
         }
 
@@ -66,19 +68,28 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
         public DiagramDocument Document => Root.DiagramDocumentService.TryGetById(AppDefaults.DiagramId).Value;
         public IDiagramState Diagram => Document.CurrentState;
         public IEnumerable<string> NodeNames => Diagram.Nodes.Select(i => i.Name).OrderBy(i => i);
+        public IRoslynModelState Model => Root._roslynModelEntity.CurrentState;
 
         public IEnumerable<string> Connectors => Diagram.Connectors
             .Select(i => $"{Diagram.GetNode(i.SourceId).Name} {i.Stereotype} {Diagram.GetNode(i.TargetId).Name}").OrderBy(i => i);
 
-        public Task<bool> ExecuteAsync(string commandName, object parameter = null)
-            => _commands.Single(i => i.CommandType.Name == commandName).Command.ExecuteAsync(parameter);
+        /// <summary>
+        /// As Visual Studio does, runs the command only while it is enabled; false when it is not.
+        /// </summary>
+        public async Task<bool> ExecuteAsync(string commandName, object parameter = null)
+        {
+            var command = _commands.Single(i => i.CommandType.Name == commandName).Command;
+            return await command.IsEnabledAsync() && await command.ExecuteAsync(parameter);
+        }
 
-        public LicensingInfo LicensingInfo { get; } = new LicensingInfo(LicensingState.ValidPermanent);
-        public event Action<LicensingInfo> LicensingInfoChanged;
-        public FeatureLevel GetFeatureLevel() => FeatureLevel.Full;
-        public Task ValidateLicensingStateAsync() => Task.CompletedTask;
-        public Task<LicensingInfo> ActivateAsync(string licenseKey) => Task.FromResult(LicensingInfo);
-        public Task<LicensingInfo> StartTrialAsync(string email = null) => Task.FromResult(LicensingInfo);
+        /// <summary>
+        /// Replaces a source file's text, as an edit in Visual Studio changes its workspace.
+        /// </summary>
+        public void EditSource(string filePath, string text)
+        {
+            var solution = _workspace.CurrentSolution;
+            _workspace.TryApplyChanges(solution.WithDocumentText(solution.GetDocumentIdsWithFilePath(filePath).Single(), SourceText.From(text)));
+        }
 
         public Task<SolutionItems> GetSelectedSolutionExplorerItemsAsync()
             => Task.FromResult(new SolutionItems(SelectedFilePaths.Select(i => (SolutionItemType.Document, i)).ToList()));

@@ -47,13 +47,13 @@ namespace Lorvaren.SoftVis.Tests.Start
         }
 
         [Fact]
-        public async Task WindowCommands_ShowTheirWindowsThroughTheHost()
+        public async Task WindowCommands_ShowTheirWindowsThroughTheHost_WhileLicensed()
         {
             var hostUi = new HostUi();
-            var (_, commands) = await StartAsync(hostUi);
+            var (_, commands) = await StartAsync(hostUi, new LicensedService());
 
-            Assert.True(await GetCommand(commands, "ShowDiagramWindowCommand").ExecuteAsync());
-            Assert.True(await GetCommand(commands, "ShowStatusMonitorWindowCommand").ExecuteAsync());
+            foreach (var command in new[] { "ShowDiagramWindowCommand", "ShowStatusMonitorWindowCommand" }.Select(i => GetCommand(commands, i)))
+                Assert.True(await command.IsEnabledAsync() && await command.ExecuteAsync());
 
             Assert.Equal(new[] { "diagram", "status monitor" }, hostUi.ShownWindows);
         }
@@ -71,9 +71,14 @@ namespace Lorvaren.SoftVis.Tests.Start
             Assert.False(await command.ExecuteAsync());
         }
 
-        private static async Task<(CompositionRoot, IReadOnlyList<CommandSpecification>)> StartAsync(HostUi hostUi)
+        /// <summary>
+        /// Without a licensing service the root validates the licence as the program does.
+        /// </summary>
+        private static async Task<(CompositionRoot, IReadOnlyList<CommandSpecification>)> StartAsync(HostUi hostUi, ILicensingService licensingService = null)
         {
-            var root = new CompositionRoot(hostUi, null, (_, _) => new TestDiagramUi(), TestDispatcherProvider.Instance);
+            var root = licensingService == null
+                ? new CompositionRoot(hostUi, null, (_, _) => new TestDiagramUi(), TestDispatcherProvider.Instance)
+                : new CompositionRoot(hostUi, null, (_, _) => new TestDiagramUi(), TestDispatcherProvider.Instance, licensingService);
             return (root, await root.StartAsync());
         }
 

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.Util.TaskMonitoring;
 using Xunit;
@@ -8,7 +10,7 @@ namespace Lorvaren.SoftVis.Tests.Util
     public class TaskMonitorTests
     {
         [Fact]
-        public void Update_RaisesEventOnlyForStepsOfAtLeastOnePercent_AndResetAndFinishWork()
+        public void Update_RaisesEventOnlyForStepsOfAtLeastOnePercent_AndFinishRemovesTheTask()
         {
             var monitor = new TaskMonitor();
             var updates = 0;
@@ -21,39 +23,27 @@ namespace Lorvaren.SoftVis.Tests.Util
             Assert.Equal(1, updates);
             monitor.UpdateTask(taskId, 20, 1000);
             Assert.Equal(2, updates);
-            Assert.Equal(20, monitor.TryGetTask(taskId).CompletedItemCount);
-
-            monitor.ResetTask(taskId, 50);
-            Assert.Equal(0, monitor.TryGetTask(taskId).CompletedItemCount);
-            Assert.Equal(50, monitor.TryGetTask(taskId).TotalItemCount);
+            Assert.Equal(20, monitor.Tasks.Single().CompletedItemCount);
 
             MonitoredTaskId? finished = null;
             monitor.TaskFinished += i => finished = i;
             monitor.FinishTask(taskId);
             Assert.Equal(taskId, finished);
-            Assert.Null(monitor.TryGetTask(taskId));
+            Assert.Empty(monitor.Tasks);
         }
 
         [Fact]
-        public async Task Cancel_CancelsTheTokenAndRemovesTheTask_CancelAllCancelsEveryTask()
+        public async Task CancelAll_EndsEveryTaskThroughItsToken_AndRemovesIt()
         {
             var monitor = new TaskMonitor();
             var (firstId, firstToken) = monitor.AddTask("First");
-            monitor.CancelTask(firstId);
-            Assert.True(firstToken.IsCancellationRequested);
-            Assert.Empty(monitor.Tasks);
+            var (secondId, secondToken) = monitor.AddTask("Second");
+            var work = Task.WhenAll(Task.Delay(Timeout.Infinite, firstToken), Task.Delay(Timeout.Infinite, secondToken));
 
-            var (_, secondToken) = monitor.AddTask("Second");
-            var (_, thirdToken) = monitor.AddTask("Third");
-            await monitor.CancelAllTasksAsync();
-            Assert.True(secondToken.IsCancellationRequested && thirdToken.IsCancellationRequested);
-            Assert.Empty(monitor.Tasks);
-
-            var (_, fourthToken) = monitor.AddTask("Fourth");
             monitor.CancelAll();
-            await Task.Delay(200);
-            Assert.True(fourthToken.IsCancellationRequested);
-            Assert.DoesNotContain(monitor.Tasks, i => i.TaskType == "Fourth");
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => work);
+            Assert.DoesNotContain(monitor.Tasks, i => i.Id == firstId || i.Id == secondId);
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         private readonly IRoslynSymbolFactory _roslynSymbolFactory;
         private readonly ReferencingSymbolFinder _referenceLocationFinder;
         private readonly RoslynRelationshipFinder _roslynRelationshipFinder;
-        private readonly IRoslynModelEntity _roslynModelEntity;
+        internal readonly IRoslynModelEntity _roslynModelEntity;
 
         // The diagram of the Roslyn model, its document, and what the host gives for it.
         private readonly IRoslynWorkspaceProvider _roslynWorkspaceProvider;
