@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Lorvaren.SoftVis.Diagramming;
 using Lorvaren.SoftVis.Modeling.Definition;
 using Lorvaren.SoftVis.Tests.RoslynDiagram;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
@@ -119,13 +118,10 @@ namespace N
         /// </summary>
         private sealed class RoslynModel
         {
-            private readonly DocumentId _documentId;
-
             public Solution Solution { get; }
             public RoslynSymbolToModelTranslator Translator { get; } = new RoslynSymbolToModelTranslator { ExcludeTrivialTypes = true };
             public RoslynSymbolIdFactoryV2 IdFactory { get; }
             public RoslynSymbolFactory SymbolFactory { get; }
-            public RoslynRelationshipFinder RelationshipFinder { get; }
             public RoslynModelEntity Entity { get; }
             public RoslynModelExtender Extender { get; }
 
@@ -135,18 +131,14 @@ namespace N
                 var project = workspace.AddProject("Lib", LanguageNames.CSharp)
                     .AddMetadataReference(MetadataReference.CreateFromFile(typeof(object).Assembly.Location));
                 var document = project.AddDocument("Source.cs", SourceText.From(source));
-                _documentId = document.Id;
                 Solution = document.Project.Solution;
 
                 IdFactory = new RoslynSymbolIdFactoryV2(Translator);
                 SymbolFactory = new RoslynSymbolFactory(IdFactory);
-                RelationshipFinder = new RoslynRelationshipFinder(new RelatedRoslynSymbolFinder(SymbolFactory, Translator,
-                    new IdBasedSymbolEqualityComparerProvider(IdFactory, Translator), new ReferencingSymbolFinder()));
                 Entity = new RoslynModelEntity(new RoslynModelStateFactory(new RoslynModelConstraintProvider()));
-                Extender = new RoslynModelExtender(Entity, RelationshipFinder);
+                Extender = new RoslynModelExtender(Entity, new RoslynRelationshipFinder(new RelatedRoslynSymbolFinder(SymbolFactory, Translator,
+                    new IdBasedSymbolEqualityComparerProvider(IdFactory, Translator), new ReferencingSymbolFinder())));
             }
-
-            public Solution WithSource(string source) => Solution.WithDocumentText(_documentId, SourceText.From(source));
 
             public INamedTypeSymbol GetType(string name)
                 => Solution.Projects.Single().GetCompilationAsync().Result.GetTypeByMetadataName("N." + name);

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Tests.Layout;
 using Lorvaren.SoftVis.Tests.Start;
-using Lorvaren.SoftVis.Diagramming;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.UI.Wpf;

@@ -32,7 +32,7 @@ namespace Lorvaren.SoftVis.Tests.Util
             Assert.Empty(monitor.Tasks);
         }
 
-        [Fact]
+        [Fact(Timeout = 10000)]
         public async Task CancelAll_EndsEveryTaskThroughItsToken_AndRemovesIt()
         {
             var monitor = new TaskMonitor();
