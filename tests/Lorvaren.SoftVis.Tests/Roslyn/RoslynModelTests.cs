@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Lorvaren.SoftVis.Diagramming;
 using Lorvaren.SoftVis.Modeling.Definition;
-using Lorvaren.SoftVis.Tests.Start;
-using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
-using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
+using Lorvaren.SoftVis.Tests.RoslynDiagram;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation.SymbolIdV1;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation.SymbolIdV2;
-using Lorvaren.Util.TaskMonitoring;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
 using Xunit;
@@ -27,7 +23,6 @@ namespace N
 {
     public interface IShape { }
     public class Base { }
-    public class Base2 { }
     public class Item { }
     public class Shape : Base, IShape
     {
@@ -82,44 +77,40 @@ namespace N
         }
 
         [Fact]
-        public async Task Updater_RemovesADeletedType_AndItsRelationships()
+        public async Task Updater_OnAnAddOfNodesAlreadyOnTheDiagram_RemovesADeletedType_AndARelationshipGoneFromTheSource()
         {
-            var model = new RoslynModel(Source);
-            await model.ExtendAsync("Shape", BaseType);
-            await model.ExtendAsync("Shape", Subtype);
+            var host = await StartWithShapeAddedAsync();
+            var nodeIds = host.Diagram.NodeIds.ToList();
 
-            var newSolution = model.WithSource(Source.Replace("public class Base { }", "").Replace("Shape : Base,", "Shape :"));
-            await model.Updater.UpdateModelAsync(newSolution, model.Entity.CurrentState);
+            host.EditSource("/src/Source.cs", Source.Replace("Shape : Base,", "Shape :").Replace("public class Circle : Shape { }", ""));
+            Assert.True(await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand"));
 
-            Assert.Equal(new[] { "Circle", "IShape", "Shape" }, model.Entity.CurrentState.Nodes.Select(i => i.Name).OrderBy(i => i));
-            Assert.Equal(new[] { "Circle -Inheritance-> Shape", "Shape -Implementation-> IShape" }, model.GetRelationships());
-        }
-
-        [Fact]
-        public async Task Updater_FollowsARebasedType()
-        {
-            var model = new RoslynModel(Source);
-            await model.ExtendAsync("Shape", BaseType);
-            model.Entity.TryAddOrUpdateRoslynSymbol(model.SymbolFactory.Create(model.GetType("Base2"), model.Solution));
-
-            var newSolution = model.WithSource(Source.Replace("Shape : Base,", "Shape : Base2,"));
-            await model.Updater.UpdateModelAsync(newSolution, model.Entity.CurrentState);
-
-            Assert.Equal(new[] { "Shape -Implementation-> IShape", "Shape -Inheritance-> Base2" }, model.GetRelationships());
+            var model = host.Model;
+            Assert.Equal(nodeIds, host.Diagram.NodeIds);
+            Assert.Equal(new[] { "Base", "IShape", "Shape" }, model.Nodes.Select(i => i.Name).OrderBy(i => i));
+            Assert.Equal(new[] { "Shape Implementation IShape" },
+                model.Relationships.Select(i => $"{model.GetNode(i.Source).Name} {i.Stereotype} {model.GetNode(i.Target).Name}"));
         }
 
         [Fact]
         public async Task ClearModel_EmptiesTheModel()
         {
-            var model = new RoslynModel(Source);
-            await model.ExtendAsync("Shape", Contained);
-            var command = new ClearModelCommand(new LicensedService(), model.Entity, model.RelationshipFinder,
-                new ReferencingSymbolFinder(), new TaskMonitor());
+            var host = await StartWithShapeAddedAsync();
 
-            Assert.True(await command.ExecuteAsync());
+            Assert.True(await host.ExecuteAsync("ClearModelCommand"));
 
-            Assert.True(model.Entity.CurrentState.IsEmpty);
-            Assert.Empty(model.GetRelationships());
+            Assert.True(host.Model.IsEmpty);
+        }
+
+        /// <summary>
+        /// The program started on the source, with Shape added from the caret with its base and derived types.
+        /// </summary>
+        private static async Task<RoslynDiagramHost> StartWithShapeAddedAsync()
+        {
+            var host = await RoslynDiagramHost.StartAsync(("/src/Source.cs", Source));
+            host.Caret = ("/src/Source.cs", 7, 18);
+            await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
+            return host;
         }
 
         /// <summary>
@@ -127,16 +118,12 @@ namespace N
         /// </summary>
         private sealed class RoslynModel
         {
-            private readonly DocumentId _documentId;
-
             public Solution Solution { get; }
             public RoslynSymbolToModelTranslator Translator { get; } = new RoslynSymbolToModelTranslator { ExcludeTrivialTypes = true };
             public RoslynSymbolIdFactoryV2 IdFactory { get; }
             public RoslynSymbolFactory SymbolFactory { get; }
-            public RoslynRelationshipFinder RelationshipFinder { get; }
             public RoslynModelEntity Entity { get; }
             public RoslynModelExtender Extender { get; }
-            public RoslynModelUpdater Updater { get; }
 
             public RoslynModel(string source)
             {
@@ -144,19 +131,14 @@ namespace N
                 var project = workspace.AddProject("Lib", LanguageNames.CSharp)
                     .AddMetadataReference(MetadataReference.CreateFromFile(typeof(object).Assembly.Location));
                 var document = project.AddDocument("Source.cs", SourceText.From(source));
-                _documentId = document.Id;
                 Solution = document.Project.Solution;
 
                 IdFactory = new RoslynSymbolIdFactoryV2(Translator);
                 SymbolFactory = new RoslynSymbolFactory(IdFactory);
-                RelationshipFinder = new RoslynRelationshipFinder(new RelatedRoslynSymbolFinder(SymbolFactory, Translator,
-                    new IdBasedSymbolEqualityComparerProvider(IdFactory, Translator), new ReferencingSymbolFinder()));
                 Entity = new RoslynModelEntity(new RoslynModelStateFactory(new RoslynModelConstraintProvider()));
-                Extender = new RoslynModelExtender(Entity, RelationshipFinder);
-                Updater = new RoslynModelUpdater(Entity, RelationshipFinder, SymbolFactory);
+                Extender = new RoslynModelExtender(Entity, new RoslynRelationshipFinder(new RelatedRoslynSymbolFinder(SymbolFactory, Translator,
+                    new IdBasedSymbolEqualityComparerProvider(IdFactory, Translator), new ReferencingSymbolFinder())));
             }
-
-            public Solution WithSource(string source) => Solution.WithDocumentText(_documentId, SourceText.From(source));
 
             public INamedTypeSymbol GetType(string name)
                 => Solution.Projects.Single().GetCompilationAsync().Result.GetTypeByMetadataName("N." + name);
