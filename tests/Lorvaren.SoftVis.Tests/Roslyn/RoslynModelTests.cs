@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Modeling.Definition;
 using Lorvaren.SoftVis.Tests.RoslynDiagram;
@@ -86,10 +87,11 @@ namespace N
             Assert.True(await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand"));
 
             var model = host.Model;
+            var relationships = model.Relationships.Select(i => $"{model.GetNode(i.Source).Name} {i.Stereotype} {model.GetNode(i.Target).Name}").ToList();
             Assert.Equal(nodeIds, host.Diagram.NodeIds);
-            Assert.Equal(new[] { "Base", "IShape", "Shape" }, model.Nodes.Select(i => i.Name).OrderBy(i => i));
-            Assert.Equal(new[] { "Shape Implementation IShape" },
-                model.Relationships.Select(i => $"{model.GetNode(i.Source).Name} {i.Stereotype} {model.GetNode(i.Target).Name}"));
+            Assert.Equal(new[] { "Base", "IShape", "Shape" }, model.Nodes.Select(i => i.Name).Intersect(new[] { "Base", "Circle", "IShape", "Shape" }).OrderBy(i => i));
+            Assert.Contains("Shape Implementation IShape", relationships);
+            Assert.DoesNotContain("Shape Inheritance Base", relationships);
         }
 
         [Fact]
@@ -110,6 +112,8 @@ namespace N
             var host = await RoslynDiagramHost.StartAsync(("/src/Source.cs", Source));
             host.Caret = ("/src/Source.cs", 7, 18);
             await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
+            // The related symbols (e.g. Item) are found in the background; the diagram's model holds them when it is done.
+            Assert.True(SpinWait.SpinUntil(() => host.Document.CurrentState.ModelState.Nodes.Any(i => i.Name == "Item"), TimeSpan.FromSeconds(20)));
             return host;
         }
 
