@@ -59,6 +59,18 @@ namespace Lorvaren.SoftVis.Tests.Diagram
         }
 
         [Fact]
+        public void UpdatePreferredHeaderSize_SizesANonGroupNodeToItsHeader_WithTheTopLeftKept()
+        {
+            var diagram = new TestDiagram();
+            var nodeId = diagram.AddToDiagram(diagram.AddModelNode("A"));
+            var topLeft = diagram.Entity.CurrentState.GetNode(nodeId).AbsoluteTopLeft;
+
+            diagram.Entity.UpdatePreferredHeaderSize(nodeId, new Size2D(150, 30));
+
+            Assert.Equal(new Rect2D(topLeft, new Size2D(150, 30)), diagram.Entity.CurrentState.GetNode(nodeId).AbsoluteRect);
+        }
+
+        [Fact]
         public void Squash_KeepsTheLastDragOfANode_AndTheLastState()
         {
             var diagram = new TestDiagram();

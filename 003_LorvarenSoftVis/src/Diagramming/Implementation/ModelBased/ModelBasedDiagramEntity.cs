@@ -139,10 +139,20 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
 
         /// <summary>
         /// Header sizes are measured from the node's contents, so the change is automatic sizing.
+        /// A non-group node takes the size that fits its header and children; group nodes are sized by the layout.
         /// </summary>
         public void UpdatePreferredHeaderSize(DiagramNodeId nodeId, Size2D newSize) => Mutate(() =>
-            OnUpdated(_diagramStateBuilder.UpdatePreferredHeaderSize(nodeId, newSize),
-                () => new DiagramNodePreferredHeaderSizeChanged(nodeId, DiagramNodeChangeReason.AutomaticSizing, newSize)));
+        {
+            if (!OnUpdated(_diagramStateBuilder.UpdatePreferredHeaderSize(nodeId, newSize),
+                    () => new DiagramNodePreferredHeaderSizeChanged(nodeId, DiagramNodeChangeReason.AutomaticSizing, newSize)))
+                return;
+
+            var node = CurrentState.GetNode(nodeId);
+            var diagramFeatureProvider = CurrentState.DiagramFeatureProvider;
+            if (!diagramFeatureProvider.IsGroupNode(node.Stereotype))
+                UpdateNodeSizeWithFixedTopLeft(nodeId, new NonGroupDiagramNodeArranger(diagramFeatureProvider)
+                    .CalculateNodeSizeByPreferredHeaderSizes(node, CurrentState.GetChildNodes(nodeId).ToList()), DiagramNodeChangeReason.AutomaticSizing);
+        });
 
         public void UpdateNodeAbsoluteTopLeft(DiagramNodeId nodeId, Point2D newAbsoluteTopLeft, DiagramNodeChangeReason changeReason)
             => Mutate(() => UpdateNodeAbsoluteTopLeftCore(nodeId, newAbsoluteTopLeft, changeReason));
