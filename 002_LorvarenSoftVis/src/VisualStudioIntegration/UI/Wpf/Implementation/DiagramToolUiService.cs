@@ -75,6 +75,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
 
             SubscribeToViewportEvents();
             _diagramToolViewModel.ClearModelRequested += () => ClearModel?.Execute();
+            _diagramToolViewModel.NodeDescriptionVisibilityChanged += i => NodeDescriptionVisibilityChanged?.Invoke(i);
             _diagramToolViewModel.SolutionItemsDropped += (solutionItems, point) => AddSolutionExplorerItemsToDiagram?.Execute((solutionItems, point));
             _diagramToolViewModel.LoadDiagramCommand = new DelegateCommand(() => LoadDiagramCommand?.Execute());
         }
@@ -95,17 +96,13 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
         public double ExportedImageMargin => 10;
         public Dpi ImageExportDpi { get; set; }
 
+        /// <summary>
+        /// The window's check box sets it as well; the view model raises NodeDescriptionVisibilityChanged on each change.
+        /// </summary>
         public bool AreNodeDescriptionsVisible
         {
             get { return _diagramToolViewModel.AreNodeDescriptionsVisible; }
-            set
-            {
-                if (_diagramToolViewModel.AreNodeDescriptionsVisible == value)
-                    return;
-
-                _diagramToolViewModel.AreNodeDescriptionsVisible = value;
-                NodeDescriptionVisibilityChanged?.Invoke(value);
-            }
+            set { _diagramToolViewModel.AreNodeDescriptionsVisible = value; }
         }
 
         public Rect2D ViewportRect => _diagramViewportViewModel.ViewportRect;
@@ -121,6 +118,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
             {
                 _diagramUiUpdater.InitializeAsync(diagramState, cancellationToken);
                 _diagramToolViewModel.RefreshStatusBar();
+                _diagramToolViewModel.ShowAreNodeDescriptionsVisibleOfDiagram();
             });
             return Task.CompletedTask;
         }

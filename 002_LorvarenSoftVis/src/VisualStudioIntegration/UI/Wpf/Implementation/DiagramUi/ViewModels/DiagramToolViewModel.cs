@@ -1,4 +1,5 @@
 using Lorvaren.SoftVis.Diagramming.Definition;
+using Lorvaren.SoftVis.Diagramming.Definition.ModelBased;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.UI;
 using Lorvaren.SoftVis.UI.Wpf;
@@ -27,6 +28,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation.Diagram
         private bool _areNodeDescriptionsVisible;
 
         public event Action ClearModelRequested;
+        public event Action<bool> NodeDescriptionVisibilityChanged;
         public event Action<IReadOnlyCollection<SolutionItemSpecification>, Point2D> SolutionItemsDropped;
 
         public IAboutPanelViewModel AboutPanelViewModel { get; }
@@ -108,7 +110,17 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation.Diagram
                 // Runs only on an actual change, after the property notification. It pushes the
                 // flag to the entity and to each node.
                 UpdateDiagramNodeDescriptionsVisibility(value);
+                NodeDescriptionVisibilityChanged?.Invoke(value);
             }
+        }
+
+        /// <summary>
+        /// Shows the diagram's own flag (e.g. after a start or a load) without writing it back to the diagram.
+        /// </summary>
+        public void ShowAreNodeDescriptionsVisibleOfDiagram()
+        {
+            _areNodeDescriptionsVisible = DiagramProperties.GetAreNodeDescriptionsVisible(_diagramEntity.CurrentState) ?? false;
+            OnPropertyChanged(nameof(AreNodeDescriptionsVisible));
         }
 
         public override void Clear()
