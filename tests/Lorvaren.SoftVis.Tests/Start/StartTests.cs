@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -71,6 +72,27 @@ namespace Lorvaren.SoftVis.Tests.Start
             Assert.False(await command.ExecuteAsync());
         }
 
+        [Fact]
+        public async Task Load_NamesTheFileInTheWindowTitle_WithAStarWhileThereAreUnsavedChanges()
+        {
+            var hostUi = new HostUi();
+            var (root, _) = await StartAsync(hostUi);
+            var path = Path.GetTempFileName();
+            try
+            {
+                await root.DiagramDocumentService.SaveDiagramAsync(AppDefaults.DiagramId, path);
+                await root.DiagramDocumentService.LoadDiagramAsync(AppDefaults.DiagramId, path);
+                Assert.Equal("Lorvaren SoftVis - " + Path.GetFileName(path), hostUi.Titles.Last());
+
+                root.DiagramDocumentService.TryGetById(AppDefaults.DiagramId).Value.Entity.Clear();
+                Assert.Equal("Lorvaren SoftVis - " + Path.GetFileName(path) + "*", hostUi.Titles.Last());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         private static async Task<(CompositionRoot, IReadOnlyList<CommandSpecification>)> StartAsync(HostUi hostUi)
         {
             var root = new CompositionRoot(hostUi, null, (_, _) => new TestDiagramUi(), TestDispatcherProvider.Instance);
@@ -83,6 +105,7 @@ namespace Lorvaren.SoftVis.Tests.Start
         private sealed class HostUi : IHostUiService
         {
             public List<string> ShownWindows { get; } = new List<string>();
+            public List<string> Titles { get; } = new List<string>();
             public Exception DiagramWindowError { get; set; }
 
             public Task ShowDiagramWindowAsync()
@@ -101,7 +124,12 @@ namespace Lorvaren.SoftVis.Tests.Start
 
             public Task UpdateCommandUiAsync() => Task.CompletedTask;
 
-            public Task SetDiagramWindowTitleAsync(string title) => throw new NotSupportedException();
+            public Task SetDiagramWindowTitleAsync(string title)
+            {
+                Titles.Add(title);
+                return Task.CompletedTask;
+            }
+
             public Task<SolutionItems> GetSelectedSolutionExplorerItemsAsync() => throw new NotSupportedException();
             public Task<SolutionItems> GetSolutionExplorerItemsAsync(IEnumerable<SolutionItemSpecification> specifications) => throw new NotSupportedException();
             public Task<bool> IsSolutionFullyLoadedAsync() => throw new NotSupportedException();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Diagramming.Implementation;
@@ -135,6 +136,12 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
             // The commands look the diagram document up when they are created.
             var diagramDocument = new DiagramDocument(AppDefaults.DiagramId, _diagramEntity, _diagramToolUiService, _diagramToolUiService, _dispatcherProvider);
             DiagramDocumentService.Add(diagramDocument);
+            // The window's title names the diagram's file and ends with * while there are unsaved changes.
+            void UpdateDiagramWindowTitle() => _applicationUiService.UpdateDiagramWindowTitleAsync("Lorvaren SoftVis"
+                + (diagramDocument.Filename == null ? "" : " - " + Path.GetFileName(diagramDocument.Filename)) + (diagramDocument.IsDirty ? "*" : "")).FireAndForget();
+            DiagramDocumentService.IsDirtyChanged += (_, _) => UpdateDiagramWindowTitle();
+            DiagramDocumentService.DiagramReset += _ => UpdateDiagramWindowTitle();
+            DiagramDocumentService.DiagramLoaded += (_, _) => UpdateDiagramWindowTitle();
             await diagramDocument.StartAsync().ConfigureAwait(false);
 
             var addSolutionItemsToDiagramCommand = new AddSolutionItemsToDiagramCommand(LicensingService,

@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.App;
@@ -10,6 +11,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
     /// </summary>
     public interface IDiagramDocumentService
     {
+        event Action<DiagramId, bool> IsDirtyChanged;
+        event Action<DiagramId> DiagramReset;
+        event Action<DiagramId, string> DiagramLoaded;
+
         void Add(DiagramDocument diagramDocument);
         Maybe<DiagramDocument> TryGetById(DiagramId diagramId);
 
