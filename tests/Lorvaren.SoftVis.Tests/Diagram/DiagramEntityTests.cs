@@ -59,7 +59,7 @@ namespace Lorvaren.SoftVis.Tests.Diagram
         }
 
         [Fact]
-        public void UpdatePreferredHeaderSize_SizesANonGroupNodeToItsHeader_WithTheTopLeftKept()
+        public void UpdatePreferredHeaderSize_ArrangesANonGroupNodeToItsHeader_WithTheTopLeftKept()
         {
             var diagram = new TestDiagram();
             var nodeId = diagram.AddToDiagram(diagram.AddModelNode("A"));
@@ -67,7 +67,9 @@ namespace Lorvaren.SoftVis.Tests.Diagram
 
             diagram.Entity.UpdatePreferredHeaderSize(nodeId, new Size2D(150, 30));
 
-            Assert.Equal(new Rect2D(topLeft, new Size2D(150, 30)), diagram.Entity.CurrentState.GetNode(nodeId).AbsoluteRect);
+            var node = diagram.Entity.CurrentState.GetNode(nodeId);
+            Assert.Equal(new Rect2D(topLeft, new Size2D(150, 30)), node.AbsoluteRect);
+            Assert.Equal(new Size2D(150, 30), node.HeaderSize);
         }
 
         [Fact]

@@ -139,7 +139,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
 
         /// <summary>
         /// Header sizes are measured from the node's contents, so the change is automatic sizing.
-        /// A non-group node takes the size that fits its header and children; group nodes are sized by the layout.
+        /// A non-group node is arranged to the size that fits its header and children; group nodes are sized by the layout.
         /// </summary>
         public void UpdatePreferredHeaderSize(DiagramNodeId nodeId, Size2D newSize) => Mutate(() =>
         {
@@ -149,9 +149,13 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
 
             var node = CurrentState.GetNode(nodeId);
             var diagramFeatureProvider = CurrentState.DiagramFeatureProvider;
-            if (!diagramFeatureProvider.IsGroupNode(node.Stereotype))
-                UpdateNodeSizeWithFixedTopLeft(nodeId, new NonGroupDiagramNodeArranger(diagramFeatureProvider)
-                    .CalculateNodeSizeByPreferredHeaderSizes(node, CurrentState.GetChildNodes(nodeId).ToList()), DiagramNodeChangeReason.AutomaticSizing);
+            if (diagramFeatureProvider.IsGroupNode(node.Stereotype))
+                return;
+
+            var arranger = new NonGroupDiagramNodeArranger(diagramFeatureProvider);
+            var childNodes = CurrentState.GetChildNodes(nodeId).ToList();
+            var newTotalSize = arranger.CalculateNodeSizeByPreferredHeaderSizes(node, childNodes);
+            ArrangeNodes(new[] { arranger.CalculateArrangementWithNewTotalSize(node, childNodes, newTotalSize) }, DiagramNodeChangeReason.AutomaticSizing);
         });
 
         public void UpdateNodeAbsoluteTopLeft(DiagramNodeId nodeId, Point2D newAbsoluteTopLeft, DiagramNodeChangeReason changeReason)
