@@ -59,6 +59,20 @@ namespace Lorvaren.SoftVis.Tests.Diagram
         }
 
         [Fact]
+        public void UpdatePreferredHeaderSize_ArrangesANonGroupNodeToItsHeader_WithTheTopLeftKept()
+        {
+            var diagram = new TestDiagram();
+            var nodeId = diagram.AddToDiagram(diagram.AddModelNode("A"));
+            var topLeft = diagram.Entity.CurrentState.GetNode(nodeId).AbsoluteTopLeft;
+
+            diagram.Entity.UpdatePreferredHeaderSize(nodeId, new Size2D(150, 30));
+
+            var node = diagram.Entity.CurrentState.GetNode(nodeId);
+            Assert.Equal(new Rect2D(topLeft, new Size2D(150, 30)), node.AbsoluteRect);
+            Assert.Equal(new Size2D(150, 30), node.HeaderSize);
+        }
+
+        [Fact]
         public void Squash_KeepsTheLastDragOfANode_AndTheLastState()
         {
             var diagram = new TestDiagram();

@@ -139,10 +139,24 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.ModelBased
 
         /// <summary>
         /// Header sizes are measured from the node's contents, so the change is automatic sizing.
+        /// A non-group node is arranged to the size that fits its header and children; group nodes are sized by the layout.
         /// </summary>
         public void UpdatePreferredHeaderSize(DiagramNodeId nodeId, Size2D newSize) => Mutate(() =>
-            OnUpdated(_diagramStateBuilder.UpdatePreferredHeaderSize(nodeId, newSize),
-                () => new DiagramNodePreferredHeaderSizeChanged(nodeId, DiagramNodeChangeReason.AutomaticSizing, newSize)));
+        {
+            if (!OnUpdated(_diagramStateBuilder.UpdatePreferredHeaderSize(nodeId, newSize),
+                    () => new DiagramNodePreferredHeaderSizeChanged(nodeId, DiagramNodeChangeReason.AutomaticSizing, newSize)))
+                return;
+
+            var node = CurrentState.GetNode(nodeId);
+            var diagramFeatureProvider = CurrentState.DiagramFeatureProvider;
+            if (diagramFeatureProvider.IsGroupNode(node.Stereotype))
+                return;
+
+            var arranger = new NonGroupDiagramNodeArranger(diagramFeatureProvider);
+            var childNodes = CurrentState.GetChildNodes(nodeId).ToList();
+            var newTotalSize = arranger.CalculateNodeSizeByPreferredHeaderSizes(node, childNodes);
+            ArrangeNodes(new[] { arranger.CalculateArrangementWithNewTotalSize(node, childNodes, newTotalSize) }, DiagramNodeChangeReason.AutomaticSizing);
+        });
 
         public void UpdateNodeAbsoluteTopLeft(DiagramNodeId nodeId, Point2D newAbsoluteTopLeft, DiagramNodeChangeReason changeReason)
             => Mutate(() => UpdateNodeAbsoluteTopLeftCore(nodeId, newAbsoluteTopLeft, changeReason));
