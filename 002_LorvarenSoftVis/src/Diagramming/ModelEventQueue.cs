@@ -45,7 +45,7 @@ namespace Lorvaren.SoftVis.Diagramming
             if (Volatile.Read(ref _bulkOperationDepth) == 0)
             {
                 // Not in bulk mode — execute on the UI thread.
-                _dispatcher.Execute(uiAction, DispatcherPriority.Background);
+                _dispatcher.Invoke(uiAction, DispatcherPriority.Background);
                 return;
             }
 

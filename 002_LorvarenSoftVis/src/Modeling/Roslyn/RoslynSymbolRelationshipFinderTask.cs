@@ -1,6 +1,7 @@
 using Microsoft.CodeAnalysis;
 using System.Collections.Generic;
 using System.Threading;
+using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 
 namespace Lorvaren.SoftVis.Modeling.Roslyn
 {
@@ -8,6 +9,6 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
     /// Signature shared by relationship finders that stream results for one symbol within a
     /// solution.
     /// </summary>
-    public delegate IAsyncEnumerable<RoslynSymbolRelationship> RoslynSymbolRelationshipFinderTask(
+    public delegate IAsyncEnumerable<RoslynRelationship> RoslynSymbolRelationshipFinderTask(
         RoslynSymbol symbol, Solution solution, CancellationToken cancellationToken = default(CancellationToken));
 }
