@@ -74,12 +74,22 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
         public IDiagramDocumentService DiagramDocumentService { get; }
 
         /// <summary>
-        /// The host hands in its UI, its Roslyn workspace, the diagram window's UI and its UI thread; a licensing service is given
-        /// only in place of the licence server's.
+        /// The host hands in its UI, its Roslyn workspace, the diagram window's UI and its UI thread; the licence server
+        /// checks the licence.
         /// </summary>
         public CompositionRoot(IHostUiService hostUiService, IRoslynWorkspaceProvider roslynWorkspaceProvider,
             Func<IRoslynModelPresenterDiagramEntity, IAboutPanelViewModel, IDiagramToolUiService> createDiagramToolUi,
-            IDispatcherProvider dispatcherProvider, ILicensingService licensingService = null)
+            IDispatcherProvider dispatcherProvider)
+            : this(hostUiService, roslynWorkspaceProvider, createDiagramToolUi, dispatcherProvider, null)
+        {
+        }
+
+        /// <summary>
+        /// For tests: the given licensing service stands in place of the licence server's.
+        /// </summary>
+        internal CompositionRoot(IHostUiService hostUiService, IRoslynWorkspaceProvider roslynWorkspaceProvider,
+            Func<IRoslynModelPresenterDiagramEntity, IAboutPanelViewModel, IDiagramToolUiService> createDiagramToolUi,
+            IDispatcherProvider dispatcherProvider, ILicensingService licensingService)
         {
             TaskMonitor = new TaskMonitor();
             LicensingService = licensingService ?? new LicenseSpringAdapter(TaskMonitor);
