@@ -1,4 +1,4 @@
-// A small stand-in for the Cola constraint-layout library, written from its callers (DiagramColaAdapter, ColaAdapter).
+// Stands in for the Cola constraint-layout library (not served), with only the members DiagramColaAdapter calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +30,6 @@ namespace Cola
         private List<Group> _groups = new List<Group>();
         private List<Link<OneOf<INode, int>>> _links = new List<Link<OneOf<INode, int>>>();
         private List<Constraint> _constraints = new List<Constraint>();
-        private Func<Link<OneOf<INode, int>>, double> _linkDistance;
         private bool _avoidOverlaps;
         private double _avoidOverlapGap;
         private double _convergenceThreshold = 0.01;
@@ -90,13 +89,6 @@ namespace Cola
         public ColaLayout constraints(IEnumerable<Constraint> constraints)
         {
             _constraints = constraints.ToList();
-            return Changed();
-        }
-
-        /// <summary>Ideal length per link; without it link.length is used.</summary>
-        public ColaLayout linkDistance(Func<Link<OneOf<INode, int>>, double> linkDistance)
-        {
-            _linkDistance = linkDistance;
             return Changed();
         }
 
@@ -213,7 +205,7 @@ namespace Cola
             }
 
             _springs = _links
-                .Select(i => (Resolve(i.source), Resolve(i.target), _linkDistance?.Invoke(i) ?? i.length, i.weight))
+                .Select(i => (Resolve(i.source), Resolve(i.target), i.length, i.weight))
                 .ToArray();
 
             foreach (var c in _constraints)

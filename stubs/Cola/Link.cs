@@ -1,7 +1,7 @@
-// A small stand-in for the Cola constraint-layout library, written from its callers (DiagramColaAdapter, ColaAdapter).
+// Stands in for the Cola constraint-layout library (not served), with only the members DiagramColaAdapter calls.
 namespace Cola
 {
-    /// <summary>A spring between two nodes: ideal length (unless the layout has a linkDistance callback) and weight.</summary>
+    /// <summary>A spring between two nodes: ideal length and weight.</summary>
     public class Link<T>
     {
         public T source, target;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Immutable;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Lorvaren.Util.TaskMonitoring
 {
@@ -16,17 +15,11 @@ namespace Lorvaren.Util.TaskMonitoring
 
         IImmutableList<MonitoredTask> Tasks { get; }
 
-        MonitoredTask TryGetTask(MonitoredTaskId taskId);
-
         (MonitoredTaskId taskId, CancellationToken cancellationToken) AddTask(string taskType, int? totalItemCount = null,
             TaskPriority taskPriority = TaskPriority.Low, TaskExecutionStatus executionStatus = TaskExecutionStatus.Executing, string taskName = null);
 
-        void ResetTask(MonitoredTaskId taskId, int? totalItemCount = null);
-        void UpdateTaskStatus(MonitoredTaskId taskId, TaskExecutionStatus executionStatus);
         void UpdateTask(MonitoredTaskId taskId, int completedItemCount, int? totalItemCount = null);
         void FinishTask(MonitoredTaskId taskId);
-        void CancelTask(MonitoredTaskId taskId);
-        Task CancelAllTasksAsync();
 
         /// <summary>
         /// Starts cancelling all tasks without waiting for it.

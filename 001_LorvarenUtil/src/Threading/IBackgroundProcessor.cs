@@ -1,6 +1,4 @@
 using System;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Lorvaren.Util.Threading
 {
@@ -9,14 +7,5 @@ namespace Lorvaren.Util.Threading
     /// </summary>
     public interface IBackgroundProcessor : IDisposable
     {
-        ProcessingState State { get; }
-
-        Task StartAsync(CancellationToken cancellationToken = default);
-        Task StopAsync(CancellationToken cancellationToken = default);
-
-        /// <summary>
-        /// Runs one cycle; meant for a stopped processor.
-        /// </summary>
-        Task CycleAsync(CancellationToken cancellationToken = default);
     }
 }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Tests.RoslynDiagram;
+using Lorvaren.SoftVis.VisualStudioIntegration.App.Services;
 using Xunit;
 
 namespace Lorvaren.SoftVis.Tests.Diagram
@@ -26,7 +27,7 @@ namespace Lorvaren.SoftVis.Tests.Diagram
 
             await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
             var path = Path.GetTempFileName();
-            await host.Root.DiagramDocumentService.SaveDiagramAsync(host.Document.Id, path);
+            await ((DiagramDocumentService)host.Root.DiagramDocumentService).SaveDiagramAsync(host.Document.Id, path);
             File.Delete(path);
             Assert.True(await host.ExecuteAsync("ClearDiagramCommand"));
             Assert.Equal(2, host.ConfirmationCount);

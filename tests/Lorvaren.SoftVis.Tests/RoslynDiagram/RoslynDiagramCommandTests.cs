@@ -5,6 +5,7 @@ using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.VisualStudioIntegration;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
+using Lorvaren.SoftVis.VisualStudioIntegration.App.Services;
 using Lorvaren.SoftVis.VisualStudioIntegration.Diagramming;
 using Xunit;
 
@@ -107,7 +108,7 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
             var saved = host.Diagram;
             var path = Path.GetTempFileName();
 
-            await host.Root.DiagramDocumentService.SaveDiagramAsync(AppDefaults.DiagramId, path);
+            await ((DiagramDocumentService)host.Root.DiagramDocumentService).SaveDiagramAsync(AppDefaults.DiagramId, path);
             await host.Root.DiagramDocumentService.ResetDiagramAsync(AppDefaults.DiagramId);
             Assert.True(host.Diagram.IsEmpty);
             await host.Root.DiagramDocumentService.LoadDiagramAsync(AppDefaults.DiagramId, path);

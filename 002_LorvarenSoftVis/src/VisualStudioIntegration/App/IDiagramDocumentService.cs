@@ -15,6 +15,5 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App
 
         Task ResetDiagramAsync(DiagramId diagramId, CancellationToken cancellationToken = default);
         Task LoadDiagramAsync(DiagramId diagramId, string path, CancellationToken cancellationToken = default);
-        Task SaveDiagramAsync(DiagramId diagramId, string path, CancellationToken cancellationToken = default);
     }
 }

@@ -11,11 +11,5 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
     public interface IRoslynModelBasedDiagramState : IModelBasedDiagramState
     {
         new IRoslynModelState ModelState { get; }
-
-        Maybe<DiagramNodeId> TryGetDiagramNodeIdByRoslynSymbolId(RoslynSymbolId roslynSymbolId);
-        Maybe<DiagramConnectorId> TryGetConnectorIdByRoslynRelationshipId(RoslynRelationshipId roslynRelationshipId);
-
-        SearchState GetDiagramNodeSearchState(DiagramNodeId diagramNodeId);
-        SearchState GetRelatedNodeSearchState(DiagramNodeId diagramNodeId, DirectedRelationshipType directedRelationshipType);
     }
 }

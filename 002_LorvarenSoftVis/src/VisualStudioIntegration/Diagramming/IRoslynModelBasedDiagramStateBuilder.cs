@@ -7,6 +7,5 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
     /// </summary>
     public interface IRoslynModelBasedDiagramStateBuilder : IModelBasedDiagramStateBuilder, IRoslynModelBasedDiagramState
     {
-        new IRoslynModelBasedDiagramState GetSnapshot();
     }
 }

@@ -10,8 +10,6 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
     /// </summary>
     public interface IRoslynModelState : IModelState, IModelStateChangeEventsProvider
     {
-        long Version { get; }
-
         /// <summary>
         /// A null symbol unmaps the node's symbol.
         /// </summary>

@@ -11,8 +11,6 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
     /// </summary>
     public interface IRoslynModelUpdater
     {
-        Task UpdateModelAsync(Solution solution, IRoslynModelState modelState, CancellationToken cancellationToken = default);
-
         Task UpdateModelNodesAsync(IReadOnlyCollection<ModelNodeId> nodeIds, Solution solution,
             IRoslynModelState modelState, bool updateRelatedNodesToo = true, CancellationToken cancellationToken = default);
     }

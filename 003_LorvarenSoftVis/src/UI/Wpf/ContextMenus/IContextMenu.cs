@@ -7,6 +7,5 @@ namespace Lorvaren.SoftVis.UI.Wpf.ContextMenus
     /// </summary>
     public interface IContextMenu
     {
-        IReadOnlyList<ContextMenuItemViewModel> Items { get; }
     }
 }

@@ -5,9 +5,5 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
     /// </summary>
     public interface IDiagramShapeUi
     {
-        /// <summary>
-        /// A copy to render into an exported image: no mini buttons, menus or animation.
-        /// </summary>
-        IDiagramShapeUi CloneForImageExport();
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Threading;
 using Lorvaren.SoftVis.Diagramming.Definition;
 using Lorvaren.SoftVis.Geometry;
@@ -64,10 +63,6 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
         void UpdateGroupNodeMargin(DiagramNodeId diagramNodeId, Margin newMargin);
         void UpdateNodeLayoutMode(DiagramNodeId diagramNodeId, DiagramShapeLayoutMode layoutMode);
 
-        /// <summary>
-        /// Moves the centre of the node (or group) to the given point.
-        /// </summary>
-        void DragNodeTo(DiagramNodeId diagramNodeId, Point2D newCenter);
         void UpdateLinkLength(DiagramConnectorId connectorId, double length);
 
         /// <summary>
@@ -94,12 +89,5 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
         /// Stops the layout; it stays idle until the next change.
         /// </summary>
         void Stop();
-
-        bool ContainsNode(DiagramNodeId diagramNodeId);
-        Maybe<DiagramNodeId> TryGetParentNodeId(DiagramNodeId diagramNodeId);
-        IEnumerable<DiagramNodeId> GetChildren(DiagramNodeId diagramNodeId);
-        Rect2D GetRect(DiagramNodeId diagramNodeId);
-        DiagramShapeLayoutMode GetLayoutMode(DiagramNodeId diagramNodeId);
-        double GetLinkLength(DiagramConnectorId connectorId);
     }
 }

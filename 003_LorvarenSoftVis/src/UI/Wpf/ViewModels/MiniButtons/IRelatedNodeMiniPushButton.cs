@@ -5,7 +5,6 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
     /// </summary>
     public interface IRelatedNodeMiniPushButton : IMiniButton
     {
-        DirectedRelationshipType DirectedRelationshipType { get; }
         RelatedNodeSelectorViewModel RelatedNodeSelector { get; }
     }
 }
