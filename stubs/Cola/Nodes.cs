@@ -1,4 +1,4 @@
-// A small stand-in for the Cola constraint-layout library, written from its callers (DiagramColaAdapter, ColaAdapter).
+// Stands in for the Cola constraint-layout library (not served), with only the members DiagramColaAdapter calls.
 namespace Cola
 {
     /// <summary>What the layout reads of any node: its size.</summary>

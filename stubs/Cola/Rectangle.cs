@@ -1,4 +1,4 @@
-// A small stand-in for the Cola constraint-layout library, written from its callers (DiagramColaAdapter, ColaAdapter).
+// Stands in for the Cola constraint-layout library (not served), with only the members DiagramColaAdapter calls.
 using System;
 using System.Collections.Generic;
 

@@ -7,8 +7,7 @@ using Lorvaren.Util.Progress;
 namespace Lorvaren.SoftVis.UI.Wpf
 {
     /// <summary>
-    /// Renders a diagram UI into a bitmap. Kept apart from <see cref="IWpfDiagramUiService"/>: a class whose
-    /// interface names a WPF imaging type cannot even be loaded where there is no WPF (the console host under Mono).
+    /// Renders a diagram UI into a bitmap.
     /// </summary>
     public interface IDiagramImageCreator
     {

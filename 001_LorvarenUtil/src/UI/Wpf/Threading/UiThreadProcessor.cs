@@ -24,7 +24,7 @@ namespace Lorvaren.Util.UI.Wpf.Threading
 
         protected override Task<bool> RunCycleAsync(CancellationToken cancellationToken)
         {
-            // BeginInvoke with a priority is the one dispatcher call that both WPF and Mono's WindowsBase carry out.
+            // Runs the cycle on the dispatcher's thread; the task ends with its result or its exception.
             var result = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
