@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Immutable;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Lorvaren.Util.TaskMonitoring
 {
@@ -20,6 +21,7 @@ namespace Lorvaren.Util.TaskMonitoring
 
         void UpdateTask(MonitoredTaskId taskId, int completedItemCount, int? totalItemCount = null);
         void FinishTask(MonitoredTaskId taskId);
+        Task CancelAllTasksAsync();
 
         /// <summary>
         /// Starts cancelling all tasks without waiting for it.

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Lorvaren.SoftVis.Geometry;
 using Lorvaren.SoftVis.Modeling.Definition;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
+using Lorvaren.SoftVis.VisualStudioIntegration.App.Services;
 using Lorvaren.SoftVis.VisualStudioIntegration.App.Commands;
 using Xunit;
 
@@ -40,7 +41,7 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
             host.Caret = ("/src/Dog.cs", 3, 7);
             await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
             var path = Path.GetTempFileName();
-            await host.Root.DiagramDocumentService.SaveDiagramAsync(AppDefaults.DiagramId, path);
+            await ((DiagramDocumentService)host.Root.DiagramDocumentService).SaveDiagramAsync(AppDefaults.DiagramId, path);
             await host.Root.DiagramDocumentService.LoadDiagramAsync(AppDefaults.DiagramId, path);
             File.Delete(path);
 

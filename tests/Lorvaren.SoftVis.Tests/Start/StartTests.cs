@@ -8,6 +8,7 @@ using Lorvaren.SoftVis.Tests.Layout;
 using Lorvaren.SoftVis.Tests.Diagram;
 using Lorvaren.SoftVis.VisualStudioIntegration;
 using Lorvaren.SoftVis.VisualStudioIntegration.App;
+using Lorvaren.SoftVis.VisualStudioIntegration.App.Services;
 using Lorvaren.SoftVis.VisualStudioIntegration.Hosting;
 using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI;
@@ -80,7 +81,7 @@ namespace Lorvaren.SoftVis.Tests.Start
             var path = Path.GetTempFileName();
             try
             {
-                await root.DiagramDocumentService.SaveDiagramAsync(AppDefaults.DiagramId, path);
+                await ((DiagramDocumentService)root.DiagramDocumentService).SaveDiagramAsync(AppDefaults.DiagramId, path);
                 await root.DiagramDocumentService.LoadDiagramAsync(AppDefaults.DiagramId, path);
                 Assert.Equal("Lorvaren SoftVis - " + Path.GetFileName(path), hostUi.Titles.Last());
 

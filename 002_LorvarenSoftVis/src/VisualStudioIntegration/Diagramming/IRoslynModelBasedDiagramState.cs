@@ -11,5 +11,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
     public interface IRoslynModelBasedDiagramState : IModelBasedDiagramState
     {
         new IRoslynModelState ModelState { get; }
+
+        Maybe<DiagramConnectorId> TryGetConnectorIdByRoslynRelationshipId(RoslynRelationshipId roslynRelationshipId);
     }
 }

@@ -14,5 +14,8 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
         IAsyncEnumerable<RoslynRelationship> ExtendModelNodeWithRelatedNodesAsync(ModelNodeId nodeId,
             IRoslynModelState modelState, Solution solution, DirectedRelationshipType? directedRelationshipType = null,
             CancellationToken cancellationToken = default);
+
+        Task ExtendModelNodesWithRelatedNodesAsync(IReadOnlyCollection<ModelNodeId> nodeIds,
+            IRoslynModelState modelState, Solution solution, CancellationToken cancellationToken = default);
     }
 }
