@@ -11,11 +11,11 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
     /// </summary>
     public interface IRoslynModelExtender
     {
+        Task ExtendModelNodesWithRelatedNodesAsync(IReadOnlyCollection<ModelNodeId> nodeIds,
+            IRoslynModelState modelState, Solution solution, CancellationToken cancellationToken = default);
+
         IAsyncEnumerable<RoslynRelationship> ExtendModelNodeWithRelatedNodesAsync(ModelNodeId nodeId,
             IRoslynModelState modelState, Solution solution, DirectedRelationshipType? directedRelationshipType = null,
             CancellationToken cancellationToken = default);
-
-        Task ExtendModelNodesWithRelatedNodesAsync(IReadOnlyCollection<ModelNodeId> nodeIds,
-            IRoslynModelState modelState, Solution solution, CancellationToken cancellationToken = default);
     }
 }
