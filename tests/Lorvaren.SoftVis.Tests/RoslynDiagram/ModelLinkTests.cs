@@ -35,22 +35,26 @@ namespace Lorvaren.SoftVis.Tests.RoslynDiagram
         }
 
         [Fact]
-        public async Task LoadedDiagram_IsLinkedToTheModel_SoThatAnAddFindsItsNodes()
+        public async Task LoadedDiagram_IsLinkedToTheModel_SoThatAnAddFindsItsNodes_ANodeWhoseSymbolIsGoneStaysUnlinked()
         {
             var host = await RoslynDiagramHost.StartAsync(("/src/Dog.cs", "class Animal { }\ninterface IPet { }\nclass Dog : Animal, IPet { }"));
             host.Caret = ("/src/Dog.cs", 3, 7);
             await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand");
             var path = Path.GetTempFileName();
             await ((DiagramDocumentService)host.Root.DiagramDocumentService).SaveDiagramAsync(AppDefaults.DiagramId, path);
+            host.EditSource("/src/Dog.cs", "class Animal { }\nclass Dog : Animal { }");
             await host.Root.DiagramDocumentService.LoadDiagramAsync(AppDefaults.DiagramId, path);
             File.Delete(path);
 
-            // The loaded nodes get their symbols back in the background.
-            Assert.True(SpinWait.SpinUntil(() => host.Diagram.NodeIds.All(i => host.Document.CurrentState.GetModelNodeIds(i).Any()), TimeSpan.FromSeconds(20)));
+            // The loaded nodes get their symbols back in the background; IPet's is gone.
+            bool IsLinked(string name) => host.Document.CurrentState.GetModelNodeIds(host.Diagram.Nodes.Single(i => i.Name == name).Id).Count() == 1;
+            Assert.True(SpinWait.SpinUntil(() => IsLinked("Animal") && IsLinked("Dog") && host.Root.TaskMonitor.Tasks.Count == 0, TimeSpan.FromSeconds(20)));
+            host.Caret = ("/src/Dog.cs", 2, 7);
             Assert.True(await host.ExecuteAsync("AddCurrentSymbolToDiagramWithHierarchyCommand"));
 
             Assert.Equal(new[] { "Animal", "Dog", "IPet" }, host.NodeNames);
-            Assert.All(host.Diagram.NodeIds, i => Assert.Single(host.Document.CurrentState.GetModelNodeIds(i)));
+            Assert.True(IsLinked("Animal") && IsLinked("Dog"));
+            Assert.False(host.Document.CurrentState.GetModelNodeIds(host.Diagram.Nodes.Single(i => i.Name == "IPet").Id).Any());
         }
     }
 }
