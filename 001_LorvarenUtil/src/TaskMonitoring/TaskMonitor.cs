@@ -185,8 +185,15 @@ namespace Lorvaren.Util.TaskMonitoring
 
             // Cancel runs outside the lock so callbacks registered on the token cannot deadlock
             // against it; FinishTask then removes the entry, returning early if it is already
-            // gone.
-            cancellationTokenSource.Cancel();
+            // gone. A task that finished itself meanwhile has disposed its source: nothing is
+            // left to cancel.
+            try
+            {
+                cancellationTokenSource.Cancel();
+            }
+            catch (System.ObjectDisposedException)
+            {
+            }
 
             FinishTask(taskId);
         }

@@ -45,5 +45,29 @@ namespace Lorvaren.SoftVis.Tests.Util
             await Assert.ThrowsAnyAsync<OperationCanceledException>(() => work);
             Assert.DoesNotContain(monitor.Tasks, i => i.Id == firstId || i.Id == secondId);
         }
+
+        [Fact(Timeout = 30000)]
+        public async Task Cancel_OfTasksThatFinishThemselvesMeanwhile_DoesNotThrow()
+        {
+            var monitor = new TaskMonitor();
+            var taskIds = Enumerable.Range(0, 100000).Select(_ => monitor.AddTask("Work").taskId).ToList();
+            using (var barrier = new Barrier(2))
+            {
+                // Each task finishes itself just as it is cancelled.
+                var finishing = Task.Run(() => taskIds.ForEach(i =>
+                {
+                    barrier.SignalAndWait(1000);
+                    monitor.FinishTask(i);
+                }));
+                taskIds.ForEach(i =>
+                {
+                    barrier.SignalAndWait();
+                    monitor.CancelTask(i);
+                });
+                await finishing;
+            }
+
+            Assert.Empty(monitor.Tasks);
+        }
     }
 }
