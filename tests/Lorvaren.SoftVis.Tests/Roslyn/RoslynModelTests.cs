@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Lorvaren.SoftVis.Modeling.Definition;
+using Lorvaren.SoftVis.Modeling.Implementation;
 using Lorvaren.SoftVis.Tests.RoslynDiagram;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased;
 using Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implementation;
@@ -54,6 +55,30 @@ namespace N
             Assert.Equal(new[] { "Association", "Containment", "Containment", "Containment", "Implementation", "Inheritance", "Inheritance" },
                 state.Relationships.Select(i => i.Stereotype).OrderBy(i => i));
             Assert.Equal(8, state.NodeCount);
+        }
+
+        [Fact]
+        public async Task RelatedSymbols_OfAnAssembly_AreOnlyTheAssembliesThatReferenceIt()
+        {
+            var model = new RoslynModel(Source, referencingSource: "namespace M { public class Picture : N.Shape { } }");
+            var library = model.GetType("Shape").ContainingAssembly;
+
+            Assert.Equal(new[] { "App -AssemblyReference-> Lib" }, await model.ExtendAsync(library, ReferencingAssembly));
+        }
+
+        [Fact]
+        public void ASymbolSetOnASecondNode_LeavesTheFirstNode_SoThatRemovingTheSecondLeavesNoneWithIt()
+        {
+            var model = new RoslynModel(Source);
+            var symbol = model.SymbolFactory.Create(model.GetType("Shape"), model.Solution);
+            var (first, second) = (ModelNodeId.Create(), ModelNodeId.Create());
+            var state = (IRoslynModelState)model.Entity.CurrentState.AddNode(new ModelNode(first, "Shape", "Class", symbol));
+            state = ((IRoslynModelState)state.AddNode(new ModelNode(second, "Shape", "Class", symbol))).SetRoslynSymbol(first, symbol);
+
+            state = (IRoslynModelState)state.SetRoslynSymbol(second, symbol).RemoveNode(second);
+
+            Assert.False(state.TryGetRoslynSymbolByModelNodeId(first).HasValue);
+            Assert.False(state.TryGetModelNodeIdByRoslynSymbolId(symbol.Id).HasValue);
         }
 
         [Fact]
@@ -129,13 +154,17 @@ namespace N
             public RoslynModelEntity Entity { get; }
             public RoslynModelExtender Extender { get; }
 
-            public RoslynModel(string source)
+            public RoslynModel(string source, string referencingSource = null)
             {
                 var workspace = new AdhocWorkspace();
-                var project = workspace.AddProject("Lib", LanguageNames.CSharp)
-                    .AddMetadataReference(MetadataReference.CreateFromFile(typeof(object).Assembly.Location));
+                var corlib = MetadataReference.CreateFromFile(typeof(object).Assembly.Location);
+                var project = workspace.AddProject("Lib", LanguageNames.CSharp).AddMetadataReference(corlib);
                 var document = project.AddDocument("Source.cs", SourceText.From(source));
                 Solution = document.Project.Solution;
+                // A second project, App, that references Lib.
+                if (referencingSource != null)
+                    Solution = Solution.AddProject("App", "App", LanguageNames.CSharp).AddMetadataReference(corlib)
+                        .AddProjectReference(new ProjectReference(project.Id)).AddDocument("App.cs", SourceText.From(referencingSource)).Project.Solution;
 
                 IdFactory = new RoslynSymbolIdFactoryV2(Translator);
                 SymbolFactory = new RoslynSymbolFactory(IdFactory);
@@ -145,11 +174,14 @@ namespace N
             }
 
             public INamedTypeSymbol GetType(string name)
-                => Solution.Projects.Single().GetCompilationAsync().Result.GetTypeByMetadataName("N." + name);
+                => Solution.Projects.First().GetCompilationAsync().Result.GetTypeByMetadataName("N." + name);
 
-            public async Task<IReadOnlyList<string>> ExtendAsync(string typeName, DirectedRelationshipType directedRelationshipType)
+            public Task<IReadOnlyList<string>> ExtendAsync(string typeName, DirectedRelationshipType directedRelationshipType)
+                => ExtendAsync(GetType(typeName), directedRelationshipType);
+
+            public async Task<IReadOnlyList<string>> ExtendAsync(ISymbol symbol, DirectedRelationshipType directedRelationshipType)
             {
-                var nodeId = Entity.TryAddOrUpdateRoslynSymbol(SymbolFactory.Create(GetType(typeName), Solution)).Value;
+                var nodeId = Entity.TryAddOrUpdateRoslynSymbol(SymbolFactory.Create(symbol, Solution)).Value;
                 var relationships = new List<RoslynRelationship>();
                 await foreach (var relationship in Extender.ExtendModelNodeWithRelatedNodesAsync(nodeId, Entity.CurrentState, Solution, directedRelationshipType))
                     relationships.Add(relationship);

@@ -71,7 +71,7 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
             [NotNull, ItemNotNull]
             async Task<List<RoslynSymbolRelationship>> GetRelationshipTask(DirectedRelationshipType relationshipType)
                 => await _resultCache.GetOrAddAsync(new CacheKey(roslynSymbol.Id, solution, relationshipType),
-                    ct => GetRoslynSymbolRelationshipsAsync(roslynSymbol, solution, relationshipType, cancellationToken),
+                    ct => GetRoslynSymbolRelationshipsAsync(roslynSymbol, solution, relationshipType, ct),
                     cancellationToken).ConfigureAwait(false);
         }
 

@@ -445,11 +445,11 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
         /// <returns></returns>
         private IReadOnlyCollection<RoslynSymbolIdRelationship> GetRelationshipsByDiscoveringSymbol(RoslynSymbol symbol)
         {
-            // The returned set is the live set stored in the map, not a copy, while the empty
-            // result is a new set each time.
+            // The returned set is a copy taken under the lock, so later changes to the stored
+            // set do not reach the caller; the empty result is a new set each time.
             lock (_lockObject)
                 return _symbolIdToDiscoveredRelationshipsMap.TryGetValue(symbol.Id, out var edges)
-                    ? edges
+                    ? edges.ToHashSet()
                     : new HashSet<RoslynSymbolIdRelationship>();
         }
 
@@ -469,10 +469,12 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
             {
                 // The relationship type is not given, so both in and out neighbours are returned.
                 // Union drops a symbol that is linked in both directions, so it appears only once.
+                // The result is listed inside the lock, so the graph is not read after it is released.
                 return directedRelationshipType == null
                     ? GetAdjacentVertices(_modelGraph, roslynSymbolId, EdgeDirection.In, isRecursive: isRecursive)
                         .Union(GetAdjacentVertices(_modelGraph, roslynSymbolId, EdgeDirection.Out, isRecursive: isRecursive))
                         .Select(i => _symbolIdToSymbolMap[i])
+                        .ToList()
                     : GetAdjacentVerticesByDirectedRelationshipType(roslynSymbolId, directedRelationshipType.Value, isRecursive);
             }
         }
@@ -537,7 +539,8 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
                     GetAdjacentVertices(_modelGraph, symbolId, directedRelationshipType.Direction,
                             edge => edge.Stereotype == directedRelationshipType.Stereotype,
                             isRecursive)
-                        .Select(i => _symbolIdToSymbolMap[i]);
+                        .Select(i => _symbolIdToSymbolMap[i])
+                        .ToList();
             }
         }
 

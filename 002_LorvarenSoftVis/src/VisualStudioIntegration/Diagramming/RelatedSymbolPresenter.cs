@@ -192,10 +192,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
                 await foreach (var (addedModelNodeId, diagramNodeId, isDiagramNodeAddedNow) in AddSymbolWithParentTypeCoreAsync(
                     roslynSymbol, initialNodeCenter).WithCancellation(cancellationToken).ConfigureAwait(false))
                 {
-                    // The first yielded item is the symbol itself, or its parent type when the
-                    // symbol was already on the diagram; the hierarchy walk starts from that node.
-                    if (!modelNodeId.HasValue)
-                        modelNodeId = addedModelNodeId;
+                    // The last yielded item is the parent type when the symbol is a class member,
+                    // else the symbol itself; the hierarchy walk starts from that node.
+                    modelNodeId = addedModelNodeId;
 
                     if (isDiagramNodeAddedNow)
                         addedDiagramNodeIds.Add(diagramNodeId);

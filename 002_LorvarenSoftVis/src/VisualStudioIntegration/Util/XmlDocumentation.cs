@@ -40,7 +40,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Util
                 return string.Empty;
 
             if (!(xNode is XElement xElement))
-                return xNode.ToString();
+                return xNode is XText xText ? xText.Value : xNode.ToString();
 
             if (xElement.Name != XName.Get("see"))
                 return string.Empty;

@@ -330,9 +330,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             var compilationAssemblies = compilations.SelectAsArray(GetAssembliesFromCompilation);
 
             var references = compilationAssemblies
-                .Where(assemblies => !assemblies.Any(assembly => assembly == baseSymbol))
+                .Where(assemblies => assemblies.First() != baseSymbol)
                 .Where(assemblies => assemblies.Any(assembly => HasReferenceTo(assembly, baseSymbol)))
-                .SelectMany(i => i)
+                .SelectMany(assemblies => assemblies.Where(assembly => HasReferenceTo(assembly, baseSymbol)))
                 .Distinct(SymbolEqualityComparer.Default)
                 .OfType<IAssemblySymbol>()
                 .Where(_roslynSymbolToModelTranslator.IsModeledSymbol);

@@ -148,12 +148,18 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         }
 
         /// <summary>
-        /// SetItem overwrites, so remapping a node to a different symbol id leaves the old symbol
-        /// id in the symbol maps, still pointing to this node.
+        /// A node holds one symbol and a symbol one node: remapping a node to a different symbol
+        /// drops its old symbol id from the symbol maps, and a symbol set on another node leaves
+        /// the node that had it without a symbol.
         /// </summary>
         private static RoslynModelState AddOrUpdateRoslynSymbol(RoslynModelState roslynBasedModelState, Action<ModelItemEventBase> modelChangedCallback, ModelNodeId modelNodeId, RoslynSymbol roslynSymbol)
         {
             var symbolId = roslynSymbol.Id;
+            if (roslynBasedModelState._modelNodeIdToRoslynSymbolIdMap.TryGetValue(modelNodeId, out var oldSymbolId) && oldSymbolId != symbolId)
+                roslynBasedModelState = RemoveSymbol(roslynBasedModelState, modelChangedCallback, modelNodeId, oldSymbolId);
+            if (roslynBasedModelState._roslynSymbolIdToModelNodeIdMap.TryGetValue(symbolId, out var oldModelNodeId) && oldModelNodeId != modelNodeId)
+                roslynBasedModelState = RemoveSymbol(roslynBasedModelState, modelChangedCallback, oldModelNodeId, symbolId);
+
             var newModelState = roslynBasedModelState.With(
                 symbolIdToSymbolMap: roslynBasedModelState._roslynSymbolIdToRoslynSymbolMap.SetItem(symbolId, roslynSymbol),
                 symbolIdToModelNodeIdMap: roslynBasedModelState._roslynSymbolIdToModelNodeIdMap.SetItem(symbolId, modelNodeId),
@@ -362,11 +368,17 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             if (modelChangedCallback != null)
                 ((IModelStateChangeEventsProvider)currentState._modelState).ModelChanged += modelChangedCallback;
 
-            // If the mutator throws, the handler stays attached to this inner state.
-            var newInnerState = stateMutator(currentState._modelState);
-
-            if (modelChangedCallback != null)
-                ((IModelStateChangeEventsProvider)currentState._modelState).ModelChanged -= modelChangedCallback;
+            // The handler is detached from this inner state even if the mutator throws.
+            IModelState newInnerState;
+            try
+            {
+                newInnerState = stateMutator(currentState._modelState);
+            }
+            finally
+            {
+                if (modelChangedCallback != null)
+                    ((IModelStateChangeEventsProvider)currentState._modelState).ModelChanged -= modelChangedCallback;
+            }
 
             return currentState.With(modelState: newInnerState);
         }
