@@ -116,7 +116,7 @@ namespace Lorvaren.SoftVis.App
         {
             using (OperationEx.Time(LogEventLevel.Information, $"Starting {nameof(UiUpdaterBackgroundProcessor)}"))
             {
-                using (_startStopLock.Lock())
+                using (await _startStopLock.LockAsync(cancellationToken).ConfigureAwait(false))
                 {
                     // Starting twice is a no-op. Starting while Stopping throws.
                     if (State == ProcessingState.Running)

@@ -13,7 +13,7 @@ namespace Lorvaren.SoftVis.Tests.Layout
 
         private Dispatcher _dispatcher;
 
-        private TestDispatcherProvider()
+        internal TestDispatcherProvider()
         {
             using (var isReady = new ManualResetEventSlim())
             {
@@ -21,7 +21,8 @@ namespace Lorvaren.SoftVis.Tests.Layout
                 {
                     _dispatcher = Dispatcher.CurrentDispatcher;
                     isReady.Set();
-                    Dispatcher.Run();
+                    // Mono's Dispatcher.Run runs one frame for all dispatchers, so each thread pushes its own.
+                    Dispatcher.PushFrame(new DispatcherFrame());
                 }) { IsBackground = true, Name = "Test UI thread" }.Start();
                 isReady.Wait();
             }

@@ -766,20 +766,24 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
                 var group = GetColaGroup(diagramNodeId);
 
                 // Virtual leaves and virtual groups, meaning corners and untangling groups, are
-                // left out, so only diagram nodes are returned.
+                // left out, so only diagram nodes are returned. They are listed under the lock.
                 return group.leaves.Where(i => !i.isVirtual).Select(GetDiagramNodeId)
-                    .Concat(group.groups.Where(i => !i.isVirtual).Select(GetDiagramNodeId));
+                    .Concat(group.groups.Where(i => !i.isVirtual).Select(GetDiagramNodeId))
+                    .ToList();
             }
         }
 
         /// <inheritdoc />
         public Rect2D GetRect(DiagramNodeId diagramNodeId)
         {
-            if (_diagramNodeIdToColaNodeMap.TryGetValue(diagramNodeId, out var colaNode))
-                return colaNode.bounds.ToRect2D();
+            lock (_stateChangeLockObject)
+            {
+                if (_diagramNodeIdToColaNodeMap.TryGetValue(diagramNodeId, out var colaNode))
+                    return colaNode.bounds.ToRect2D();
 
-            if (_diagramNodeIdToColaGroupMap.TryGetValue(diagramNodeId, out var colaGroup))
-                return colaGroup.bounds.ToRect2D();
+                if (_diagramNodeIdToColaGroupMap.TryGetValue(diagramNodeId, out var colaGroup))
+                    return colaGroup.bounds.ToRect2D();
+            }
 
             throw new InvalidOperationException($"No cola node or group found for {diagramNodeId}");
         }
@@ -787,11 +791,14 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
         /// <inheritdoc />
         public DiagramShapeLayoutMode GetLayoutMode(DiagramNodeId diagramNodeId)
         {
-            if (_diagramNodeIdToColaNodeMap.TryGetValue(diagramNodeId, out var colaNode))
-                return GetLayoutMode(colaNode);
+            lock (_stateChangeLockObject)
+            {
+                if (_diagramNodeIdToColaNodeMap.TryGetValue(diagramNodeId, out var colaNode))
+                    return GetLayoutMode(colaNode);
 
-            if (_diagramNodeIdToColaGroupMap.TryGetValue(diagramNodeId, out var colaGroup))
-                return GetLayoutMode(colaGroup.topLeftCornerNode);
+                if (_diagramNodeIdToColaGroupMap.TryGetValue(diagramNodeId, out var colaGroup))
+                    return GetLayoutMode(colaGroup.topLeftCornerNode);
+            }
 
             throw new InvalidOperationException($"No cola node or group found for {diagramNodeId}");
         }
@@ -799,7 +806,8 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
         /// <inheritdoc />
         public double GetLinkLength(DiagramConnectorId connectorId)
         {
-            return _diagramConnectorIdToColaLinkMap[connectorId].length;
+            lock (_stateChangeLockObject)
+                return _diagramConnectorIdToColaLinkMap[connectorId].length;
         }
 
         private static DiagramShapeLayoutMode GetLayoutMode(GraphNode colaNode)

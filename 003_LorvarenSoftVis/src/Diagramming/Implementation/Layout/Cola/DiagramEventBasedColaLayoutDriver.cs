@@ -556,12 +556,13 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
             connector.LayoutSource.OutgoingConnectors.Remove(connector);
             connector.LayoutTarget.IncomingConnectors.Remove(connector);
 
-            // Layout endpoints go back to the original ones before the constraint is removed, so
-            // TryRemoveConnectorConstraint rebuilds siblings under the original target.
+            // The constraint is removed before the layout endpoints go back to the original ones,
+            // so TryRemoveConnectorConstraint rebuilds siblings under the layout target that the
+            // connector leaves.
+            TryRemoveConnectorConstraint(connector);
+
             connector.LayoutSource = connector.OriginalSource;
             connector.LayoutTarget = connector.OriginalTarget;
-
-            TryRemoveConnectorConstraint(connector);
 
             _diagramColaAdapter.RemoveLink(connector.Id);
         }
