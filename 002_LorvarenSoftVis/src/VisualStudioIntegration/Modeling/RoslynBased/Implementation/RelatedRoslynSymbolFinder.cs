@@ -331,7 +331,6 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
 
             var references = compilationAssemblies
                 .Where(assemblies => assemblies.First() != baseSymbol)
-                .Where(assemblies => assemblies.Any(assembly => HasReferenceTo(assembly, baseSymbol)))
                 .SelectMany(assemblies => assemblies.Where(assembly => HasReferenceTo(assembly, baseSymbol)))
                 .Distinct(SymbolEqualityComparer.Default)
                 .OfType<IAssemblySymbol>()
