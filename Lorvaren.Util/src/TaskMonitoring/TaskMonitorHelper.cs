@@ -14,8 +14,7 @@ namespace Lorvaren.Util.TaskMonitoring
             if (taskMonitor == null)
                 return (null, CancellationToken.None);
 
-            var (taskId, cancellationToken) = taskMonitor.AddTask(taskType, totalItemCount);
-            return (taskId, cancellationToken);
+            return taskMonitor.AddTask(taskType, totalItemCount);
         }
 
         public static void Apply<T>(this T value, Action<T> action) => action(value);
