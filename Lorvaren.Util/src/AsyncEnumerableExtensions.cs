@@ -73,7 +73,7 @@ namespace Lorvaren.Util
         /// <summary>
         /// Merges multiple IAsyncEnumerables into a single one by enumerating items as they arrive.
         /// </summary>
-        public static IAsyncEnumerable<TResult> Merge<TResult>(this IEnumerable<IAsyncEnumerable<TResult>> tasks,
+        public static IAsyncEnumerable<TResult> Merge<TResult>(this IEnumerable<IAsyncEnumerable<TResult>> asyncEnumerables,
             CancellationToken cancellationToken = default)
         {
             var channel = Channel.CreateUnbounded<TResult>();
@@ -81,7 +81,7 @@ namespace Lorvaren.Util
 
             // Sources start being read as soon as Merge is called, before the result is
             // enumerated.
-            Task.WhenAll(tasks.Select(async asyncEnumerable =>
+            Task.WhenAll(asyncEnumerables.Select(async asyncEnumerable =>
                 {
                     try
                     {
