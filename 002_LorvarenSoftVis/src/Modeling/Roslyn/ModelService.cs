@@ -390,10 +390,10 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
         private void RemoveAllSymbols()
         {
             // The snapshot is only used for the total count reported to the task monitor.
-            var symbolIdsCopy = Symbols;
+            var symbolsCopy = Symbols;
 
             var (taskId, cancellationToken) =
-                _taskMonitor.AddTask("ClearModel", symbolIdsCopy.Count, TaskImportance.Important);
+                _taskMonitor.AddTask("ClearModel", symbolsCopy.Count, TaskImportance.Important);
 
             try
             {
@@ -500,8 +500,6 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
 
                 foreach (var project in solution.Projects)
                 {
-                    RoslynSymbol result = null;
-
                     // GetCompilationAsync can return null for projects without a compilation, and
                     // those projects are skipped.
                     var compilation = await project.GetCompilationAsync(combinedCancellationToken);
@@ -517,10 +515,9 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
 
                         var roslynSymbol = _roslynSymbolFactory.Create(symbol, solution);
                         AddOrUpdateSymbol(roslynSymbol);
-                        result = roslynSymbol;
                         // Each match is added to the model before it is yielded, so a consumer
                         // that stops early has still added the symbols seen so far.
-                        yield return result;
+                        yield return roslynSymbol;
                     }
                 }
             }
@@ -639,10 +636,10 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
         }
 
         private static bool IsMatchingDirectedRelationshipType(DirectedRelationshipType directedRelationshipType,
-            EdgeDirection edgeDirection, string iStereotype)
+            EdgeDirection edgeDirection, string stereotype)
         {
             return directedRelationshipType.Direction == edgeDirection &&
-                   directedRelationshipType.Stereotype == iStereotype;
+                   directedRelationshipType.Stereotype == stereotype;
         }
 
         /// <summary>
@@ -688,12 +685,12 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
                 // All symbols are updated concurrently. The shared maps stay consistent only
                 // because every model change inside goes through methods that take _lockObject.
                 await Task.WhenAll(
-                        allSymbolIds.Select(async modelNodeId =>
+                        allSymbolIds.Select(async symbolId =>
                         {
                             // A symbol can leave the model while other symbols are being updated,
                             // for example when it is no longer found in the solution. A null
                             // result here means there is nothing left to refresh.
-                            var symbol = GetSymbolById(modelNodeId);
+                            var symbol = GetSymbolById(symbolId);
                             if (symbol == null)
                                 return;
 
@@ -706,8 +703,8 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
                             // The counter is shared by the concurrent lambdas, so it must be
                             // incremented atomically to give the task monitor a correct completed
                             // count.
-                            var modelNodeIndex = Interlocked.Increment(ref completedItemCount);
-                            _taskMonitor.UpdateTask(taskId.Value, modelNodeIndex);
+                            var completedCount = Interlocked.Increment(ref completedItemCount);
+                            _taskMonitor.UpdateTask(taskId.Value, completedCount);
                         }))
                     .ConfigureAwait(false);
             }

@@ -61,17 +61,17 @@ namespace Lorvaren.SoftVis.Modeling.Roslyn
             if (!baseSymbol.IsGenericTypeDefinition())
                 yield break;
 
-            var relatedSymbols = _syntaxBasedRelatedSymbolFinder.FindReferenceLocationsAsync(solution,
+            var referenceLocations = _syntaxBasedRelatedSymbolFinder.FindReferenceLocationsAsync(solution,
                 baseSymbol.OriginalDefinition, cancellationToken);
 
-            await foreach (var referenceLocation in relatedSymbols.ConfigureAwait(false))
+            await foreach (var referenceLocation in referenceLocations.ConfigureAwait(false))
             {
                 var typeSymbol = await referenceLocation.TryGetTypeSymbolAsync().ConfigureAwait(false);
                 // References that give no type symbol, or one that is not a named type, are
                 // skipped.
-                if (typeSymbol is INamedTypeSymbol namedTypeSymbolarg)
+                if (typeSymbol is INamedTypeSymbol namedTypeSymbol)
                 {
-                    var normalizedNamedTypeSymbol = namedTypeSymbolarg.Normalize();
+                    var normalizedNamedTypeSymbol = namedTypeSymbol.Normalize();
                     // Only constructed forms inside the modeled namespaces are returned. Nothing
                     // removes repeats, so the same constructed type is yielded once for every
                     // reference location that resolves to it.

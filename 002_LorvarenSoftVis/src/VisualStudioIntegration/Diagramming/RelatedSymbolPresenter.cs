@@ -58,8 +58,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
             var resultAsync = AddSymbolWithParentTypeCoreAsync(roslynSymbol, initialNodeCenter);
             // The model node id is dropped here because public callers only deal with diagram
             // nodes.
-            var result = resultAsync.Select(i => new DiagramNodeAddResult(i.DiagramNodeId, i.IsDiagramNodeAddedNow));
-            return result;
+            return resultAsync.Select(i => new DiagramNodeAddResult(i.DiagramNodeId, i.IsDiagramNodeAddedNow));
         }
 
         /// <summary>
@@ -217,26 +216,26 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming
                 var extendToBaseTypesAsync = ExtendNodeRecursiveAsync(modelNodeId.Value, roslynSymbol.Solution,
                     DirectedRelationshipTypes.BaseType, progressHandle, cancellationToken);
 
-                await foreach (var (propertyModelNodeId, propertyDiagramNodeId, propertyIsDiagramNodeAddedNow) in
+                await foreach (var (hierarchyModelNodeId, hierarchyDiagramNodeId, isHierarchyDiagramNodeAddedNow) in
                     AddModelNodesToDiagramAsync(extendToBaseTypesAsync, addedDiagramNodeIds, maxResultCount, initialNodeCenter, cancellationToken)
                         .WithCancellation(cancellationToken).ConfigureAwait(false))
                 {
-                    yield return new DiagramNodeAddResult(propertyDiagramNodeId, propertyIsDiagramNodeAddedNow);
+                    yield return new DiagramNodeAddResult(hierarchyDiagramNodeId, isHierarchyDiagramNodeAddedNow);
 
-                    if (propertyIsDiagramNodeAddedNow)
+                    if (isHierarchyDiagramNodeAddedNow)
                         _progress?.UpdateTask(progressHandle.Value, completedItemCount: ++completedItemCount);
                 }
 
                 var extendToSubtypesAsync = ExtendNodeRecursiveAsync(modelNodeId.Value, roslynSymbol.Solution,
                     DirectedRelationshipTypes.Subtype, progressHandle, cancellationToken);
 
-                await foreach (var (propertyModelNodeId, propertyDiagramNodeId, propertyIsDiagramNodeAddedNow) in
+                await foreach (var (hierarchyModelNodeId, hierarchyDiagramNodeId, isHierarchyDiagramNodeAddedNow) in
                     AddModelNodesToDiagramAsync(extendToSubtypesAsync, addedDiagramNodeIds, maxResultCount, initialNodeCenter, cancellationToken)
                         .WithCancellation(cancellationToken).ConfigureAwait(false))
                 {
-                    yield return new DiagramNodeAddResult(propertyDiagramNodeId, propertyIsDiagramNodeAddedNow);
+                    yield return new DiagramNodeAddResult(hierarchyDiagramNodeId, isHierarchyDiagramNodeAddedNow);
 
-                    if (propertyIsDiagramNodeAddedNow)
+                    if (isHierarchyDiagramNodeAddedNow)
                         _progress?.UpdateTask(progressHandle.Value, completedItemCount: ++completedItemCount);
                 }
             }

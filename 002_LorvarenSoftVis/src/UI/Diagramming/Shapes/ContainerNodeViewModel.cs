@@ -285,8 +285,7 @@ namespace Lorvaren.SoftVis.UI.Diagramming.Shapes
 
         private void UpdateRect(TransitionSpeed transitionSpeed = TransitionSpeed.None)
         {
-            var recalculateRect = RecalculateRect();
-            SetRect(recalculateRect, transitionSpeed);
+            SetRect(RecalculateRect(), transitionSpeed);
         }
 
         [Pure]
@@ -418,7 +417,7 @@ namespace Lorvaren.SoftVis.UI.Diagramming.Shapes
 
         private const int MaxNamespaceLevel = 6;
 
-        private static readonly Size2D StereotypeIconSize = new Size2D(16, 16);
+        private static readonly Size2D StereotypeIconSize = new Size2D(UiConstants.NodeIconSize, UiConstants.NodeIconSize);
 
         private static readonly Margin StereotypeIconPadding = new Margin(4, 1, 0, 1);
 

@@ -11,7 +11,7 @@ namespace Lorvaren.SoftVis.UI.Diagramming.Viewport
         Point ProjectFromWorldSpaceToScreenSpace(Point pointInWorldSpace);
         Rect ProjectFromWorldSpaceToScreenSpace(Rect rectInWorldSpace);
         Point ProjectFromScreenSpaceToWorldSpace(Point pointInScreenSpace);
-        Rect ProjectFromScreenSpaceToWorldSpace(Rect pointInScreenSpace);
+        Rect ProjectFromScreenSpaceToWorldSpace(Rect rectInScreenSpace);
         Vector ProjectFromScreenSpaceToWorldSpace(Vector vectorInScreenSpace);
     }
 }

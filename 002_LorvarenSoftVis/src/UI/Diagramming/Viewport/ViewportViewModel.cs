@@ -131,9 +131,9 @@ namespace Lorvaren.SoftVis.UI.Diagramming.Viewport
             return new Point(worldSpaceTopLeft.X + pointInScreenSpace.X / CurrentZoom, worldSpaceTopLeft.Y + pointInScreenSpace.Y / CurrentZoom);
         }
 
-        public Rect ProjectFromScreenSpaceToWorldSpace(Rect pointInScreenSpace)
+        public Rect ProjectFromScreenSpaceToWorldSpace(Rect rectInScreenSpace)
         {
-            return new Rect(ProjectFromScreenSpaceToWorldSpace(pointInScreenSpace.TopLeft), ProjectFromScreenSpaceToWorldSpace(pointInScreenSpace.BottomRight));
+            return new Rect(ProjectFromScreenSpaceToWorldSpace(rectInScreenSpace.TopLeft), ProjectFromScreenSpaceToWorldSpace(rectInScreenSpace.BottomRight));
         }
 
         public Vector ProjectFromScreenSpaceToWorldSpace(Vector vectorInScreenSpace)

@@ -46,7 +46,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
             var solutionItems = await ApplicationUiService.GetSolutionExplorerItemsAsync(parameters.SolutionItemSpecifications);
 
             // Passes false for followAddedNodes, so the view does not move to the new nodes.
-            await AddSolutionItemsToDiagramAsync(solutionItems, parameters.InitialNodeCenters, false)
+            await AddSolutionItemsToDiagramAsync(solutionItems, parameters.InitialNodeCenter, false)
                 .ConfigureAwait(false);
 
             // Returns true even when loading was cancelled or added nothing.

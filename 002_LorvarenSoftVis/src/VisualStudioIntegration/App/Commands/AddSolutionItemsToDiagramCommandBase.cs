@@ -98,7 +98,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
 
             // Registering with the monitor supplies the token that its CancelAll cancels, which
             // stops this loop.
-            var (monitoredTaskId, monitoredTokenCancellationToken) = _taskMonitor.TryAddTask(nameof(AddSolutionItemsToDiagramCommandBase));
+            var (monitoredTaskId, monitoredTaskCancellationToken) = _taskMonitor.TryAddTask(nameof(AddSolutionItemsToDiagramCommandBase));
             try
             {
                 var addedNodeCount = 0;
@@ -108,15 +108,15 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
                 // because then the diagram nodes would not get added to the diagram while we are still loading symbols.
 
                 await foreach (var roslynSymbol in RoslynWorkspaceProvider
-                    .GetSymbolsBySolutionItemsAsync(solutionItems, monitoredTokenCancellationToken)
-                    .WithCancellation(monitoredTokenCancellationToken)
+                    .GetSymbolsBySolutionItemsAsync(solutionItems, monitoredTaskCancellationToken)
+                    .WithCancellation(monitoredTaskCancellationToken)
                     .ConfigureAwait(false))
                 {
-                    monitoredTokenCancellationToken.ThrowIfCancellationRequested();
+                    monitoredTaskCancellationToken.ThrowIfCancellationRequested();
 
                     var subResults = _relatedSymbolPresenter
                         .AddSymbolWithParentTypeAsync(roslynSymbol, initialNodeCenter, addedNodeCount > 0)
-                        .WithCancellation(monitoredTokenCancellationToken)
+                        .WithCancellation(monitoredTaskCancellationToken)
                         .ConfigureAwait(false);
 
                     await foreach (var diagramNodeAddResult in subResults)

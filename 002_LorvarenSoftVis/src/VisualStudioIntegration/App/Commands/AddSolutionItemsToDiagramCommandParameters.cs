@@ -8,5 +8,5 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
     /// </summary>
     public sealed record AddSolutionItemsToDiagramCommandParameters(
         IReadOnlyCollection<SolutionItemSpecification> SolutionItemSpecifications,
-        Point2D InitialNodeCenters);
+        Point2D InitialNodeCenter);
 }

@@ -48,8 +48,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
 
             foreach (var symbol in GetModeledSymbols(currentRoslynSymbol.Value))
             {
-                var normalizedRoslynSymbol = _roslynSymbolFactory.Normalize(symbol);
-                yield return normalizedRoslynSymbol;
+                yield return _roslynSymbolFactory.Normalize(symbol);
             }
         }
 

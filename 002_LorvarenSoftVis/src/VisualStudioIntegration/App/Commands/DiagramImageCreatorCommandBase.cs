@@ -55,7 +55,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.App.Commands
                 // The captured context is kept so that the store action and the message box below
                 // run on it.
                 var bitmapSource = await DiagramDocument.Ui.CreateDiagramImageAsync(
-                        (double)DiagramDocument.Ui.ImageExportDpi.Value, DiagramDocument.Ui.ExportedImageMargin, stepProgress, cancellationToken)
+                        DiagramDocument.Ui.ImageExportDpi.Value, DiagramDocument.Ui.ExportedImageMargin, stepProgress, cancellationToken)
                     .ConfigureAwait(continueOnCapturedContext: true);
 
                 storeImageAction(bitmapSource, progress, cancellationToken);

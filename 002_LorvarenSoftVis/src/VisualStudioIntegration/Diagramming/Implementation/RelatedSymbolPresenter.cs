@@ -179,8 +179,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
                 if (nodeToExtendId == null)
                     yield break;
 
-                var nodeToExtendSymbol = roslynSymbol;
-                var nodeToExtendSolution = nodeToExtendSymbol.Solution;
+                var nodeToExtendSolution = roslynSymbol.Solution;
 
                 // These enumerables are lazy, so the model is only extended while the diagram pass
                 // pulls from them. When the node limit stops that pass, the model is not extended

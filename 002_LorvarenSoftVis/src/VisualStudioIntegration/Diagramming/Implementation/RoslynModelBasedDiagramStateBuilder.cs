@@ -80,7 +80,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
             // The old payload must be read before the base update. Afterwards the node holds the
             // new payload, and the old symbol ids could no longer be removed from the index.
             var oldNode = TryGetMutableNode(nodeId);
-            var oldPayload = oldNode.HasValue ? (object)oldNode.Value.Payload : null;
+            var oldPayload = oldNode.HasValue ? oldNode.Value.Payload : null;
             var isSuccess = base.UpdateNodePayload(nodeId, newPayload);
             if (isSuccess && oldNode.HasValue)
                 UpdateNodePayloadIndex(nodeId, oldPayload, newPayload);
@@ -93,7 +93,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
             // The payload is read before removal because the node cannot be looked up once it is
             // gone.
             var oldNode = TryGetMutableNode(nodeId);
-            var oldPayload = oldNode.HasValue ? (object)oldNode.Value.Payload : null;
+            var oldPayload = oldNode.HasValue ? oldNode.Value.Payload : null;
             var isSuccess = base.RemoveNode(nodeId);
             if (isSuccess && oldNode.HasValue)
                 UpdateNodePayloadIndex(nodeId, oldPayload, null);
@@ -113,7 +113,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
         public override bool UpdateConnectorPayload(DiagramConnectorId connectorId, object newPayload)
         {
             var oldConnector = TryGetMutableConnector(connectorId);
-            var oldPayload = oldConnector.HasValue ? (object)oldConnector.Value.Payload : null;
+            var oldPayload = oldConnector.HasValue ? oldConnector.Value.Payload : null;
             var isSuccess = base.UpdateConnectorPayload(connectorId, newPayload);
             if (isSuccess && oldConnector.HasValue)
                 UpdateConnectorPayloadIndex(connectorId, oldPayload, newPayload);
@@ -124,7 +124,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
         public override bool RemoveConnector(DiagramConnectorId connectorId)
         {
             var oldConnector = TryGetMutableConnector(connectorId);
-            var oldPayload = oldConnector.HasValue ? (object)oldConnector.Value.Payload : null;
+            var oldPayload = oldConnector.HasValue ? oldConnector.Value.Payload : null;
             var isSuccess = base.RemoveConnector(connectorId);
             // If the connector was not found, oldPayload is null and newPayload is null, so the
             // index update below does nothing.
@@ -144,14 +144,14 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
         {
             if (oldPayload is RoslynDiagramNodeDescriptor oldRoslynDiagramNodeDescriptor && oldRoslynDiagramNodeDescriptor.SymbolIds != null)
             {
-                foreach (var oldRoslynSymbol in oldRoslynDiagramNodeDescriptor.SymbolIds)
-                    _nodePayloadIndex = _nodePayloadIndex.Remove(oldRoslynSymbol);
+                foreach (var oldRoslynSymbolId in oldRoslynDiagramNodeDescriptor.SymbolIds)
+                    _nodePayloadIndex = _nodePayloadIndex.Remove(oldRoslynSymbolId);
             }
 
             if (newPayload is RoslynDiagramNodeDescriptor newRoslynDiagramNodeDescriptor && newRoslynDiagramNodeDescriptor.SymbolIds != null)
             {
-                foreach (var newRoslynSymbol in newRoslynDiagramNodeDescriptor.SymbolIds)
-                    _nodePayloadIndex = _nodePayloadIndex.SetItem(newRoslynSymbol, nodeId);
+                foreach (var newRoslynSymbolId in newRoslynDiagramNodeDescriptor.SymbolIds)
+                    _nodePayloadIndex = _nodePayloadIndex.SetItem(newRoslynSymbolId, nodeId);
             }
         }
 
@@ -166,8 +166,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation
 
             if (newPayload is IRoslynDiagramConnectorDescriptor newRoslynConnector)
             {
-                var connectorPayload = newRoslynConnector;
-                _connectorPayloadIndex = _connectorPayloadIndex.SetItem(connectorPayload.RoslynConnectorId, connectorId);
+                _connectorPayloadIndex = _connectorPayloadIndex.SetItem(newRoslynConnector.RoslynConnectorId, connectorId);
             }
         }
 

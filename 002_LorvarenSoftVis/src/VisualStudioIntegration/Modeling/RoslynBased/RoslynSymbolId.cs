@@ -47,9 +47,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased
         {
             if (ReferenceEquals(null, obj)) return 1;
             if (ReferenceEquals(this, obj)) return 0;
-            if (!(obj is RoslynSymbolId symbol))
+            if (!(obj is RoslynSymbolId otherId))
                 throw new ArgumentException("Object must be of type RoslynSymbolId");
-            return CompareTo(symbol);
+            return CompareTo(otherId);
         }
 
         /// <summary>

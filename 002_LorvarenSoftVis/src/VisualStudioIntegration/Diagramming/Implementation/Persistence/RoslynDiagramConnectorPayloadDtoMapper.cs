@@ -54,21 +54,18 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Pe
                 {
                     // Each label keeps its symbol key so the association map can be rebuilt on
                     // load.
-                    var result =
-                        associationDescriptor
+                    return associationDescriptor
                             .RelationshipSymbolIdToConnectorEndLabelMap
                             .Select(i => new LabelWithSymbolDto(ToDto(i.Value), i.Key.ToString()))
                             .OrderBy(i => i.Label.Text2) // By association role name (for the deterministic order of labels in the file).
                             .ToList();
-                    return result;
                 }
 
                 case SingleRoslynRelationshipDescriptor _:
                 {
                     // Labels without an association are saved without a symbol, in their current
                     // order.
-                    var result = descriptor.TargetLabels?.Select(i => new LabelWithSymbolDto(ToDto(i), null)).ToList();
-                    return result;
+                    return descriptor.TargetLabels?.Select(i => new LabelWithSymbolDto(ToDto(i), null)).ToList();
                 }
 
                 default:

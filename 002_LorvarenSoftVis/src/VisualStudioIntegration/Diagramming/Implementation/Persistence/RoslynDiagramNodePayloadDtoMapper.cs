@@ -74,7 +74,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Diagramming.Implementation.Pe
         {
             return roslynDiagramNodeDescriptor is RoslynTypeDiagramNodeDescriptor typeNode
                 ? SerializationHelper.SerializeBool(typeNode.IsDisposable)
-                : (bool?)null;
+                : null;
         }
 
         private static int? NamespaceLevelToDto(RoslynDiagramNodeDescriptor roslynDiagramNodeDescriptor)

@@ -180,9 +180,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         {
             // The symbol to add is the one in the discovery direction. For an outgoing search, that
             // is the relationship's target, the other end from the starting symbol.
-            var extremitySymbolMaybe = roslynRelationship.GetRelatedSymbol(discoveryDirection);
-            var symbolId = _roslynModelEntity.TryAddOrUpdateRoslynSymbol(extremitySymbolMaybe);
-            if (!symbolId.HasValue)
+            var relatedSymbol = roslynRelationship.GetRelatedSymbol(discoveryDirection);
+            var modelNodeId = _roslynModelEntity.TryAddOrUpdateRoslynSymbol(relatedSymbol);
+            if (!modelNodeId.HasValue)
                 return Maybe<ModelRelationshipId>.Nothing;
 
             return _roslynModelEntity.TryAddOrUpdateRoslynRelationship(roslynRelationship, discoveryDirection);

@@ -197,14 +197,12 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
         {
             var roslynRelationshipId = roslynRelationship.Id;
 
-            var newModelState = roslynBasedModelState.With(
+            return roslynBasedModelState.With(
                 roslynRelationshipIdToRoslynRelationshipMap: roslynBasedModelState._roslynRelationshipIdToRoslynRelationshipMap.SetItem(roslynRelationshipId, roslynRelationship),
                 normalizedRoslynRelationshipIdToModelRelationshipIdMap: roslynBasedModelState._normalizedRoslynRelationshipIdToModelRelationshipIdMap.SetItem(roslynRelationship.NormalizedId, relationshipId),
                 modelRelationshipIdToRoslynRelationshipIdsMap: roslynBasedModelState._modelRelationshipIdToRoslynRelationshipIdsMap.AddToValueSet(relationshipId, roslynRelationshipId),
                 roslynSymbolIdToRoslynRelationshipIdsMap: roslynBasedModelState._roslynSymbolIdToRoslynRelationshipIdsMap.AddToValueSet(roslynRelationship.BaseSymbol.Id, roslynRelationshipId)
                 );
-
-            return newModelState;
         }
 
         public IRoslynModelState RemoveRoslynRelationship(RoslynRelationshipId roslynRelationshipId)
@@ -231,13 +229,13 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 throw new Exception($"ModelRelationshipId not found by: {roslynRelationship.NormalizedId}");
 
             if (!roslynBasedModelState._modelRelationshipIdToRoslynRelationshipIdsMap.TryGetValue(
-                    modelRelationshipId, out var relationshipDisambiguator))
+                    modelRelationshipId, out var roslynRelationshipIds))
                 throw new Exception($"RoslynRelationshipIdSet not found by: {modelRelationshipId}");
 
             // Several Roslyn relationships can share one normalized id and so one model
             // relationship; the normalized entry is dropped only when the one being removed is the
             // last in its set, and null keeps the current map through With.
-            var lastOne = relationshipDisambiguator.Count == 1;
+            var lastOne = roslynRelationshipIds.Count == 1;
 
             return roslynBasedModelState.With(
                 roslynRelationshipIdToRoslynRelationshipMap: roslynBasedModelState._roslynRelationshipIdToRoslynRelationshipMap.Remove(roslynRelationshipId),

@@ -119,8 +119,8 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             compilation.Assembly.Accept(visitor);
 
             // Visit referenced assemblies.
-            foreach (var iAssemblySymbol in compilation.References.Select(compilation.GetAssemblyOrModuleSymbol).WhereNotNull().OfType<IAssemblySymbol>())
-                iAssemblySymbol.Accept(visitor);
+            foreach (var referencedAssemblySymbol in compilation.References.Select(compilation.GetAssemblyOrModuleSymbol).WhereNotNull().OfType<IAssemblySymbol>())
+                referencedAssemblySymbol.Accept(visitor);
     
             // Read only after every assembly has been visited, because the visitor collects
             // results across all of them.

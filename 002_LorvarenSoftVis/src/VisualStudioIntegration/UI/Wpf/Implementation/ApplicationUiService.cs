@@ -166,7 +166,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
         {
             // Existence and name checks are off, so callers must handle a returned path that does
             // not exist or is malformed.
-            var saveFileDialog = new OpenFileDialog
+            var openFileDialog = new OpenFileDialog
             {
                 Title = title,
                 Filter = filter,
@@ -181,8 +181,8 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
                 ValidateNames = false
             };
 
-            var selected = saveFileDialog.ShowDialog();
-            return selected == true ? saveFileDialog.FileName : null;
+            var selected = openFileDialog.ShowDialog();
+            return selected == true ? openFileDialog.FileName : null;
         }
 
         public async Task<SolutionItems> GetSelectedSolutionExplorerItemsAsync()
@@ -212,12 +212,12 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
         public async Task ExecuteWithProgressDialogAsync(string waitMessage, Func<Task> asyncFunc, TimeSpan? delayToShowDialog = null)
         {
             await _hostUiService.RunOnUiThreadWithProgressDialogAsync(waitMessage,
-                (progressData, _) =>
+                (progress, _) =>
                 {
                     // An empty, non-cancelable entry is reported first, so the dialog shows only
                     // the wait message and offers no cancel. The cancellation token is not passed
                     // on.
-                    progressData.Report(new ProgressData(String.Empty, false));
+                    progress.Report(new ProgressData(String.Empty, false));
                     return asyncFunc();
                 }, delayToShowDialog).ConfigureAwait(false);
         }

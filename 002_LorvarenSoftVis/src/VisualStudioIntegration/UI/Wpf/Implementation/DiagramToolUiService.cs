@@ -18,6 +18,7 @@ using Lorvaren.SoftVis.UI.Wpf.ContextMenus;
 using Lorvaren.SoftVis.UI.Wpf.ViewModels;
 using Lorvaren.SoftVis.UI.Wpf.ViewModels.Updaters;
 using Lorvaren.SoftVis.UI.Wpf.Views;
+using Lorvaren.SoftVis.VisualStudioIntegration.App;
 using Lorvaren.SoftVis.VisualStudioIntegration.Diagramming;
 using Lorvaren.SoftVis.VisualStudioIntegration.Licensing;
 using Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation.DiagramUi.ViewModels;
@@ -56,7 +57,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.UI.Wpf.Implementation
             _diagramViewportViewModel = new RoslynDiagramViewportViewModel(
                 new UndisplayedRelatedModelNodeProvider(),
                 new RelatedNodeItemViewModelFactory(),
-                new ViewportViewModel(MinZoom, MaxZoom, initialZoom: 1, ZoomIncrement),
+                new ViewportViewModel(MinZoom, MaxZoom, initialZoom: AppDefaults.InitialZoom, ZoomIncrement),
                 new MiniButtonFocusManager(),
                 new GroupDiagramNodeArranger(diagramFeatureProvider),
                 new NonGroupDiagramNodeArranger(diagramFeatureProvider),

@@ -28,9 +28,9 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
 
             var containerRoslynSymbol = maybeContainerRoslynSymbol.Value;
 
-            foreach (var iSymbol in GetContainersCore(containerRoslynSymbol.NativeSymbol))
+            foreach (var containerSymbol in GetContainersCore(containerRoslynSymbol.NativeSymbol))
             {
-                var newContainer = _roslynSymbolFactory.Create(iSymbol, solution);
+                var newContainer = _roslynSymbolFactory.Create(containerSymbol, solution);
                 yield return CreateRoslynRelationship(containerRoslynSymbol, newContainer, Container);
                 // Advance the source so each relationship links one container to the next. For
                 // example, containers C1 and C2 give (base→C1) then (C1→C2), not both from the
@@ -49,10 +49,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             var genericParentRoslynSymbol = maybeGenericParentRoslynSymbol.Value;
             // Distinct uses the id-based comparer, so a constructed type found more than once is
             // reported once. The resolved symbol must be a named type for the cast.
-            await foreach (var iSymbol in GetConstructedGenericTypeSymbolsAsync(
+            await foreach (var constructedTypeSymbol in GetConstructedGenericTypeSymbolsAsync(
                     genericParentRoslynSymbol.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken).Distinct(_idBasedSymbolEqualityComparer).WithCancellation(cancellationToken).ConfigureAwait(false))
             {
-                var newRoslynSymbol = _roslynSymbolFactory.Create(iSymbol, solution);
+                var newRoslynSymbol = _roslynSymbolFactory.Create(constructedTypeSymbol, solution);
                 yield return CreateRoslynRelationship(genericParentRoslynSymbol, newRoslynSymbol, DirectedRelationshipTypes.ConstructedGenericType);
             }
         }
@@ -67,10 +67,10 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
             var genericParentRoslynSymbol = maybeGenericParentRoslynSymbol.Value;
             // Same de-duplication and cast rule as the non-visitor search, so both methods yield
             // comparable results.
-            await foreach (var iSymbol in GetConstructedGenericTypesWithVisitorCoreAsync(
+            await foreach (var constructedTypeSymbol in GetConstructedGenericTypesWithVisitorCoreAsync(
                     genericParentRoslynSymbol.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken).Distinct(_idBasedSymbolEqualityComparer).WithCancellation(cancellationToken).ConfigureAwait(false))
             {
-                var newRoslynSymbol = _roslynSymbolFactory.Create(iSymbol, solution);
+                var newRoslynSymbol = _roslynSymbolFactory.Create(constructedTypeSymbol, solution);
                 yield return CreateRoslynRelationship(genericParentRoslynSymbol, newRoslynSymbol,
                     DirectedRelationshipTypes.ConstructedGenericType);
             }

@@ -30,16 +30,16 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
 
             // A member that mentions the type several times yields several references, so
             // duplicates are dropped by symbol identity to report one relationship per member.
-            var associatingTypeNatives = GetAssociatingTypesCoreAsync(typeDeclaration.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken)
+            var associatingMembers = GetAssociatingTypesCoreAsync(typeDeclaration.NativeSymbol.CastTo<INamedTypeSymbol>(), solution, cancellationToken)
                 .Distinct(_idBasedSymbolEqualityComparer)
                 .ConfigureAwait(false);
 
-            await foreach (var associatingType in associatingTypeNatives)
+            await foreach (var associatingMember in associatingMembers)
             {
                 // The referencing type is the member's containing type; the member itself is kept
                 // as the usage.
-                var associatingTypeDeclaration = _roslynSymbolFactory.Create(associatingType.ContainingType, solution);
-                var associatingTypeUsage = _roslynSymbolFactory.Create(associatingType, solution);
+                var associatingTypeDeclaration = _roslynSymbolFactory.Create(associatingMember.ContainingType, solution);
+                var associatingTypeUsage = _roslynSymbolFactory.Create(associatingMember, solution);
                 yield return CreateRoslynRelationship(typeDeclaration, associatingTypeDeclaration, AssociatingType, associatingTypeUsage);
             }
         }

@@ -37,8 +37,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 .ConfigureAwait(false))
             {
                 var roslynSymbol = _roslynSymbolFactory.Create(namedTypeSymbol, solution);
-                var relationship = CreateRoslynRelationship(foundSymbol, roslynSymbol, DirectedRelationshipTypes.Subtype);
-                yield return relationship;
+                yield return CreateRoslynRelationship(foundSymbol, roslynSymbol, DirectedRelationshipTypes.Subtype);
             }
         }
 
@@ -60,8 +59,7 @@ namespace Lorvaren.SoftVis.VisualStudioIntegration.Modeling.RoslynBased.Implemen
                 yield break;
 
             var roslynSymbol = _roslynSymbolFactory.Create(optionalGenericTypeDefinitionSymbol.Value, solution);
-            var relationship = CreateRoslynRelationship(foundSymbol, roslynSymbol, DirectedRelationshipTypes.GenericTypeDefinition);
-            yield return relationship;
+            yield return CreateRoslynRelationship(foundSymbol, roslynSymbol, DirectedRelationshipTypes.GenericTypeDefinition);
         }
     }
 }
