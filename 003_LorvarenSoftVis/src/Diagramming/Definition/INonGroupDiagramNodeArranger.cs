@@ -52,7 +52,7 @@ namespace Lorvaren.SoftVis.Diagramming.Definition
         /// The node gets its min-size that can display its content (header and children).
         /// </summary>
         /// <returns>The same node but with new size and new arrangement.</returns>
-        DiagramNodeArrangement CalculateDefaultArrangement(IDiagramNode nodeUi, IReadOnlyCollection<IDiagramNode> childNodes);
+        DiagramNodeArrangement CalculateDefaultArrangement(IDiagramNode node, IReadOnlyCollection<IDiagramNode> childNodes);
 
         /// <summary>
         /// Calculates the arrangement of a non-group diagram node when dragged during resizing from one of its edges or corners.
@@ -61,6 +61,6 @@ namespace Lorvaren.SoftVis.Diagramming.Definition
         /// If the node was resized from the left and/or top then the headerTopLeft gets modified.
         /// </summary>
         /// <returns>The same node but with new header size and children area position (if changed) and size.</returns>
-        DiagramNodeArrangement CalculateResizedArrangement(IDiagramNode nodeUi, IReadOnlyCollection<IDiagramNode> childNodes, Vector2D resizeVector);
+        DiagramNodeArrangement CalculateResizedArrangement(IDiagramNode node, IReadOnlyCollection<IDiagramNode> childNodes, Vector2D resizeVector);
     }
 }

@@ -90,14 +90,14 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation
                 DiagramNodeHelper.GetHeaderSize(newTotalSize, childrenAreaTopLeft), childrenAreaTopLeft, childrenAreaSize);
         }
 
-        public DiagramNodeArrangement CalculateDefaultArrangement(IDiagramNode nodeUi, IReadOnlyCollection<IDiagramNode> childNodes)
+        public DiagramNodeArrangement CalculateDefaultArrangement(IDiagramNode node, IReadOnlyCollection<IDiagramNode> childNodes)
         {
-            return CalculateArrangementWithNewTotalSize(nodeUi, childNodes, CalculateDefaultNodeSize(nodeUi, childNodes));
+            return CalculateArrangementWithNewTotalSize(node, childNodes, CalculateDefaultNodeSize(node, childNodes));
         }
 
-        public DiagramNodeArrangement CalculateResizedArrangement(IDiagramNode nodeUi, IReadOnlyCollection<IDiagramNode> childNodes, Vector2D resizeVector)
+        public DiagramNodeArrangement CalculateResizedArrangement(IDiagramNode node, IReadOnlyCollection<IDiagramNode> childNodes, Vector2D resizeVector)
         {
-            return CalculateArrangementWithNewTotalSize(nodeUi, childNodes, CalculateResizedTotalSize(nodeUi, childNodes, resizeVector));
+            return CalculateArrangementWithNewTotalSize(node, childNodes, CalculateResizedTotalSize(node, childNodes, resizeVector));
         }
 
         private Size2D GetHeaderSize(IDiagramNode node)

@@ -706,9 +706,9 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
         {
             // The adjusted size, not the raw WPF size, is both stored and passed to listeners, so
             // the two always agree.
-            var newPreferredHeaderSize2 = newPreferredHeaderSize.FromWpf().WithMargin(PreferredHeaderSizeAdjustment);
-            PreferredHeaderSize = newPreferredHeaderSize2;
-            PreferredHeaderSizeChanged?.Invoke(newPreferredHeaderSize2);
+            var adjustedPreferredHeaderSize = newPreferredHeaderSize.FromWpf().WithMargin(PreferredHeaderSizeAdjustment);
+            PreferredHeaderSize = adjustedPreferredHeaderSize;
+            PreferredHeaderSizeChanged?.Invoke(adjustedPreferredHeaderSize);
         }
 
         private void OnMiniButtonClicked(IMiniButton miniButton)
@@ -842,9 +842,9 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
             UpdateChildrenAreaSizeCore(newChildrenAreaSize, animateMovement);
         }
 
-        private void OnMiniButtonCheckedStateChanged(IMiniButton miniPushButton, bool isChecked)
+        private void OnMiniButtonCheckedStateChanged(IMiniButton miniButton, bool isChecked)
         {
-            switch (miniPushButton)
+            switch (miniButton)
             {
                 case PinMiniButtonViewModel _:
                     IsPinned = isChecked;
@@ -853,7 +853,7 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
                 default:
                     // Only the pin button is expected to report a checked state. Any other button
                     // type throws.
-                    throw new Exception("Unexpected minibutton type: " + miniPushButton.GetType().Name);
+                    throw new Exception("Unexpected minibutton type: " + miniButton.GetType().Name);
             }
         }
 
@@ -867,9 +867,9 @@ namespace Lorvaren.SoftVis.UI.Wpf.ViewModels
         /// The button's rect is relative to the node, so the node's top-left is added. For example,
         /// a node at (100, 50) and a button centred at (80, 10) give (180, 60).
         /// </summary>
-        private Point2D CalculateInitialNodeCenter(IMiniButton miniPushButton)
+        private Point2D CalculateInitialNodeCenter(IMiniButton miniButton)
         {
-            return Rect.TopLeft + miniPushButton.ActualRect.Center.ToVector2D();
+            return Rect.TopLeft + miniButton.ActualRect.Center.ToVector2D();
         }
 
         /// <summary>

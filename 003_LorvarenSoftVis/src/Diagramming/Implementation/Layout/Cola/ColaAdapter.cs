@@ -299,8 +299,8 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
 
             // A pair whose parent and child are both fixed gets no constraint, since neither of
             // them can move.
-            var parentChildPairsWithAtLeastOnePart_AutoArranged_ = GetAutoArrangedParentChildPairs(parentChildPairs);
-            foreach (var constraint in CreateParentChildConstraints(parentChildPairsWithAtLeastOnePart_AutoArranged_, descendantGap))
+            var autoArrangedParentChildPairs = GetAutoArrangedParentChildPairs(parentChildPairs);
+            foreach (var constraint in CreateParentChildConstraints(autoArrangedParentChildPairs, descendantGap))
                 yield return constraint;
 
             foreach (var parentNode in GetParentNodes(parentChildPairs))

@@ -616,8 +616,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
 
                             // Set a random length.
                             var multiplier = _random.Next(10) + 5;
-                            var randomLength = link.length * multiplier;
-                            link.length = randomLength;
+                            link.length *= multiplier;
                         }
 
                         // The layout first settles with the distorted lengths. The original
@@ -628,8 +627,7 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
                         var index = 0;
                         foreach (var link in nonVirtualLinks)
                         {
-                            var originalLength = originalLinkLengths[index];
-                            link.length = originalLength;
+                            link.length = originalLinkLengths[index];
                             index++;
                         }
 
@@ -955,8 +953,8 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
 
             // This sequence is lazy. CreateGroupAnchorLinks, including its computeGroupBounds
             // call, runs only when the links are enumerated.
-            var anchoLinks = _diagramNodeColaGroups.SelectMany(CreateGroupAnchorLinks);
-            var allLinks = _diagramConnectorColaLinks.Concat(anchoLinks);
+            var anchorLinks = _diagramNodeColaGroups.SelectMany(CreateGroupAnchorLinks);
+            var allLinks = _diagramConnectorColaLinks.Concat(anchorLinks);
 
             _colaLayout
                 .nodes(allNodesExceptAnchors)

@@ -14,7 +14,7 @@ using Serilog.Events;
 namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
 {
     /// <summary>
-    /// An iterative layout algorithm based on Cola/Adaptagons.
+    /// An iterative layout algorithm based on Cola/Adaptagrams.
     /// Functions as a 'driver' that feeds diagramming events (node/connector changed/removed) into the algorithm.
     /// </summary>
     /// <remarks>
@@ -781,8 +781,8 @@ namespace Lorvaren.SoftVis.Diagramming.Implementation.Layout.Cola
         }
 
         private Maybe<LayoutDriverNode> TryGetNode(DiagramNodeId diagramNodeId)
-            => _diagramNodeIdToLayoutDriverNodeMap.TryGetValue(diagramNodeId, out var layoutDroverNode)
-                ? layoutDroverNode.ToMaybe()
+            => _diagramNodeIdToLayoutDriverNodeMap.TryGetValue(diagramNodeId, out var layoutDriverNode)
+                ? layoutDriverNode.ToMaybe()
                 : Maybe<LayoutDriverNode>.Nothing;
 
         private LayoutDriverNode GetNode(DiagramNodeId diagramNodeId) =>
